@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using IXRONO.Core.Utility;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
+using System.Configuration;
 namespace IXRONO.Core
 {
     class API
@@ -20,6 +21,17 @@ namespace IXRONO.Core
         private static string assecc_token;
         private static string pro_id;
         private static string pro_pkg_id;
+
+        /// <summary>
+        /// appSettings in IXRONO.dll.config beside the add-in may point the servers elsewhere.
+        /// </summary>
+        static API()
+        {
+            KeyValueConfigurationCollection settings = ConfigurationManager.OpenExeConfiguration(typeof(API).Assembly.Location).AppSettings.Settings;
+            server_ip = settings["server_ip"]?.Value ?? server_ip;
+            server_rz_ip = settings["server_rz_ip"]?.Value ?? server_rz_ip;
+            server_synch_ip = settings["server_synch_ip"]?.Value ?? server_synch_ip;
+        }
 
         /// <summary>
         /// 判断是否已经登录

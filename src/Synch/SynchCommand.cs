@@ -73,6 +73,7 @@ namespace IXRONO.Synch
         public static ExternalCommandData CommandData
         {
             get { return SynchCommand.m_commandData; }
+            set { SynchCommand.m_commandData = value; }
         }
         /// <summary>
         /// True means a fresh export is built: the old folder is wiped and the elements are
@@ -139,7 +140,7 @@ namespace IXRONO.Synch
                 string fileName = ExportOBJUtil.GetFileName(doc);
 
                 // Revit同步的存储路径
-                string filePath = @"C:\Revit同步";
+                string filePath = (Path.DirectorySeparatorChar == '\\' ? "C:" : "") + @"\Revit同步";
 
                 //判断存储目录是否存在，如果是上传成功的则直接删除掉
                 if (Directory.Exists(filePath) && isSuccess == true)

@@ -1,3 +1,4 @@
+using MoreLinq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
