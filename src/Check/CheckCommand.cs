@@ -68,7 +68,7 @@ namespace IXRONO.Check
                     {
                         File.Delete(@"" + objPath);
                     }
-                    FileStream fs = new FileStream(@"" + objPath, FileMode.CreateNew);
+                    FileStream fs = new FileStream(@"" + objPath, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fs);
                     int fsCounter = 0;
                     string mt1 = "g uv";

@@ -283,6 +283,7 @@ namespace IXRONO.NewExport
                     else
                     {
                         TaskDialog.Show("导出", "无选中构件！");
+                        progress.Close();
                         return Result.Succeeded;
                     }
                 }

@@ -27,7 +27,6 @@ namespace Autodesk.Revit.Utility
         public AssetPropertyType Type { get; internal set; }
         public int NumberOfConnectedProperties => connected.Count;
         public IList<AssetProperty> GetAllConnectedProperties() => connected.ToList();
-        public AssetProperty GetConnectedProperty(int i) => connected[i];
 
         internal static AssetProperty From(JToken j)
         {
@@ -46,18 +45,12 @@ namespace Autodesk.Revit.Utility
                 case "Double4":
                     p = new AssetPropertyDoubleArray4d { Value = v.Select(d => (double)d).ToArray() };
                     break;
-                case "Integer":
-                    p = new AssetPropertyInteger { Value = (int)v };
-                    break;
-                case "Double":
-                    p = new AssetPropertyDouble { Value = (double)v };
-                    break;
                 default:
                     p = new AssetPropertyString { Value = (string)v };
                     break;
             }
-            p.Type = p is Asset ? AssetPropertyType.APT_Asset : p is AssetPropertyBoolean ? AssetPropertyType.APT_Boolean : p is AssetPropertyDoubleArray4d ? AssetPropertyType.APT_DoubleArray4d :
-                p is AssetPropertyInteger ? AssetPropertyType.APT_Integer : p is AssetPropertyDouble ? AssetPropertyType.APT_Double : AssetPropertyType.APT_String;
+            p.Type = p is Asset ? AssetPropertyType.APT_Asset : p is AssetPropertyBoolean ? AssetPropertyType.APT_Boolean :
+                p is AssetPropertyDoubleArray4d ? AssetPropertyType.APT_DoubleArray4d : AssetPropertyType.APT_String;
             p.Name = (string)j["name"] ?? "";
             p.connected.AddRange((j["connected"] ?? new JArray()).Select(From));
             return p;
@@ -70,7 +63,6 @@ namespace Autodesk.Revit.Utility
         public string LibraryName { get; internal set; }
         public int Size => props.Count;
         public AssetProperty this[int i] => props[i];
-        public AssetProperty this[string name] => props.FirstOrDefault(p => p.Name == name);
     }
 
     public class AssetPropertyString : AssetProperty
@@ -115,7 +107,6 @@ namespace Autodesk.Revit.Utility
     public class AssetSet : IEnumerable
     {
         internal List<Asset> items = new List<Asset>();
-        public int Size => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 }

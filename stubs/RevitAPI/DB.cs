@@ -6,21 +6,17 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IComparable<ElementId>
+    public class ElementId
     {
         public static readonly ElementId InvalidElementId = new ElementId(-1);
         public ElementId(int id)
         {
             IntegerValue = id;
         }
-        public ElementId(BuiltInCategory c) : this((int)c)
-        {
-        }
         public int IntegerValue { get; }
         public override bool Equals(object o) => o is ElementId e && e.IntegerValue == IntegerValue;
         public override int GetHashCode() => IntegerValue;
         public override string ToString() => IntegerValue.ToString();
-        public int CompareTo(ElementId o) => IntegerValue.CompareTo(o.IntegerValue);
         public static bool operator ==(ElementId a, ElementId b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
@@ -52,7 +48,6 @@ namespace Autodesk.Revit.DB
         public Parameter LookupParameter(string name) => parms.FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => parms.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter b) => parms.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == b);
-        public Parameter get_Parameter(Guid g) => parms.FirstOrDefault(p => p.Definition is ExternalDefinition d && d.GUID == g);
         public bool IsHidden(View view) => hidden;
         public virtual GeometryElement get_Geometry(Options o) => geom.Count == 0 ? null : new GeometryElement(geom);
         public ICollection<ElementId> GetMaterialIds(bool paint)
@@ -76,24 +71,29 @@ namespace Autodesk.Revit.DB
     {
     }
 
+    public class Level : Element
+    {
+    }
+
+    public class Group : Element
+    {
+    }
+
     public class FamilySymbol : ElementType
     {
         Family fam;
         public Family Family => fam ?? (fam = new Family { Document = Document, Id = ElementId.InvalidElementId, Name = FamilyName });
-        public bool IsActive => true;
     }
 
     public class Instance : Element
     {
         internal Transform xf = Transform.Identity;
         public Transform GetTransform() => xf;
-        public Transform GetTotalTransform() => xf;
     }
 
     public class FamilyInstance : Instance
     {
         public FamilySymbol Symbol => Document.GetElement(typeId) as FamilySymbol;
-        public Element Host => null;
         public GeometryElement GetOriginalGeometry(Options o) => base.get_Geometry(o);
         public override GeometryElement get_Geometry(Options o) => geom.Count == 0 ? null : new GeometryElement(new[] { new GeometryInstance(xf, new GeometryElement(geom)) });
     }
@@ -154,15 +154,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class Level : Element
-    {
-        public double Elevation => json?.Value<double?>("elevation") ?? 0;
-    }
 
-    public class Group : Element
-    {
-        public IList<ElementId> GetMemberIds() => Document.elements.Where(e => e.GroupId == Id).Select(e => e.Id).ToList();
-    }
 
     public class Material : Element
     {
@@ -287,7 +279,6 @@ namespace Autodesk.Revit.DB
     {
         List<Element> items = new List<Element>();
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public bool Insert(Element e)
         {
             items.Add(e);
@@ -340,9 +331,6 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; internal set; }
         public StorageType StorageType { get; internal set; }
         public bool IsReadOnly { get; internal set; }
-        public bool IsShared => Definition is ExternalDefinition;
-        public Guid GUID => (Definition as ExternalDefinition)?.GUID ?? Guid.Empty;
-        public bool HasValue => value != null;
         public string AsString() => StorageType == StorageType.String ? (string)value : null;
         public int AsInteger() => value is int i ? i : 0;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
@@ -389,7 +377,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit() => status = TransactionStatus.Committed;
         public TransactionStatus RollBack() => status = TransactionStatus.RolledBack;
         public TransactionStatus GetStatus() => status;
-        public bool HasStarted() => status == TransactionStatus.Started;
     }
 
     public abstract class ElementFilter : APIObject
@@ -418,16 +405,6 @@ namespace Autodesk.Revit.DB
         internal override bool Pass(Element e) => (e is ElementType) != inv;
     }
 
-    public class ElementCategoryFilter : ElementFilter
-    {
-        int c;
-        public ElementCategoryFilter(BuiltInCategory cat)
-        {
-            c = (int)cat;
-        }
-        internal override bool Pass(Element e) => e.Category != null && e.Category.Id.IntegerValue == c;
-    }
-
     public class LogicalOrFilter : ElementFilter
     {
         IList<ElementFilter> fs;
@@ -439,19 +416,6 @@ namespace Autodesk.Revit.DB
         {
         }
         internal override bool Pass(Element e) => fs.Any(f => f.Pass(e));
-    }
-
-    public class LogicalAndFilter : ElementFilter
-    {
-        IList<ElementFilter> fs;
-        public LogicalAndFilter(IList<ElementFilter> filters)
-        {
-            fs = filters;
-        }
-        public LogicalAndFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b })
-        {
-        }
-        internal override bool Pass(Element e) => fs.All(f => f.Pass(e));
     }
 
     // A rule: the named parameter's value (text or value string) equals, or with "contains" holds, the given text.
@@ -502,7 +466,6 @@ namespace Autodesk.Revit.DB
             }
             return l;
         }
-        public ICollection<ElementId> GetCategories() => (json["categories"] ?? new Newtonsoft.Json.Linq.JArray()).Select(t => new ElementId((int)t)).ToList();
     }
 
     public class FilteredElementCollector : IEnumerable<Element>
@@ -523,14 +486,10 @@ namespace Autodesk.Revit.DB
         }
         public FilteredElementCollector WherePasses(ElementFilter f) => Keep(f.Pass);
         public FilteredElementCollector OfClass(Type t) => Keep(t.IsInstanceOfType);
-        public FilteredElementCollector OfCategory(BuiltInCategory c) => Keep(new ElementCategoryFilter(c).Pass);
-        public FilteredElementCollector OfCategoryId(ElementId id) => Keep(e => e.Category != null && e.Category.Id == id);
+        public FilteredElementCollector OfCategory(BuiltInCategory c) => Keep(e => e.Category != null && e.Category.Id.IntegerValue == (int)c);
         public FilteredElementCollector WhereElementIsNotElementType() => Keep(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Keep(e => e is ElementType);
         public IList<Element> ToElements() => items.ToList();
         public ICollection<ElementId> ToElementIds() => items.Select(e => e.Id).ToList();
-        public Element FirstElement() => items.FirstOrDefault();
-        public int GetElementCount() => items.Count;
         public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
@@ -558,7 +517,6 @@ namespace Autodesk.Revit.DB
         public FilteredWorksetCollector(Document doc)
         {
         }
-        public FilteredWorksetCollector OfKind(WorksetKind k) => this;
         public IEnumerator<Workset> GetEnumerator() => new List<Workset>().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -26,7 +26,6 @@ namespace Autodesk.Revit.DB
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static XYZ operator -(XYZ a) => new XYZ(-a.X, -a.Y, -a.Z);
@@ -36,7 +35,6 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ b) => this + b;
         public XYZ Subtract(XYZ b) => this - b;
         public XYZ Multiply(double d) => this * d;
-        public XYZ Negate() => -this;
         public double DotProduct(XYZ b) => X * b.X + Y * b.Y + Z * b.Z;
         public XYZ CrossProduct(XYZ b) => new XYZ(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X);
         public double GetLength() => Math.Sqrt(DotProduct(this));
@@ -45,13 +43,11 @@ namespace Autodesk.Revit.DB
             double l = GetLength();
             return l == 0 ? this : this / l;
         }
-        public double DistanceTo(XYZ b) => (this - b).GetLength();
         public double AngleTo(XYZ b)
         {
             double c = DotProduct(b) / (GetLength() * b.GetLength());
             return Math.Acos(Math.Max(-1, Math.Min(1, c)));
         }
-        public bool IsAlmostEqualTo(XYZ b) => DistanceTo(b) < 1e-9;
         public override string ToString() => "(" + X + ", " + Y + ", " + Z + ")";
     }
 
@@ -86,24 +82,18 @@ namespace Autodesk.Revit.DB
             Origin = o; BasisX = x; BasisY = y; BasisZ = z;
         }
         public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-        public static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
         public XYZ Origin { get; set; }
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
-        public bool IsIdentity => Origin.IsAlmostEqualTo(XYZ.Zero) && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
         public Transform Multiply(Transform r) => new Transform(OfPoint(r.Origin), OfVector(r.BasisX), OfVector(r.BasisY), OfVector(r.BasisZ));
-        public static Transform operator *(Transform a, Transform b) => a.Multiply(b);
     }
 
     public class IntersectionResult : APIObject
     {
         public UV UVPoint { get; internal set; }
-        public XYZ XYZPoint { get; internal set; }
-        public double Distance { get; internal set; }
-        public double Parameter { get; internal set; }
     }
 
     public enum ViewDetailLevel
@@ -115,14 +105,10 @@ namespace Autodesk.Revit.DB
     {
         public ViewDetailLevel DetailLevel { get; set; }
         public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public View View { get; set; }
     }
 
     public abstract class GeometryObject : APIObject
     {
-        public ElementId GraphicsStyleId => ElementId.InvalidElementId;
-        public bool IsElementGeometry => true;
         internal abstract GeometryObject Xf(Transform t);
     }
 
@@ -133,7 +119,6 @@ namespace Autodesk.Revit.DB
         {
             items = objs.ToList();
         }
-        public GeometryElement GetTransformed(Transform t) => (GeometryElement)Xf(t);
         internal override GeometryObject Xf(Transform t) => new GeometryElement(items.Select(o => o.Xf(t)));
         public IEnumerator<GeometryObject> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
@@ -147,10 +132,7 @@ namespace Autodesk.Revit.DB
             Transform = t; symbol = g;
         }
         public Transform Transform { get; }
-        public GeometryElement GetSymbolGeometry() => symbol;
-        public GeometryElement GetSymbolGeometry(Transform t) => symbol.GetTransformed(t);
-        public GeometryElement GetInstanceGeometry() => symbol.GetTransformed(Transform);
-        public GeometryElement GetInstanceGeometry(Transform t) => symbol.GetTransformed(t.Multiply(Transform));
+        public GeometryElement GetInstanceGeometry() => (GeometryElement)symbol.Xf(Transform);
         internal override GeometryObject Xf(Transform t) => new GeometryInstance(t.Multiply(Transform), symbol);
     }
 
@@ -171,24 +153,6 @@ namespace Autodesk.Revit.DB
         }
         public FaceArray Faces { get; }
         public EdgeArray Edges { get; }
-        public double SurfaceArea => Faces.Sum(f => f.Area);
-        public double Volume
-        {
-            get
-            {
-                double v = 0;
-                foreach (Face f in Faces)
-                {
-                    Mesh m = f.Triangulate();
-                    for (int i = 0; i < m.NumTriangles; i++)
-                    {
-                        MeshTriangle t = m.get_Triangle(i);
-                        v += t.get_Vertex(0).DotProduct(t.get_Vertex(1).CrossProduct(t.get_Vertex(2))) / 6;
-                    }
-                }
-                return v;
-            }
-        }
         internal override GeometryObject Xf(Transform t) => new Solid(Faces.Select(f => (Face)f.Xf(t)));
     }
 
@@ -200,7 +164,6 @@ namespace Autodesk.Revit.DB
             pts = p; MaterialElementId = mat;
         }
         public ElementId MaterialElementId { get; }
-        public bool IsTwoSided => false;
         internal XYZ Normal
         {
             get
@@ -215,18 +178,6 @@ namespace Autodesk.Revit.DB
         }
         internal XYZ XDir => (pts[1] - pts[0]).Normalize();
         internal UV ToUV(XYZ p) => new UV((p - pts[0]).DotProduct(XDir), (p - pts[0]).DotProduct(Normal.CrossProduct(XDir)));
-        public double Area
-        {
-            get
-            {
-                XYZ n = XYZ.Zero;
-                for (int i = 0; i < pts.Count; i++)
-                {
-                    n = n + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
-                }
-                return n.GetLength() / 2;
-            }
-        }
         public EdgeArrayArray EdgeLoops
         {
             get
@@ -257,11 +208,8 @@ namespace Autodesk.Revit.DB
         }
         public IntersectionResult Project(XYZ p)
         {
-            double d = (p - pts[0]).DotProduct(Normal);
-            return new IntersectionResult { UVPoint = ToUV(p), XYZPoint = p - Normal * d, Distance = Math.Abs(d) };
+            return new IntersectionResult { UVPoint = ToUV(p) };
         }
-        public XYZ ComputeNormal(UV uv) => Normal;
-        public XYZ Evaluate(UV uv) => pts[0] + XDir * uv.U + Normal.CrossProduct(XDir) * uv.V;
         public BoundingBoxUV GetBoundingBox()
         {
             var uvs = pts.Select(ToUV).ToList();
@@ -274,10 +222,6 @@ namespace Autodesk.Revit.DB
         internal PlanarFace(List<XYZ> p, ElementId mat) : base(p, mat)
         {
         }
-        public XYZ FaceNormal => Normal;
-        public XYZ Origin => pts[0];
-        public XYZ XVector => XDir;
-        public XYZ YVector => Normal.CrossProduct(XDir);
         internal override GeometryObject Xf(Transform t) => new PlanarFace(pts.Select(t.OfPoint).ToList(), MaterialElementId);
     }
 
@@ -290,7 +234,6 @@ namespace Autodesk.Revit.DB
         }
         public IList<XYZ> Tessellate() => new List<XYZ> { a, b };
         public IList<UV> TessellateOnFace(Face f) => Tessellate().Select(f.ToUV).ToList();
-        public Curve AsCurve() => Line.CreateBound(a, b);
         internal override GeometryObject Xf(Transform t) => new Edge(t.OfPoint(a), t.OfPoint(b));
     }
 
@@ -317,22 +260,17 @@ namespace Autodesk.Revit.DB
         {
             this.m = m; this.idx = idx;
         }
-        public uint get_Index(int i) => (uint)idx[i];
         public XYZ get_Vertex(int i) => m.Vertices[idx[i]];
     }
 
     public abstract class Curve : GeometryObject
     {
         internal XYZ p0, p1;
-        public XYZ GetEndPoint(int i) => i == 0 ? p0 : p1;
-        public double Length => p0.DistanceTo(p1);
-        public IList<XYZ> Tessellate() => new List<XYZ> { p0, p1 };
     }
 
     public class Line : Curve
     {
         public static Line CreateBound(XYZ a, XYZ b) => new Line { p0 = a, p1 = b };
-        public XYZ Direction => (p1 - p0).Normalize();
         internal override GeometryObject Xf(Transform t) => CreateBound(t.OfPoint(p0), t.OfPoint(p1));
     }
 
@@ -342,7 +280,6 @@ namespace Autodesk.Revit.DB
         {
             Normal = normal; Origin = origin;
         }
-        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
         public XYZ Normal { get; }
         public XYZ Origin { get; }
     }
@@ -351,7 +288,6 @@ namespace Autodesk.Revit.DB
     {
         internal List<T> items = new List<T>();
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public T this[int i] => items[i];
         public void Append(T x) => items.Add(x);
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();

@@ -4,7 +4,7 @@
  { "title": "x.rvt" (optional, default the file name),
    "categories": [ { "id", "name", "type": "Model"|"Annotation"|"Internal", "bound": true (allows bound parameters), "material": id } ],
    "selection": [ ids ],
-   "bindings": [ { "name", "guid", "type": "Text", "group": "PG_DATA", "instance": true, "categories": [ ids ] } ] (written by SaveAs),
+   "bindings": [ { "name", "guid", "type": "Text", "group": "PG_DATA", "categories": [ ids ] } ] (instance bindings, written by SaveAs),
    "elements": [ {
      "id", "class": "Wall"|"FamilyInstance"|"FamilySymbol"|"Material"|"AppearanceAssetElement"|"Level"|"View"|... (any class name here),
      "name", "category": id, "type": id, "level": id, "group": id, "uniqueId", "hidden": true,
@@ -19,9 +19,8 @@
      Material: "color": [r,g,b], "transparency", "shininess", "smoothness", "appearance": id,
      AppearanceAssetElement: "asset": { "name", "library", "props": [ { "name", "type": "String"|"Boolean"|"Double4"|"Asset",
                    "value", "props" (of an Asset), "connected": [ props ] } ] },
-     ParameterFilterElement: "categories": [ ids ], "rules": [ { "param", "equals"|"contains": text } ],
-     View: "active": true, "filters": [ { "id", "color": [r,g,b], "transparency" } ],
-     FamilySymbol: "family": family name, Level: "elevation" } ] }
+     ParameterFilterElement: "rules": [ { "param", "equals"|"contains": text } ],
+     View: "active": true, "filters": [ { "id", "color": [r,g,b], "transparency" } ], FamilySymbol: "family": family name } ] }
 */
 using System;
 using System.Collections;
@@ -45,7 +44,6 @@ namespace Autodesk.Revit.DB
         public string Title { get; internal set; }
         public string PathName { get; internal set; }
         public bool IsFamilyDocument => false;
-        public bool IsWorkshared => false;
         public View ActiveView { get; internal set; }
         public BindingMap ParameterBindings { get; } = new BindingMap();
         public ProjectInfo ProjectInformation => new ProjectInfo { Document = this, Id = ElementId.InvalidElementId, Name = Title };
@@ -74,7 +72,7 @@ namespace Autodesk.Revit.DB
                 e.json = j; e.Document = d;
                 e.Id = Id(j["id"]);
                 e.Name = (string)j["name"] ?? "";
-                e.UniqueId = (string)j["uniqueId"] ?? Guid.NewGuid().ToString() + "-" + e.Id.IntegerValue.ToString("x8");
+                e.UniqueId = (string)j["uniqueId"] ?? new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(d.Title))) + "-" + e.Id.IntegerValue.ToString("x8");
                 e.Category = j["category"] == null ? null : d.cats[(int)j["category"]];
                 e.typeId = Id(j["type"]);
                 e.LevelId = Id(j["level"]);
@@ -107,7 +105,7 @@ namespace Autodesk.Revit.DB
                 var def = new ExternalDefinition { Name = (string)b["name"], GUID = Guid.Parse((string)b["guid"]), ParameterType = pt };
                 BuiltInParameterGroup g;
                 Enum.TryParse((string)b["group"] ?? "INVALID", out g);
-                d.ParameterBindings.items.Add(Tuple.Create((Definition)def, ((bool?)b["instance"] ?? true) ? (Binding)new InstanceBinding(cs) : new TypeBinding(cs), g));
+                d.ParameterBindings.items.Add(Tuple.Create((Definition)def, (Binding)new InstanceBinding(cs), g));
             }
             d.selection = (d.root["selection"] ?? new JArray()).Select(Id).ToList();
             return d;
@@ -164,8 +162,6 @@ namespace Autodesk.Revit.DB
             return new Parameter { Element = e, Definition = def, StorageType = st, value = val, display = (string)p["display"], IsReadOnly = (bool?)p["readonly"] ?? false };
         }
 
-        public bool Close(bool save = false) => true;
-
         public void SaveAs(string path)
         {
             foreach (var e in elements)
@@ -183,7 +179,7 @@ namespace Autodesk.Revit.DB
             root["bindings"] = new JArray(ParameterBindings.items.Select(t => new JObject
             {
                 ["name"] = t.Item1.Name, ["guid"] = ((t.Item1 as ExternalDefinition)?.GUID ?? Guid.Empty).ToString(), ["type"] = t.Item1.ParameterType.ToString(),
-                ["group"] = t.Item3.ToString(), ["instance"] = t.Item2 is InstanceBinding,
+                ["group"] = t.Item3.ToString(),
                 ["categories"] = new JArray((t.Item2 as ElementBinding).Categories.Select(c => c.Id.IntegerValue))
             }));
             File.WriteAllText(path, root.ToString(Formatting.Indented));
@@ -224,7 +220,6 @@ namespace Autodesk.Revit.DB
             o.Transparency = (int?)f?["transparency"] ?? 0;
             return o;
         }
-        public bool GetFilterVisibility(ElementId id) => true;
     }
 
     public class View3D : View
@@ -234,10 +229,7 @@ namespace Autodesk.Revit.DB
     public class OverrideGraphicSettings : APIObject
     {
         public Color ProjectionFillColor { get; set; } = new Color();
-        public Color ProjectionLineColor { get; set; } = new Color();
-        public Color CutFillColor { get; set; } = new Color();
         public int Transparency { get; set; }
-        public int SurfaceTransparency => Transparency;
     }
 
     public class ViewSet : ApiArray<View>
@@ -251,17 +243,12 @@ namespace Autodesk.Revit.DB
 
     public class FBXExportOptions : APIObject
     {
-        public bool StopOnError { get; set; }
-        public bool WithoutBoundaryEdges { get; set; }
-        public bool UseLevelsOfDetail { get; set; }
-        public int LevelsOfDetailValue { get; set; }
     }
 
     public class DocumentSet : IEnumerable
     {
         internal List<Document> items = new List<Document>();
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public void Insert(Document d) => items.Add(d);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
@@ -273,8 +260,6 @@ namespace Autodesk.Revit.ApplicationServices
     {
         public DocumentSet Documents { get; } = new DocumentSet();
         public string SharedParametersFilename { get; set; } = "";
-        public string VersionNumber => "2018";
-        public string Language => "Chinese_Simplified";
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
 
         public Document OpenDocumentFile(string path)
@@ -316,7 +301,6 @@ namespace Autodesk.Revit.Creation
     {
         public CategorySet NewCategorySet() => new CategorySet();
         public InstanceBinding NewInstanceBinding(CategorySet c) => new InstanceBinding(c);
-        public TypeBinding NewTypeBinding(CategorySet c) => new TypeBinding(c);
         public Options NewGeometryOptions() => new Options();
     }
 

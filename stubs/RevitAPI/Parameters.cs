@@ -36,7 +36,6 @@ namespace Autodesk.Revit.DB
             "管道", "能量分析", "IFC 参数", "可见性", "分析结果", "绿色建筑属性"
         };
         public static string GetLabelFor(BuiltInParameterGroup g) => g >= 0 && (int)g < labels.Length ? labels[(int)g] : "其他";
-        public static string GetLabelFor(BuiltInParameter p) => p.ToString();
     }
 
     public abstract class Binding : APIObject
@@ -56,14 +55,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class TypeBinding : ElementBinding
-    {
-        public TypeBinding(CategorySet cats)
-        {
-            Categories = cats;
-        }
-    }
-
     // Binding a definition to categories gives each element of those categories the parameter, empty.
     public class BindingMap : APIObject
     {
@@ -72,7 +63,6 @@ namespace Autodesk.Revit.DB
         int Find(Definition d) => items.FindIndex(t => t.Item1.Name == d.Name);
         public Binding this[Definition d] => Find(d) < 0 ? null : items[Find(d)].Item2;
         public bool Contains(Definition d) => Find(d) >= 0;
-        public int Size => items.Count;
         public bool Insert(Definition d, Binding b) => Insert(d, b, d.ParameterGroup);
         public bool Insert(Definition d, Binding b, BuiltInParameterGroup g)
         {
@@ -99,7 +89,7 @@ namespace Autodesk.Revit.DB
             var cats = (t.Item2 as ElementBinding).Categories;
             foreach (Element e in doc.elements)
             {
-                if (e.Category != null && cats.Contains(e.Category) && (t.Item2 is TypeBinding) == (e is ElementType) && e.LookupParameter(t.Item1.Name) == null)
+                if (e.Category != null && cats.Contains(e.Category) && !(e is ElementType) && e.LookupParameter(t.Item1.Name) == null)
                 {
                     var def = t.Item1 as ExternalDefinition;
                     e.parms.Add(new Parameter
@@ -176,7 +166,6 @@ namespace Autodesk.Revit.DB
         internal DefinitionFile file;
         internal List<DefinitionGroup> items = new List<DefinitionGroup>();
         public DefinitionGroup this[string name] => items.FirstOrDefault(g => g.Name == name);
-        public int Size => items.Count;
         public DefinitionGroup Create(string name)
         {
             var g = new DefinitionGroup(file, name);
@@ -205,7 +194,6 @@ namespace Autodesk.Revit.DB
         internal DefinitionGroup group;
         internal List<Definition> items = new List<Definition>();
         public Definition this[string name] => items.FirstOrDefault(d => d.Name == name);
-        public int Size => items.Count;
         public Definition Create(ExternalDefinitionCreationOptions o)
         {
             var d = new ExternalDefinition { Name = o.Name, ParameterType = o.Type, GUID = o.GUID, OwnerGroup = group, Visible = o.Visible, UserModifiable = o.UserModifiable, Description = o.Description };

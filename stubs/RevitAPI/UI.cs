@@ -45,7 +45,6 @@ namespace Autodesk.Revit.UI
                 return active;
             }
         }
-        public IntPtr MainWindowHandle => IntPtr.Zero;
     }
 
     public class UIDocument
@@ -57,13 +56,6 @@ namespace Autodesk.Revit.UI
         }
         public Document Document { get; }
         public Selection.Selection Selection { get; }
-        public View ActiveView => Document.ActiveView;
-        public void RefreshActiveView()
-        {
-        }
-        public void ShowElements(ICollection<ElementId> ids)
-        {
-        }
     }
 
     public enum TaskDialogResult
@@ -71,20 +63,12 @@ namespace Autodesk.Revit.UI
         None, Ok, Cancel, Retry, Yes, No, Close
     }
 
-    [Flags]
-    public enum TaskDialogCommonButtons
-    {
-        None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32
-    }
-
-    // Prints "title: text"; a question is answered with its confirming button.
     public class TaskDialog
     {
-        public static TaskDialogResult Show(string title, string text) => Show(title, text, TaskDialogCommonButtons.Ok);
-        public static TaskDialogResult Show(string title, string text, TaskDialogCommonButtons buttons)
+        public static TaskDialogResult Show(string title, string text)
         {
             Console.WriteLine(title + ": " + text);
-            return (buttons & TaskDialogCommonButtons.Yes) != 0 ? TaskDialogResult.Yes : TaskDialogResult.Ok;
+            return TaskDialogResult.Ok;
         }
     }
 }
@@ -94,12 +78,6 @@ namespace Autodesk.Revit.UI.Selection
     public enum ObjectType
     {
         Nothing, Element, PointOnElement, Edge, Face, LinkedElement, Subelement
-    }
-
-    public interface ISelectionFilter
-    {
-        bool AllowElement(Element elem);
-        bool AllowReference(Reference reference, XYZ position);
     }
 
     // Picking returns the current selection, or throws as Esc does when nothing is selected.
@@ -121,14 +99,8 @@ namespace Autodesk.Revit.UI.Selection
             }
             return l;
         }
-        public IList<Element> PickElementsByRectangle() => Picked();
         public IList<Element> PickElementsByRectangle(string prompt) => Picked();
-        public IList<Element> PickElementsByRectangle(ISelectionFilter filter, string prompt) => Picked().Where(filter.AllowElement).ToList();
-        public IList<Reference> PickObjects(ObjectType t) => Picked().Select(e => new Reference(e)).ToList();
-        public IList<Reference> PickObjects(ObjectType t, string prompt) => PickObjects(t);
-        public IList<Reference> PickObjects(ObjectType t, ISelectionFilter filter, string prompt) => Picked().Where(filter.AllowElement).Select(e => new Reference(e)).ToList();
         public Reference PickObject(ObjectType t) => new Reference(Picked()[0]);
-        public Reference PickObject(ObjectType t, string prompt) => PickObject(t);
     }
 }
 
@@ -168,11 +140,6 @@ namespace Autodesk.Revit.Attributes
         Automatic, Manual
     }
 
-    public enum JournalingMode
-    {
-        UsingCommandData, NoCommandData
-    }
-
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
@@ -191,16 +158,6 @@ namespace Autodesk.Revit.Attributes
             Option = option;
         }
         public RegenerationOption Option { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class JournalingAttribute : Attribute
-    {
-        public JournalingAttribute(JournalingMode mode)
-        {
-            Mode = mode;
-        }
-        public JournalingMode Mode { get; }
     }
 }
 
