@@ -182,6 +182,7 @@ namespace Autodesk.Revit.DB
                 ["group"] = t.Item3.ToString(),
                 ["categories"] = new JArray((t.Item2 as ElementBinding).Categories.Select(c => c.Id.IntegerValue))
             }));
+            root["selection"] = new JArray(selection.Select(i => i.IntegerValue));
             File.WriteAllText(path, root.ToString(Formatting.Indented));
         }
 

@@ -47,8 +47,9 @@ namespace IXRONO.Tests
                         {
                             if (form.GetType().Name == "MessageBoxForm")
                             {
+                                // answered as a user confirming: the first button (OK or Yes)
                                 Console.WriteLine("MessageBox: " + Field(form, "msgbox_text"));
-                                form.Close();
+                                ((Button[])Field(form, "buttons"))[0].PerformClick();
                             }
                             else
                             {

@@ -1,0 +1,141 @@
+// The sync jobs against the BIM server stand-in, which the fixture starts on a free local port and
+// the add-in's setting points at.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
+using IXRONO.Core;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace IXRONO.Tests
+{
+    public sealed class BimServerFixture : IDisposable
+    {
+        public readonly string Url, Dir = Host.TempDir();
+        public readonly StringBuilder Log = new StringBuilder();
+        private readonly Process server;
+
+        public BimServerFixture()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Url = "127.0.0.1:" + port;
+            File.WriteAllText(Path.Combine(Host.Bin, "IXRONO.dll.config"), "<configuration><appSettings>" + string.Concat(new[] { "server_ip", "server_rz_ip", "server_synch_ip" }.Select(k => "<add key=\"" + k + "\" value=\"" + Url + "\" />")) + "</appSettings></configuration>");
+            server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --dir \"{2}\" --codes \"{3}\"", Path.Combine(Host.Bin, "BimServer.exe"), port, Dir, Path.Combine(Host.Bin, "..", "stubs", "BimServer", "codes.json"))) { UseShellExecute = false, RedirectStandardOutput = true });
+            System.Threading.ManualResetEvent started = new System.Threading.ManualResetEvent(false);
+            server.OutputDataReceived += (s, e) =>
+            {
+                lock (Log)
+                {
+                    Log.AppendLine(e.Data);
+                }
+                started.Set();
+            };
+            server.BeginOutputReadLine();
+            started.WaitOne(10000);
+        }
+
+        public JObject State()
+        {
+            using (WebClient client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                return JObject.Parse(client.DownloadString("http://" + Url + "/_state"));
+            }
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+        }
+    }
+
+    public class SyncTests : IClassFixture<BimServerFixture>
+    {
+        private readonly BimServerFixture server;
+
+        public SyncTests(BimServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>Answers the login form (first with the given password) and the level dialog.</summary>
+        private static void Answer(Form form, string password, int project)
+        {
+            if (form is IXRONO.Synch.LoginForm)
+            {
+                Host.Control<TextBox>(form, "tbUser").Text = "zhang";
+                Host.Control<TextBox>(form, "tbPassword").Text = password;
+                Host.Click(form, "btnLogin");
+                Host.Control<TextBox>(form, "tbPassword").Text = "secret";
+                Host.Click(form, "btnLogin");
+                Host.Control<ComboBox>(form, "cbProject").SelectedIndex = project;
+                Host.Click(form, "btnOK");
+            }
+            else if (form is ExportLevel)
+            {
+                Host.Click(form, "btnOK");
+            }
+        }
+
+        [Fact]
+        public void Login_RefusesAnEmptyPasswordThenKeepsTokenProjectAndCodeMap()
+        {
+            string output = Host.Run(form => Answer(form, "", 1), Host.Example, "--run", "Login");
+            Assert.Contains("MessageBox: 用户名或密码不能为空", output);
+            Assert.Contains("Login: Succeeded", output);
+            Assert.Equal("1002", GlobalObject.projectId);
+            Assert.Equal(new[] { "A001", "A002" }, GlobalObject.codeMap.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Synch_UploadsTheMatchedElementsToTheProjectAndSelectsTheRest()
+        {
+            string saved = Path.Combine(Host.TempDir(), "out.json");
+            string output = Host.Run(form => Answer(form, "secret", 0), "--select", "1001,1101,1103", "--save", saved, Host.Example, "--run", "Login", "Synch");
+            Assert.Contains("MessageBox: 上传完成！", output);
+            JToken link = server.State()["links"].Last;
+            Assert.Equal("1001", (string)link["projectId"]);
+            using (ZipFile zip = new ZipFile((string)link["path"]))
+            {
+                string[] names = zip.Cast<ZipEntry>().Select(e => e.Name).ToArray();
+                Assert.Equal(2, names.Count(n => n.EndsWith(".obj")));
+                Assert.Equal(new[] { "mtMaterial.json", "upload.json" }, names.Where(n => n.EndsWith(".json")).OrderBy(n => n));
+            }
+            Assert.Equal(new[] { 1103 }, JObject.Parse(File.ReadAllText(saved))["selection"].Select(i => (int)i));
+        }
+    
+        [Fact]
+        public void Synch_SendsALargeZipInChunksAndReportsWhenNothingMatches()
+        {
+            // one element of 12000 random triangles: its OBJ zips to more than 1 MiB
+            JObject model = JObject.Parse(File.ReadAllText(Host.Example));
+            Random random = new Random(1);
+            JArray faces = new JArray(Enumerable.Range(0, 12000).Select(i => new JObject { ["pts"] = new JArray(Enumerable.Range(0, 3).Select(j => new JArray(random.NextDouble() * 100, random.NextDouble() * 100, random.NextDouble() * 100))) }));
+            model["elements"].Last.AddAfterSelf(new JObject
+            {
+                ["id"] = 1401, ["class"] = "FamilyInstance", ["name"] = "大板", ["category"] = -2000080, ["type"] = 2101, ["level"] = 311,
+                ["geometry"] = new JArray(new JObject { ["faces"] = faces, ["material"] = 4002 }),
+                ["params"] = JArray.Parse("[{\"name\":\"IFD编码\",\"group\":\"PG_GENERAL\",\"value\":\"A001-09\"}]")
+            });
+            string file = Path.Combine(Host.TempDir(), "large.json");
+            File.WriteAllText(file, model.ToString());
+            int before = server.Log.ToString().Split('\n').Count(l => l.Contains("/BIM-ZY/file/upload"));
+            string output = Host.Run(form => Answer(form, "secret", 0), "--select", "1401", file, "--run", "Login", "Synch");
+            Assert.Contains("MessageBox: 上传完成！", output);
+            JToken link = server.State()["links"].Last;
+            Assert.True((long)link["fileSize"] > 1048576, output);
+            Assert.Equal((int)((long)link["fileSize"] / 1048576) + 1, server.Log.ToString().Split('\n').Count(l => l.Contains("/BIM-ZY/file/upload")) - before);
+
+            output = Host.Run(form => Answer(form, "secret", 0), "--select", "1103", Host.Example, "--run", "Login", "Synch");
+            Assert.Contains("MessageBox: 暂无可匹配上传构件", output);
+        }
+    }
+}
