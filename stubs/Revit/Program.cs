@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -15,6 +14,8 @@ namespace Revit
 {
     public static class Program
     {
+        // Like Revit, every command runs on the one UI thread.
+        [STAThread]
         public static int Main(string[] args)
         {
             List<string> models = new List<string>(), run = new List<string>();
@@ -62,20 +63,14 @@ namespace Revit
                 IExternalCommand cmd = (IExternalCommand)Activator.CreateInstance(asm.GetType((string)addin.Element("FullClassName"), true));
                 Result result = Result.Failed;
                 string message = "";
-                Thread t = new Thread(() =>
+                try
                 {
-                    try
-                    {
-                        result = cmd.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet());
-                    }
-                    catch (Exception ex)
-                    {
-                        message = ex.ToString();
-                    }
-                });
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
-                t.Join();
+                    result = cmd.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet());
+                }
+                catch (Exception ex)
+                {
+                    message = ex.ToString();
+                }
                 Console.WriteLine(text + ": " + result + (string.IsNullOrEmpty(message) ? "" : " " + message));
                 if (result == Result.Failed)
                 {

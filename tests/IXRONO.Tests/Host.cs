@@ -19,13 +19,33 @@ namespace IXRONO.Tests
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string Example = Path.Combine(Bin, "..", "stubs", "Revit", "example.json");
 
+        // Revit runs every command on its one UI thread; so do the tests, across runs.
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> uiQueue = StartUiThread();
+
+        private static System.Collections.Concurrent.BlockingCollection<Action> StartUiThread()
+        {
+            var queue = new System.Collections.Concurrent.BlockingCollection<Action>();
+            var thread = new System.Threading.Thread(() =>
+            {
+                foreach (Action action in queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            return queue;
+        }
+
         public static string Run(Action<Form> answer, params string[] args)
         {
             StringWriter output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(TextWriter.Synchronized(output));
             HashSet<Form> seen = new HashSet<Form>();
-            Task<int> run = Task.Run(() => Revit.Program.Main(args));
+            TaskCompletionSource<int> done = new TaskCompletionSource<int>();
+            uiQueue.Add(() => done.SetResult(Revit.Program.Main(args)));
+            Task<int> run = done.Task;
             DateTime deadline = DateTime.Now.AddSeconds(120);
             try
             {

@@ -20,6 +20,7 @@ namespace IXRONO.Tests
         public readonly string Url, Dir = Host.TempDir();
         public readonly StringBuilder Log = new StringBuilder();
         private readonly Process server;
+        private readonly string config = Path.Combine(Host.Bin, "IXRONO.dll.config"), userConfig;
 
         public BimServerFixture()
         {
@@ -28,7 +29,8 @@ namespace IXRONO.Tests
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             Url = "127.0.0.1:" + port;
-            File.WriteAllText(Path.Combine(Host.Bin, "IXRONO.dll.config"), "<configuration><appSettings>" + string.Concat(new[] { "server_ip", "server_rz_ip", "server_synch_ip" }.Select(k => "<add key=\"" + k + "\" value=\"" + Url + "\" />")) + "</appSettings></configuration>");
+            userConfig = File.Exists(config) ? File.ReadAllText(config) : null;
+            File.WriteAllText(config, "<configuration><appSettings>" + string.Concat(new[] { "server_ip", "server_rz_ip", "server_synch_ip" }.Select(k => "<add key=\"" + k + "\" value=\"" + Url + "\" />")) + "</appSettings></configuration>");
             server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --dir \"{2}\" --codes \"{3}\"", Path.Combine(Host.Bin, "BimServer.exe"), port, Dir, Path.Combine(Host.Bin, "..", "stubs", "BimServer", "codes.json"))) { UseShellExecute = false, RedirectStandardOutput = true });
             System.Threading.ManualResetEvent started = new System.Threading.ManualResetEvent(false);
             server.OutputDataReceived += (s, e) =>
@@ -54,6 +56,14 @@ namespace IXRONO.Tests
         public void Dispose()
         {
             server.Kill();
+            if (userConfig == null)
+            {
+                File.Delete(config);
+            }
+            else
+            {
+                File.WriteAllText(config, userConfig);
+            }
         }
     }
 
@@ -136,6 +146,61 @@ namespace IXRONO.Tests
 
             output = Host.Run(form => Answer(form, "secret", 0), "--select", "1103", Host.Example, "--run", "Login", "Synch");
             Assert.Contains("MessageBox: 暂无可匹配上传构件", output);
+        }
+    
+        [Fact]
+        public void SynchTree_PushesTheCodeTreeAndExportsTheCodesWithF12()
+        {
+            string dir = Host.TempDir();
+            string output = Host.Run(form =>
+            {
+                if (form is IXRONO.Synch.SynchForm)
+                {
+                    Button update = Host.Control<Button>(form, "btnUpdate");
+                    update.PerformClick();
+                    System.Threading.Tasks.Task.Run(() =>
+                    {
+                        while (!update.Enabled)
+                        {
+                            System.Threading.Thread.Sleep(100);
+                        }
+                        form.BeginInvoke(new Action(() =>
+                        {
+                            Control tree = form.Controls.Find("treeListView1", true).Single();
+                            typeof(Control).GetMethod("OnKeyUp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tree, new object[] { new KeyEventArgs(Keys.F12) });
+                            form.Close();
+                        }));
+                    });
+                }
+                else if (Host.Dialog(form) is FolderBrowserDialog folder)
+                {
+                    folder.SelectedPath = dir;
+                    ((Button)Host.Field(folder, "okButton")).PerformClick();
+                }
+                else
+                {
+                    Answer(form, "secret", 0);
+                }
+            }, Host.Example, "--run", "Login", "SynchTree");
+            Assert.Contains("MessageBox: 确定执行更新操作，构件个数【5】", output);
+            Assert.Contains("MessageBox: 导出完成", output);
+
+            JObject state = server.State();
+            JToken[] scenes = state["scenes"].ToArray();
+            Assert.Equal(17, scenes.Length);
+            Func<string, JToken> node = code => scenes.Single(n => (string)n["JDBM"] == code);
+            Assert.Equal("04", (string)scenes.Single(n => (string)n["JDBH"] == (string)node("01_02_03_04_D-1")["FJDBH"])["JDBM"]);
+            Assert.All(scenes, n => Assert.True((string)n["FJDBH"] == "0" || scenes.Any(p => (string)p["JDBH"] == (string)n["FJDBH"])));
+            JToken desk = state["models"].Single(m => (string)m["GJID3"] == "1101");
+            Assert.Equal("01_02_03_04_D-1", (string)desk["GJBM"]);
+            Assert.Contains("D-1", (string)desk["GJSX"]);
+            Assert.Equal(5, state["models"].Count(m => (string)m["GJID3"] != "0" && !string.IsNullOrEmpty((string)m["GJSX"])));
+
+            string csv = Directory.GetFiles(dir, "ixrono_code_*.csv").Single();
+            Assert.Equal(new[] { "1001,02_01_01_01_W-1", "1101,01_02_03_04_D-1", "1102,01_02_03_04_D-2", "1103,01_02_03_04_标志", "1201,03_01_02_01_R-1" }, File.ReadAllLines(csv).OrderBy(l => l));
+
+            output = Host.Run(form => Assert.Fail("no form without a selection: " + form.Text), "--select", "", Host.Example, "--run", "SynchTree");
+            Assert.Contains("数据同步: 请至少选择一个元素！", output);
         }
     }
 }
