@@ -11,28 +11,14 @@ namespace IXRONO.Synch
         /// </summary>
         public static List<Face> GetFace(Element element)
         {
+            List<GeometryObject> objects = new List<GeometryObject>();
+            RecursionObject(element.get_Geometry(new Options() { DetailLevel = ViewDetailLevel.Fine, ComputeReferences = true }), ref objects);
             List<Face> faces = new List<Face>();
-            AddFaces(element.get_Geometry(new Options() { DetailLevel = ViewDetailLevel.Fine, ComputeReferences = true }), faces);
+            foreach (GeometryObject obj in objects)
+            {
+                faces.AddRange(ObjToFace(obj));
+            }
             return faces;
-        }
-
-        private static void AddFaces(GeometryElement geometry, List<Face> faces)
-        {
-            if (geometry == null)
-            {
-                return;
-            }
-            foreach (GeometryObject obj in geometry)
-            {
-                if (obj is GeometryInstance)
-                {
-                    AddFaces((obj as GeometryInstance).GetInstanceGeometry(), faces);
-                }
-                else
-                {
-                    faces.AddRange(ObjToFace(obj));
-                }
-            }
         }
 
         /// <summary>
