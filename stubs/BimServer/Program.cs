@@ -1,4 +1,4 @@
-// Stand-in for the project's BIM server: login, projects, code library, chunked upload and the old scene/model API.
+// Stand-in for the project's BIM server: login, projects and their packages, code library, chunked upload and the old scene/model API.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,8 @@ namespace BimServer
         static JObject codes = new JObject();
         static Dictionary<string, string> tokens = new Dictionary<string, string>();
         static JArray projects = JArray.Parse("[{\"id\":\"1001\",\"name\":\"演示项目一\"},{\"id\":\"1002\",\"name\":\"演示项目二\"}]");
+        // Each project's packages (XMBBH), which the old API's scene and model records are filed under.
+        static JObject packages = JObject.Parse("{\"1001\":[{\"XMBBH\":\"B1001-1\",\"XMBMC\":\"一期工程\"}],\"1002\":[{\"XMBBH\":\"B1002-1\",\"XMBMC\":\"土建包\"},{\"XMBBH\":\"B1002-2\",\"XMBMC\":\"机电包\"}]}");
         static JArray scenes = new JArray(), models = new JArray(), files = new JArray(), chunks = new JArray(), links = new JArray();
         static int seq;
         static string note;
@@ -336,6 +338,18 @@ namespace BimServer
             note = "access_token=" + Get(p, "access_token") + " XMBBH=" + xm;
             switch (route)
             {
+                case "project/taskHeadInfo":
+                {
+                    string pid = Get(p, "proId");
+                    note += " proId=" + pid;
+                    if (!tokens.ContainsKey(Get(p, "access_token")) || packages[pid] == null)
+                    {
+                        note += " -> none";
+                        return "";
+                    }
+                    note += " -> " + ((JArray)packages[pid]).Count + " packages";
+                    return packages[pid].ToString(Formatting.None);
+                }
                 case "scene/querySceneNode":
                 case "scene/addSceneNode":
                 {

@@ -77,7 +77,7 @@ namespace IXRONO.Tests
         }
 
         /// <summary>Answers the login form (first with the given password) and the level dialog.</summary>
-        private static void Answer(Form form, string password, int project)
+        private static void Answer(Form form, string password, int project, int package = 0)
         {
             if (form is IXRONO.Synch.LoginForm)
             {
@@ -87,6 +87,7 @@ namespace IXRONO.Tests
                 Host.Control<TextBox>(form, "tbPassword").Text = "secret";
                 Host.Click(form, "btnLogin");
                 Host.Control<ComboBox>(form, "cbProject").SelectedIndex = project;
+                Host.Control<ComboBox>(form, "cbPackage").SelectedIndex = package;
                 Host.Click(form, "btnOK");
             }
             else if (form is ExportLevel)
@@ -179,7 +180,7 @@ namespace IXRONO.Tests
                 }
                 else
                 {
-                    Answer(form, "secret", 0);
+                    Answer(form, "secret", 1, 1);
                 }
             }, Host.Example, "--run", "Login", "SynchTree");
             Assert.Contains("MessageBox: 确定执行更新操作，构件个数【5】", output);
@@ -195,6 +196,7 @@ namespace IXRONO.Tests
             Assert.Equal("01_02_03_04_D-1", (string)desk["GJBM"]);
             Assert.Contains("D-1", (string)desk["GJSX"]);
             Assert.Equal(5, state["models"].Count(m => (string)m["GJID3"] != "0" && !string.IsNullOrEmpty((string)m["GJSX"])));
+            Assert.All(scenes.Concat(state["models"]), n => Assert.Equal("B1002-2", (string)n["XMBBH"]));
 
             string csv = Directory.GetFiles(dir, "ixrono_code_*.csv").Single();
             Assert.Equal(new[] { "1001,02_01_01_01_W-1", "1101,01_02_03_04_D-1", "1102,01_02_03_04_D-2", "1103,01_02_03_04_标志", "1201,03_01_02_01_R-1" }, File.ReadAllLines(csv).OrderBy(l => l));
