@@ -225,7 +225,7 @@ namespace IXRONO.CreateID
                         instanceBinding = app.Create.NewInstanceBinding(cateSet);
 
                         //参数绑定
-                        _doc.ParameterBindings.Insert(definition, instanceBinding, BuiltInParameterGroup.PG_IDENTITY_DATA);
+                        _doc.ParameterBindings.Insert(definition, instanceBinding, parameterGroup);
                     }
                 }
                 return true;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -62,10 +63,20 @@ namespace BimServer
             Console.Out.Flush();
         }
 
-        static void Send(Stream ns, int status, string s)
+        // Compressed with gzip when the client accepts it, as web servers do.
+        static void Send(Stream ns, int status, string s, bool gzip)
         {
             byte[] o = Encoding.UTF8.GetBytes(s);
-            byte[] h = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: application/json;charset=utf-8\r\nContent-Length: " + o.Length + "\r\nConnection: close\r\n\r\n");
+            if (gzip)
+            {
+                MemoryStream z = new MemoryStream();
+                using (GZipStream g = new GZipStream(z, CompressionMode.Compress))
+                {
+                    g.Write(o, 0, o.Length);
+                }
+                o = z.ToArray();
+            }
+            byte[] h = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: application/json;charset=utf-8\r\n" + (gzip ? "Content-Encoding: gzip\r\n" : "") + "Content-Length: " + o.Length + "\r\nConnection: close\r\n\r\n");
             ns.Write(h, 0, h.Length);
             ns.Write(o, 0, o.Length);
         }
@@ -117,7 +128,7 @@ namespace BimServer
             string res;
             if (path.StartsWith("/BIM/system/resource/"))
             {
-                res = Old(path.Substring(21), p, body);
+                res = Old(path.Substring(21), p);
             }
             else if (path == "/_state")
             {
@@ -142,7 +153,7 @@ namespace BimServer
                 note += "not found";
             }
             Log(first[0] + " " + path + " " + note);
-            Send(ns, status, res);
+            Send(ns, status, res, Get(hd, "Accept-Encoding").Contains("gzip"));
         }
 
         static Dictionary<string, string> Parse(string s, Dictionary<string, string> d)
@@ -332,7 +343,7 @@ namespace BimServer
         }
 
         // The old API: plain JSON records, or an empty body when nothing is found.
-        static string Old(string route, Dictionary<string, string> p, byte[] body)
+        static string Old(string route, Dictionary<string, string> p)
         {
             string xm = Get(p, "XMBBH");
             note = "access_token=" + Get(p, "access_token") + " XMBBH=" + xm;
@@ -388,11 +399,7 @@ namespace BimServer
                 }
                 case "model/updateModelBaseInfo":
                 {
-                    string bh = Get(p, "GJBH");
-                    // GJSX is sent last and unescaped, so it is taken whole, '&' included.
-                    string s = Encoding.UTF8.GetString(body);
-                    int i = s.IndexOf("&GJSX=");
-                    string sx = i < 0 ? Get(p, "GJSX") : Uri.UnescapeDataString(s.Substring(i + 6));
+                    string bh = Get(p, "GJBH"), sx = Get(p, "GJSX");
                     note += " GJBH=" + bh + " GJSX=" + sx.Length + " chars";
                     JObject m = Find(models, o => (string)o["BH"] == bh);
                     if (m == null)

@@ -195,6 +195,7 @@ namespace IXRONO.Tests
             JToken desk = state["models"].Single(m => (string)m["GJID3"] == "1101");
             Assert.Equal("01_02_03_04_D-1", (string)desk["GJBM"]);
             Assert.Contains("D-1", (string)desk["GJSX"]);
+            Assert.Contains("办公桌&椅", (string)desk["GJSX"]);
             Assert.Equal(5, state["models"].Count(m => (string)m["GJID3"] != "0" && !string.IsNullOrEmpty((string)m["GJSX"])));
             Assert.All(scenes.Concat(state["models"]), n => Assert.Equal("B1002-2", (string)n["XMBBH"]));
 

@@ -102,6 +102,7 @@ namespace IXRONO.Core.Utility
             request.ContentType = "application/x-www-form-urlencoded"; //Content-Type
             request.KeepAlive = true;
             request.Headers.Add("Accept-Encoding", "gzip, deflate");
+            request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             request.Timeout = 1500;
             //设置Cookies
             if (cookies != null)
@@ -119,11 +120,11 @@ namespace IXRONO.Core.Utility
                 {
                     if (i > 0)
                     {
-                        buffer.AppendFormat("&{0}={1}", key, parameters[key]);
+                        buffer.AppendFormat("&{0}={1}", key, Uri.EscapeDataString(parameters[key]));
                     }
                     else
                     {
-                        buffer.AppendFormat("{0}={1}", key, parameters[key]);
+                        buffer.AppendFormat("{0}={1}", key, Uri.EscapeDataString(parameters[key]));
                         i++;
                     }
                 }
@@ -261,7 +262,7 @@ namespace IXRONO.Core.Utility
             }
             catch (Exception ex)
             {
-                message = ex.Message;
+                throw;
             }
             finally
             {
