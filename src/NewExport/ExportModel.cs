@@ -95,11 +95,11 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         private Mesh MeshDownAction(Face face)
         {
-            Mesh mesh = face.Triangulate(levelArry[(int)(level + count)]);
+            Mesh mesh = face.Triangulate(levelArry[(int)(level - count)]);
             if (mesh == null)
             {
                 count++;
-                if (level + count <= 10)
+                if (level - count >= 1)
                 {
                     return MeshDownAction(face);
                 }
@@ -178,7 +178,7 @@ namespace IXRONO.NewExport
                             var rules = element.GetRules();
                             if (rules.Count > 0)
                             {
-                                ElementParameterFilter epf = new ElementParameterFilter(rules[0]);
+                                ElementParameterFilter epf = new ElementParameterFilter(rules);
                                 FilteredElementCollector fec2 = new FilteredElementCollector(document);
                                 var elements2 = fec2.WherePasses(epf).ToElements();
                                 foreach (Element item2 in elements2)
@@ -199,7 +199,7 @@ namespace IXRONO.NewExport
                                 myMaterial4SectingFilter.red = color.Red.ToString();
                                 myMaterial4SectingFilter.green = color.Green.ToString();
                                 myMaterial4SectingFilter.blue = color.Blue.ToString();
-                                myMaterial4SectingFilter.transparency = 255;
+                                myMaterial4SectingFilter.transparency = overrSetting.Transparency;
                                 myMaterial4SectingFilter.materialFileName = "";                              
                                 myMaterialList.Add(myMaterial4SectingFilter);
                             }             
@@ -514,7 +514,7 @@ namespace IXRONO.NewExport
                             }
                             else
                             {
-                                if (materialCount == 1)
+                                if (materialCount == 0)
                                 {
                                     materialName = materialName==null?"":materialName;
                                 }
@@ -570,6 +570,7 @@ namespace IXRONO.NewExport
                         {
                             mesh = item.Triangulate(levelArry[3]);
                         }
+                        count = 1;
                         if (mesh == null && level + count <= 10)
                         {
                             mesh = MeshUpAction(item);
@@ -741,6 +742,10 @@ namespace IXRONO.NewExport
                     }
 
                     uvArray.Add(uvIndex);
+                    if (xyzArray.Count == 0)
+                    {
+                        return;
+                    }
 
                     ComponentInfo1 componentInfo = new ComponentInfo1();
                     componentInfo.componentID = elem.UniqueId;
@@ -1151,6 +1156,9 @@ namespace IXRONO.NewExport
                     myMaterial.materialFileName = "";
                     myMaterial.shininess = mat.Shininess;
                     myMaterial.smoothness = mat.Smoothness;            
+                    routineColor = null;
+                    dyeingColor = new double[] { 1, 1, 1, 1 };
+                    isDyeing = false;
                     ElementId aaid = mat.AppearanceAssetId;
 
                     if (mat.Color.IsValid)
@@ -1189,7 +1197,7 @@ namespace IXRONO.NewExport
                             }
                         }
                     }
-                    if (choiceColor == 0)
+                    if (choiceColor == 0 && routineColor != null)
                     {
                         if (isDyeing)
                         {

@@ -433,13 +433,17 @@ namespace Autodesk.Revit.DB
 
     public class ElementParameterFilter : ElementFilter
     {
-        FilterRule r;
+        IList<FilterRule> rs;
         bool inv;
-        public ElementParameterFilter(FilterRule rule, bool inverted = false)
+        public ElementParameterFilter(FilterRule rule, bool inverted = false) : this(new List<FilterRule> { rule }, inverted)
         {
-            r = rule; inv = inverted;
         }
-        internal override bool Pass(Element e) => r.Pass(e) != inv;
+        // several rules: an element passes when it meets all of them
+        public ElementParameterFilter(IList<FilterRule> rules, bool inverted = false)
+        {
+            rs = rules; inv = inverted;
+        }
+        internal override bool Pass(Element e) => rs.All(r => r.Pass(e)) != inv;
     }
 
     public class ElementWorksetFilter : ElementFilter

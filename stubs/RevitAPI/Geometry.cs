@@ -159,6 +159,8 @@ namespace Autodesk.Revit.DB
     public abstract class Face : GeometryObject
     {
         internal List<XYZ> pts;
+        // Triangulate gives null below this level of detail, as Revit does for some faces
+        internal double minDetail;
         internal Face(List<XYZ> p, ElementId mat)
         {
             pts = p; MaterialElementId = mat;
@@ -195,7 +197,7 @@ namespace Autodesk.Revit.DB
         public Mesh Triangulate() => Triangulate(0.5);
         public Mesh Triangulate(double levelOfDetail)
         {
-            if (pts.Count < 3)
+            if (pts.Count < 3 || levelOfDetail < minDetail)
             {
                 return null;
             }
@@ -222,7 +224,7 @@ namespace Autodesk.Revit.DB
         internal PlanarFace(List<XYZ> p, ElementId mat) : base(p, mat)
         {
         }
-        internal override GeometryObject Xf(Transform t) => new PlanarFace(pts.Select(t.OfPoint).ToList(), MaterialElementId);
+        internal override GeometryObject Xf(Transform t) => new PlanarFace(pts.Select(t.OfPoint).ToList(), MaterialElementId) { minDetail = minDetail };
     }
 
     public class Edge : GeometryObject

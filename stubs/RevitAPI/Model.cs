@@ -12,7 +12,7 @@
      "params": [ { "name", "group": "PG_GENERAL", "storage": "String"|"Integer"|"Double"|"ElementId"|"None",
                    "value", "display": value string, "readonly": true, "builtin": "ALL_MODEL_MODEL" } ],
      "geometry": [ { "box": [x0,y0,z0, x1,y1,z1], "material": id },
-                   { "faces": [ { "pts": [[x,y,z], ...], "material": id } ] },
+                   { "faces": [ { "pts": [[x,y,z], ...], "material": id, "minDetail": level below which Triangulate fails } ] },
                    { "mesh": [[x,y,z], ...], "tris": [i,j,k, ...], "material": id },
                    { "instance": [12 numbers as "transform"], "geometry": [ ... ] } ]
        (a FamilyInstance's geometry is in its family's coordinates; its "transform" places it),
@@ -130,7 +130,7 @@ namespace Autodesk.Revit.DB
                 }
                 else if (o["faces"] != null)
                 {
-                    l.Add(new Solid(o["faces"].Select(f => new PlanarFace(f["pts"].Select(p => P(p)).ToList(), f["material"] == null ? mat : Id(f["material"])))));
+                    l.Add(new Solid(o["faces"].Select(f => new PlanarFace(f["pts"].Select(p => P(p)).ToList(), f["material"] == null ? mat : Id(f["material"])) { minDetail = (double?)f["minDetail"] ?? 0 })));
                 }
                 else if (o["mesh"] != null)
                 {

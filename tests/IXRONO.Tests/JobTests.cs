@@ -119,8 +119,26 @@ namespace IXRONO.Tests
             }
             Assert.Equal(12, (int)desk["facetCount"]);
             Assert.Equal(new[] { 150, 100, 50, 255 }, desk["color"].Select(x => (int)x));
-            // the view filter's colour wins over the wall's material colour
-            Assert.Equal(new[] { 255, 0, 0 }, model["geometries"].Single(g => ((string)g["name"]).Contains("[1001]"))["color"].Take(3).Select(x => (int)x));
+            // the view filter's colour (transparency 30) wins over the wall's material colour
+            Assert.Equal(new[] { 255, 0, 0, 178 }, model["geometries"].Single(g => ((string)g["name"]).Contains("[1001]"))["color"].Select(x => (int)x));
+            // 混凝土 has no appearance asset: its own colour, not the one read for the material before it
+            Assert.All(model["geometries"].Single(g => ((string)g["name"]).Contains("[1201]"))["pUvColor"].Take(3), c => Assert.Equal(128 / 255.0, (double)c, 4));
+
+            // a copy (opened first, as the active model) with an element whose only face fails to
+            // triangulate, then one whose first face has no material and whose second fails below detail 0.4
+            JObject copy = JObject.Parse(File.ReadAllText(Host.Example));
+            string names = "'params': [ { 'name': '族', 'storage': 'ElementId', 'value': 2101, 'display': '书桌' }, { 'name': '类型', 'storage': 'ElementId', 'value': 2101 } ]";
+            copy["elements"].Last.AddAfterSelf(new[] {
+                JObject.Parse("{ 'id': 1401, 'class': 'DirectShape', 'category': -2000151, " + names + ", 'geometry': [ { 'faces': [ { 'pts': [ [ 0, 0, 0 ], [ 1, 0, 0 ] ] } ] } ] }"),
+                JObject.Parse("{ 'id': 1402, 'class': 'DirectShape', 'category': -2000151, " + names + ", 'geometry': [ { 'faces': [ { 'pts': [ [ 0, 0, 0 ], [ 1, 0, 0 ], [ 0, 1, 0 ] ] }, " +
+                    "{ 'pts': [ [ 0, 0, 1 ], [ 1, 0, 1 ], [ 0, 1, 1 ] ], 'material': 4002, 'minDetail': 0.4 } ] } ] }") });
+            string file = Path.Combine(Host.TempDir(), "faces.json");
+            File.WriteAllText(file, copy.ToString());
+            model = NewExport(false, file);
+            Assert.DoesNotContain(model["geometries"], g => ((string)g["name"]).Contains("[1401]"));
+            JToken two = model["geometries"].Single(g => ((string)g["name"]).Contains("[1402]"));
+            Assert.Equal(2, (int)two["facetCount"]);
+            Assert.Equal(",Finishes.Wood.Beech.jpg", (string)two["uvTexture"]);
         }
 
         [Fact]
