@@ -62,6 +62,8 @@ namespace IXRONO.NewExport
         Dictionary<int, List<Face>> groupList = new Dictionary<int, List<Face>>();
         //存放面的变换
         Dictionary<Face, Transform> trfList = new Dictionary<Face, Transform>();
+        //存放组成员的网格（已变换）
+        Dictionary<int, List<Mesh>> groupMeshList = new Dictionary<int, List<Mesh>>();
         int count = 1;
         /// <summary>
         /// 向上细分接口
@@ -145,6 +147,7 @@ namespace IXRONO.NewExport
                 }
                 myMaterialList.Clear();
                 groupList.Clear();
+                groupMeshList.Clear();
                 trfList.Clear();
                 filterMap.Clear();
                 _doc = document;
@@ -406,6 +409,11 @@ namespace IXRONO.NewExport
                             trfList.Add(item, trf);
                         }
                     }
+                    if (!groupMeshList.ContainsKey(elem.GroupId.IntegerValue))
+                    {
+                        groupMeshList.Add(elem.GroupId.IntegerValue, new List<Mesh>());
+                    }
+                    groupMeshList[elem.GroupId.IntegerValue].AddRange(meshList.Select(a => trf == null ? a : a.get_Transformed(trf)));
                     return;
                 }
                 else
@@ -413,6 +421,7 @@ namespace IXRONO.NewExport
                     if (isGroup)
                     {
                         faceList = groupList[elem.Id.IntegerValue];
+                        meshList = groupMeshList[elem.Id.IntegerValue];
                     }
                 }
             }
@@ -725,7 +734,7 @@ namespace IXRONO.NewExport
                             {
                                 XYZ trianglePoint = meshTrangle.get_Vertex(j);
 
-                                if (trf != null)
+                                if (trf != null && !isGroup)
                                 {
                                     trianglePoint = trf.OfPoint(trianglePoint);
                                 }

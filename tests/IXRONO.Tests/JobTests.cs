@@ -118,6 +118,8 @@ namespace IXRONO.Tests
                 }
             }
             Assert.Equal(12, (int)desk["facetCount"]);
+            // the group holds 1102's box, 1103's faces and 1103's mesh
+            Assert.Equal(12 + 6 + 2, (int)model["geometries"].Single(g => ((string)g["name"]).Contains("[1301]"))["facetCount"]);
             Assert.Equal(new[] { 150, 100, 50, 255 }, desk["color"].Select(x => (int)x));
             // the view filter's colour (transparency 30) wins over the wall's material colour
             Assert.Equal(new[] { 255, 0, 0, 178 }, model["geometries"].Single(g => ((string)g["name"]).Contains("[1001]"))["color"].Select(x => (int)x));
