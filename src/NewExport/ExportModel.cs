@@ -62,6 +62,8 @@ namespace IXRONO.NewExport
         Dictionary<int, List<Face>> groupList = new Dictionary<int, List<Face>>();
         //存放面的变换
         Dictionary<Face, Transform> trfList = new Dictionary<Face, Transform>();
+        //存放组成员的网格（已变换）
+        Dictionary<int, List<Mesh>> groupMeshList = new Dictionary<int, List<Mesh>>();
         int count = 1;
         /// <summary>
         /// 向上细分接口
@@ -95,11 +97,11 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         private Mesh MeshDownAction(Face face)
         {
-            Mesh mesh = face.Triangulate(levelArry[(int)(level + count)]);
+            Mesh mesh = face.Triangulate(levelArry[(int)(level - count)]);
             if (mesh == null)
             {
                 count++;
-                if (level + count <= 10)
+                if (level - count >= 1)
                 {
                     return MeshDownAction(face);
                 }
@@ -145,6 +147,7 @@ namespace IXRONO.NewExport
                 }
                 myMaterialList.Clear();
                 groupList.Clear();
+                groupMeshList.Clear();
                 trfList.Clear();
                 filterMap.Clear();
                 _doc = document;
@@ -178,7 +181,7 @@ namespace IXRONO.NewExport
                             var rules = element.GetRules();
                             if (rules.Count > 0)
                             {
-                                ElementParameterFilter epf = new ElementParameterFilter(rules[0]);
+                                ElementParameterFilter epf = new ElementParameterFilter(rules);
                                 FilteredElementCollector fec2 = new FilteredElementCollector(document);
                                 var elements2 = fec2.WherePasses(epf).ToElements();
                                 foreach (Element item2 in elements2)
@@ -199,7 +202,7 @@ namespace IXRONO.NewExport
                                 myMaterial4SectingFilter.red = color.Red.ToString();
                                 myMaterial4SectingFilter.green = color.Green.ToString();
                                 myMaterial4SectingFilter.blue = color.Blue.ToString();
-                                myMaterial4SectingFilter.transparency = 255;
+                                myMaterial4SectingFilter.transparency = overrSetting.Transparency;
                                 myMaterial4SectingFilter.materialFileName = "";                              
                                 myMaterialList.Add(myMaterial4SectingFilter);
                             }             
@@ -406,6 +409,11 @@ namespace IXRONO.NewExport
                             trfList.Add(item, trf);
                         }
                     }
+                    if (!groupMeshList.ContainsKey(elem.GroupId.IntegerValue))
+                    {
+                        groupMeshList.Add(elem.GroupId.IntegerValue, new List<Mesh>());
+                    }
+                    groupMeshList[elem.GroupId.IntegerValue].AddRange(meshList.Select(a => trf == null ? a : a.get_Transformed(trf)));
                     return;
                 }
                 else
@@ -413,6 +421,7 @@ namespace IXRONO.NewExport
                     if (isGroup)
                     {
                         faceList = groupList[elem.Id.IntegerValue];
+                        meshList = groupMeshList[elem.Id.IntegerValue];
                     }
                 }
             }
@@ -514,7 +523,7 @@ namespace IXRONO.NewExport
                             }
                             else
                             {
-                                if (materialCount == 1)
+                                if (materialCount == 0)
                                 {
                                     materialName = materialName==null?"":materialName;
                                 }
@@ -570,6 +579,7 @@ namespace IXRONO.NewExport
                         {
                             mesh = item.Triangulate(levelArry[3]);
                         }
+                        count = 1;
                         if (mesh == null && level + count <= 10)
                         {
                             mesh = MeshUpAction(item);
@@ -724,7 +734,7 @@ namespace IXRONO.NewExport
                             {
                                 XYZ trianglePoint = meshTrangle.get_Vertex(j);
 
-                                if (trf != null)
+                                if (trf != null && !isGroup)
                                 {
                                     trianglePoint = trf.OfPoint(trianglePoint);
                                 }
@@ -741,6 +751,10 @@ namespace IXRONO.NewExport
                     }
 
                     uvArray.Add(uvIndex);
+                    if (xyzArray.Count == 0)
+                    {
+                        return;
+                    }
 
                     ComponentInfo1 componentInfo = new ComponentInfo1();
                     componentInfo.componentID = elem.UniqueId;
@@ -1151,6 +1165,9 @@ namespace IXRONO.NewExport
                     myMaterial.materialFileName = "";
                     myMaterial.shininess = mat.Shininess;
                     myMaterial.smoothness = mat.Smoothness;            
+                    routineColor = null;
+                    dyeingColor = new double[] { 1, 1, 1, 1 };
+                    isDyeing = false;
                     ElementId aaid = mat.AppearanceAssetId;
 
                     if (mat.Color.IsValid)
@@ -1189,7 +1206,7 @@ namespace IXRONO.NewExport
                             }
                         }
                     }
-                    if (choiceColor == 0)
+                    if (choiceColor == 0 && routineColor != null)
                     {
                         if (isDyeing)
                         {
