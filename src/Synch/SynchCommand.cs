@@ -84,8 +84,8 @@ namespace IXRONO.Synch
         private bool isSuccess = true;
         /// <summary>
         /// Offset from level that MeshUpAction and MeshDownAction add or subtract when a
-        /// triangulation returns null. Both methods increment it on each failure, and it is shared
-        /// across all faces and elements in the run.
+        /// triangulation returns null. Both methods increment it on each failure; it is reset to 1
+        /// before each of them starts on a face.
         /// </summary>
         private int count = 1;
         /// <summary>
@@ -343,12 +343,15 @@ namespace IXRONO.Synch
                                     }
 
                                     // If triangulation failed, finer levels are tried first while
-                                    // level plus count is at most 10. Otherwise coarser levels are
+                                    // level plus count is at most 10. Then coarser levels are
                                     // tried while level minus count is at least 1. For example,
                                     // level 5 with count 1 first tries index 6.
+                                    count = 1;
                                     if (mesh == null && level + count <= 10) {
                                         mesh = MeshUpAction(face);
-                                    }else if(mesh == null && level - count >= 1){
+                                    }
+                                    count = 1;
+                                    if(mesh == null && level - count >= 1){
                                         mesh = MeshDownAction(face);
 
                                     }
@@ -491,10 +494,11 @@ namespace IXRONO.Synch
 
                                 }
 
-                                // Bounding box of every written vertex. Enumerable.Max and Min
-                                // throw on an empty list, which lands in the outer catch. The
+                                // Bounding box of every written vertex; an element none of whose
+                                // faces could be triangulated gets its centre at the origin. The
                                 // centre string is built from these in OBJ axis order: X, then
                                 // Revit's up axis, then negated Revit Y.
+                                if (pointList.Count == 0) pointList.Add(XYZ.Zero);
                                 double maxX = pointList.Max(a => a.X);
                                 double maxY = pointList.Max(a => a.Y);
                                 double maxZ = pointList.Max(a => a.Z);
@@ -692,8 +696,7 @@ namespace IXRONO.Synch
         /// <summary>
         /// Tries levelArry at level + count. On null it increments the shared count and recurses
         /// until level + count passes 10, then returns null. With level 5 it can try indices 6 to
-        /// 10. count keeps its raised value afterwards, so later faces start from the higher
-        /// offset.
+        /// 10.
         /// </summary>
         private Autodesk.Revit.DB.Mesh MeshUpAction(Face face) {
             Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)levelArry[level + count]);
@@ -741,8 +744,8 @@ namespace IXRONO.Synch
         /// <summary>
         /// Sends one chunk starting at the server-given offset. If the response code is 200 and the
         /// status is non-zero, it calls itself with the next offset and child id. Recursion depth
-        /// therefore equals the number of chunks, and it returns true when this call's response is
-        /// 200.
+        /// therefore equals the number of chunks, and it returns true only when every chunk's
+        /// response is 200.
         /// </summary>
         public bool Upload(string fileChildId,string Md5, string start, long fileStep, FileStream Pic,Progress p)
         {
@@ -785,7 +788,7 @@ namespace IXRONO.Synch
                     if (rangeValue > 100) rangeValue = 100;
                     int i = (int)(rangeValue * 0.2)+80;
                     p.ProgressUpdate(i, (i+"%"), "正在上传数据............................................." + rangeValue + "%");
-                    Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, Pic,p);
+                    return Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, Pic,p);
                 }
                 return true;
             }
@@ -857,9 +860,9 @@ namespace IXRONO.Synch
                         RoughnessFactor = 0.0
                     }
                 });
-                colors.Add(float.Parse(myMaterial.red) / 255);
-                colors.Add(float.Parse(myMaterial.green) / 255);
-                colors.Add(float.Parse(myMaterial.blue) / 255);
+                colors.Add(myMaterial.red == null ? 0.5F : float.Parse(myMaterial.red) / 255);
+                colors.Add(myMaterial.green == null ? 0.5F : float.Parse(myMaterial.green) / 255);
+                colors.Add(myMaterial.blue == null ? 0.5F : float.Parse(myMaterial.blue) / 255);
                 colors.Add((100 - myMaterial.transparency)/100f);
             }
             else
@@ -989,6 +992,7 @@ namespace IXRONO.Synch
                         // the value must contain at least one '_'. Text before the last '_' is the
                         // code looked up in codeMap, and text after it is detailCode. For example,
                         // "12-34-56" gives code "12_34" and detailCode "56".
+                        if (result.LastIndexOf("_") < 0) return infoClass;
                         code = result.Substring(0, result.LastIndexOf("_"));
                         isIFD = GlobalObject.codeMap.ContainsKey(code);
                         // An unrecognised code ends the scan early, returning only the groups
@@ -1088,7 +1092,7 @@ namespace IXRONO.Synch
                     myMaterial.smoothness = material.Smoothness;
                     ElementId appId = material.AppearanceAssetId;
                     // When the colour is invalid the colour fields stay unset, and GetDefault then
-                    // parses them for any element that uses this material.
+                    // gives any element that uses this material the default grey.
                     if (material.Color.IsValid)
                     {
                         myMaterial.red = material.Color.Red.ToString();

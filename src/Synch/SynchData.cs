@@ -1,4 +1,5 @@
 using MoreLinq;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,8 +81,8 @@ namespace IXRONO.Synch
                 //构件名称
                 name = elem.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(elem.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode.AsString() ?? "";
+                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = ysParPartsCode?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
                 string[] clanList = partscode.Split('_');
                 if (clanList.Length == 4)
@@ -176,7 +177,7 @@ namespace IXRONO.Synch
                             }
                             if (paramDic.Definition.Name == "标高")
                             {
-                                if (paramDic.AsValueString().Trim() != null && paramDic.AsValueString().Trim() != "")
+                                if (paramDic.AsValueString() != null && paramDic.AsValueString().Trim() != "")
                                 {
                                     ElementAttribute param = new ElementAttribute();
                                     param.AttributeName = paramDic.Definition.Name.Trim();
@@ -228,7 +229,7 @@ namespace IXRONO.Synch
                                 ElementAttribute ysab = new ElementAttribute();
                                 ysab.AttributeName = paramAttr.ParaName;
                                 ysab.AttributeValue = paramAttr.Value;
-                                var annot1 = li.SingleOrDefault(c => c.AttributeName == ysab.AttributeName);
+                                var annot1 = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
                                 if (annot1 != null)
                                 {
@@ -275,7 +276,7 @@ namespace IXRONO.Synch
                             ElementAttribute ysab = new ElementAttribute();
                             ysab.AttributeName = paramAttr.ParaName;
                             ysab.AttributeValue = paramAttr.Value;
-                            var annot = li.SingleOrDefault(c => c.AttributeName == ysab.AttributeName);
+                            var annot = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
                             if (annot != null)
                             {
@@ -334,11 +335,11 @@ namespace IXRONO.Synch
                         {
                             if (num_params_web > 0)
                             {
-                                param_web += ",\"" + paramWeb.AttributeName + "\":\"" + paramWeb.AttributeValue + "\"";
+                                param_web += "," + JsonConvert.ToString(paramWeb.AttributeName) + ":" + JsonConvert.ToString(paramWeb.AttributeValue);
                             }
                             else
                             {
-                                param_web += "\"" + paramWeb.AttributeName + "\":\"" + paramWeb.AttributeValue + "\"";
+                                param_web += JsonConvert.ToString(paramWeb.AttributeName) + ":" + JsonConvert.ToString(paramWeb.AttributeValue);
                             }
                             num_params_web += 1;
 
@@ -601,8 +602,8 @@ namespace IXRONO.Synch
                 //构件名称
                 YsType = e.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(e.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode.AsString();
+                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = ysParPartsCode?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
                 string[] clanList = partscode.Split('_');
                 //3个 为自创// SD_020101_S20_0001       5个为 标准 4D_31_08_01_001

@@ -221,7 +221,7 @@ namespace IXRONO.Synch
 									js = true;
 								}
 
-								System.Diagnostics.Debug.WriteLine("AddSceneNode [" + nd.CodeId + "] : " + j_scene.JDBH);
+								System.Diagnostics.Debug.WriteLine("AddSceneNode [" + nd.CodeId + "] : " + j_scene?.JDBH);
 							}
 						}
 
@@ -384,7 +384,7 @@ namespace IXRONO.Synch
 
 						if (nd.lsNode != null)
 						{
-							bRun = SaveTaskData(nd.lsNode, j_scene.JDBH);
+							bRun = SaveTaskData(nd.lsNode, pId);
 						}
 					}
 				}
@@ -503,7 +503,7 @@ namespace IXRONO.Synch
 			if (c_data.Count > 0)
 			{
 				StreamWriter sw = new StreamWriter(
-					filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".csv");
+					filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv");
 				foreach (string s in c_data)
 				{
 					sw.WriteLine(s);
@@ -564,6 +564,10 @@ namespace IXRONO.Synch
 			if (!e.Cancelled && e.Error == null)
 			{
 				IsRun = false;
+			}
+			else if (e.Error != null)
+			{
+				MessageBox.Show("同步失败！" + e.Error.Message);
 			}
 
 			IsRun = false;
@@ -635,7 +639,7 @@ namespace IXRONO.Synch
 				{
 
 					StreamWriter sw = new StreamWriter(
-						filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".csv");
+						filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv");
 					foreach (var v in m_synchData._scedt._modeldt)
 					{
 						sw.WriteLine( v.Value.Id + "," + v.Value.Code);

@@ -121,6 +121,18 @@ namespace IXRONO.Tests
                 Assert.Equal(new[] { "mtMaterial.json", "upload.json" }, names.Where(n => n.EndsWith(".json")).OrderBy(n => n));
             }
             Assert.Equal(new[] { 1103 }, JObject.Parse(File.ReadAllText(saved))["selection"].Select(i => (int)i));
+
+            // a material without colour, a code without separator, a wall whose one face can't be triangulated
+            JObject model = JObject.Parse(File.ReadAllText(Host.Example));
+            ((JObject)model["elements"].Single(e => (int)e["id"] == 4001)).Remove("color");
+            model["elements"].Single(e => (int)e["id"] == 1101)["params"].Single(p => (string)p["name"] == "IFD编码")["value"] = "A001";
+            model["elements"].Last.AddAfterSelf(new JObject { ["id"] = 1402, ["class"] = "Wall", ["name"] = "墙", ["category"] = -2000011, ["type"] = 2001,
+                ["geometry"] = JArray.Parse("[{\"faces\":[{\"pts\":[[0,0,0],[1,0,0]]}],\"material\":4001}]"), ["params"] = JArray.Parse("[{\"name\":\"IFD编码\",\"group\":\"PG_GENERAL\",\"value\":\"A001-03\"}]") });
+            string file = Path.Combine(Host.TempDir(), "odd.json");
+            File.WriteAllText(file, model.ToString());
+            output = Host.Run(form => Answer(form, "secret", 0), "--select", "1001,1101,1402", "--save", saved, file, "--run", "Login", "Synch");
+            Assert.Contains("MessageBox: 上传完成！", output);
+            Assert.Equal(new[] { 1101 }, JObject.Parse(File.ReadAllText(saved))["selection"].Select(i => (int)i));
         }
     
         [Fact]
@@ -200,6 +212,28 @@ namespace IXRONO.Tests
 
             string csv = Directory.GetFiles(dir, "ixrono_code_*.csv").Single();
             Assert.Equal(new[] { "1001,02_01_01_01_W-1", "1101,01_02_03_04_D-1", "1102,01_02_03_04_D-2", "1103,01_02_03_04_标志", "1201,03_01_02_01_R-1" }, File.ReadAllLines(csv).OrderBy(l => l));
+
+            // an element without a type, two parameters of one name, a value with a quote
+            JObject model = JObject.Parse(File.ReadAllText(Host.Example));
+            model["elements"].Last.AddAfterSelf(new JObject { ["id"] = 1501, ["class"] = "Room", ["name"] = "房间 1" });
+            ((JArray)model["elements"].Single(e => (int)e["id"] == 1101)["params"]).Merge(JArray.Parse("[{\"name\":\"说明\",\"group\":\"PG_DATA\",\"value\":\"B\"},{\"name\":\"说明\",\"group\":\"PG_IDENTITY_DATA\",\"value\":\"C\"},{\"name\":\"备注\",\"group\":\"PG_DATA\",\"value\":\"12\\\" 宽\"}]"));
+            string file = Path.Combine(Host.TempDir(), "odd.json");
+            File.WriteAllText(file, model.ToString());
+            Host.Run(form =>
+            {
+                Button update = Host.Control<Button>(form, "btnUpdate");
+                update.PerformClick();
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (!update.Enabled)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+                    form.BeginInvoke(new Action(form.Close));
+                });
+            }, "--select", "1101,1501", file, "--run", "SynchTree");
+            desk = server.State()["models"].Single(m => (string)m["GJID3"] == "1101");
+            Assert.Equal("12\" 宽", (string)JObject.Parse("{" + (string)desk["GJSX"] + "}")["基础信息"]["备注"]);
 
             output = Host.Run(form => Assert.Fail("no form without a selection: " + form.Text), "--select", "", Host.Example, "--run", "SynchTree");
             Assert.Contains("数据同步: 请至少选择一个元素！", output);
