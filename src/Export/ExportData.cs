@@ -446,7 +446,8 @@ namespace IXRONO.Export
             collector.WherePasses(orfilter);
             foreach (Element e in collector)
             {
-                if (e.IsHidden(_revitView))
+                // 楼梯与坡道已由LoadElementInfo加入
+                if (e.IsHidden(_revitView) || e.Category != null && (e.Category.Name == "楼梯" || e.Category.Name == "坡道"))
                 {
                     continue;
                 }
@@ -970,10 +971,12 @@ namespace IXRONO.Export
             if (elemSet.Size == 0)
             {
                 TaskDialog.Show("SelectionPick", "请选择元素！");
+                return;
             }
             if (1 < elemSet.Size)
             {
                 TaskDialog.Show("SelectionPick", "请选择一个元素！");
+                return;
             }
 
             foreach (Element e in elemSet)
@@ -1201,10 +1204,12 @@ namespace IXRONO.Export
             if (elemSet.Size == 0)
             {
                 TaskDialog.Show("ExportData", "请选择元素！");
+                return;
             }
             if (1 < elemSet.Size)
             {
                 TaskDialog.Show("ExportData", "请选择一个元素！");
+                return;
             }
 
             foreach (Element e in elemSet)
@@ -1220,7 +1225,12 @@ namespace IXRONO.Export
                     Element material = _revitDoc.GetElement(materialId);
 
                     Debug.Print(materialId.IntegerValue.ToString());
-                    clrModel = material.LookupParameter("颜色").AsInteger();
+                    Parameter colorParam = material.LookupParameter("颜色");
+                    if (colorParam == null)
+                    {
+                        continue;
+                    }
+                    clrModel = colorParam.AsInteger();
 
                     Debug.Print(m_selected.Id + ":" + clrModel.ToString());
 
@@ -1273,10 +1283,12 @@ namespace IXRONO.Export
             if (elemSet.Size == 0)
             {
                 TaskDialog.Show("ExportData", "请选择元素！");
+                return;
             }
             if (1 < elemSet.Size)
             {
                 TaskDialog.Show("ExportData", "请选择一个元素！");
+                return;
             }
 
             foreach (Element e in elemSet)
@@ -1593,10 +1605,12 @@ namespace IXRONO.Export
             if (elemSet.Size == 0)
             {
                 TaskDialog.Show("ExportData", "Please select an element.");
+                return;
             }
             if (1 < elemSet.Size)
             {
                 TaskDialog.Show("ExportData", "Please select only one element.");
+                return;
             }
 
             foreach (Element e in elemSet)
@@ -1726,6 +1740,7 @@ namespace IXRONO.Export
         {
             listStr.Clear();
             listColor.Clear();
+            listValue.Clear();
 
             StringBuilder modelInfo = new StringBuilder();
             FilteredElementCollector collector = new FilteredElementCollector(_revitDoc);
@@ -1801,6 +1816,7 @@ namespace IXRONO.Export
                             ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                             Element _e = _revitDoc.GetElement(paramId);
 
+                            _bIsMat = false;
                             if ("材质" == q.Definition.Name || "结构材质" == q.Definition.Name || "渲染材质" == q.Definition.Name)
                             {
                                 _bIsMat = true;
@@ -1902,7 +1918,7 @@ namespace IXRONO.Export
                     strColumnValue = e.Split(',');
                     for (int j = 0; j < strColumnValue.Length - 1; j++)
                     {
-                        strColumnItem = strColumnValue[j].Split(':');
+                        strColumnItem = strColumnValue[j].Split(new char[] { ':' }, 2);
                         if (strColumnItem.Length > 1)
                         {
                             if (strColumn[Convert.ToInt32(strColumnItem[0])].Trim() == "")
@@ -1992,6 +2008,7 @@ namespace IXRONO.Export
                 ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                 Element _e = _revitDoc.GetElement(paramId);
 
+                _bIsMat = false;
                 if ("材质" == q.Definition.Name || "结构材质" == q.Definition.Name || "渲染材质" == q.Definition.Name)
                 {
                     _bIsMat = true;
@@ -2088,7 +2105,7 @@ namespace IXRONO.Export
                 sb.AppendLine("========================================================================================");
 
                 #region 得到Revit指定族的实例
-                 ICollection<Element> doorCollection = collector.OfClass(typeof(FamilyInstance)).ToElements();
+                 ICollection<Element> doorCollection = new FilteredElementCollector(_revitDoc).OfClass(typeof(FamilyInstance)).ToElements();
                  foreach (Element e in doorCollection)
                  {
                      sb.AppendLine(string.Format("[Id:{0}] [UniqueId:{1}] [Name:{2}]", e.Id, e.UniqueId, e.Name));
@@ -2101,6 +2118,8 @@ namespace IXRONO.Export
             }
             catch (Exception)
             {
+                objWriter.Close();
+                throw;
             }
         }
 

@@ -1,7 +1,8 @@
 /*
  * Runs a one-shot export when the form loads. It asks for a target path, serializes the export
  * data's info object to a JSON file and has the export data write an FBX next to it. It then zips
- * whichever of the two files exist into the chosen path and deletes them. The whole sequence runs
+ * whichever of the two files exist into the chosen path and deletes them; if zipping fails, it says
+ * so and keeps them. The whole sequence runs
  * inside the Load handler, and the form then closes itself, so its controls never take input. The
  * ExportData given to the constructor is the single source for the project name, the serializable
  * info and the FBX export call.
@@ -126,7 +127,10 @@ namespace IXRONO.Export
             if (File.Exists(jsonPath))
                 arr.Add(jsonPath);
 
-            CreateZipFile(arr.ToArray(), outputPath, "");
+            if (!CreateZipFile(arr.ToArray(), outputPath, ""))
+            {
+                return;
+            }
             // Temporary files are removed after packing; only the package at outputPath remains.
             if (File.Exists(fbxPath))
                 File.Delete(fbxPath);
@@ -152,10 +156,10 @@ namespace IXRONO.Export
         /// <param name="files">要压缩的文件列表</param> 
         /// <param name="sTempFile">压缩后文件路径</param> 
         /// <param name="sPassWord">加密密码</param> 
-        private void CreateZipFile(string[] files, string sTempFile, string sPassWord)
+        private bool CreateZipFile(string[] files, string sTempFile, string sPassWord)
         {
-            // Any exception is only printed to debug output, so the caller still deletes the
-            // temporary files and reports completion.
+            // Any exception is shown and returns false, so the caller keeps the temporary files and
+            // reports no completion.
             try
             {
                 //File Stream will be closed automatically when close ZipOutputStream. 
@@ -212,7 +216,10 @@ namespace IXRONO.Export
                 System.Diagnostics.Debug.Print("异常描述：\t" + ex.Message);
                 System.Diagnostics.Debug.Print("异常方法：\t" + ex.TargetSite);
                 System.Diagnostics.Debug.Print("异常堆栈：\t" + ex.StackTrace);
+                MessageBox.Show("压缩文件时异常！" + ex.Message);
+                return false;
             }
+            return true;
         }
         #endregion
 

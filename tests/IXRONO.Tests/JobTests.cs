@@ -59,11 +59,7 @@ namespace IXRONO.Tests
         public void Export_WritesThePackageAtTheChosenPathAndNothingWhenCancelled()
         {
             string dir = Host.TempDir(), package = Path.Combine(dir, "out.telrobexRVT");
-            string output = Host.Run(form =>
-            {
-                ((System.Windows.Forms.ComboBox)Host.Field(Host.Dialog(form), "fileNameComboBox")).Text = package;
-                ((System.Windows.Forms.Button)Host.Field(Host.Dialog(form), "openSaveButton")).PerformClick();
-            }, Host.Example, "--run", "Export");
+            string output = Host.Run(Save(package), Host.Example, "--run", "Export");
             Assert.Contains("MessageBox: 导出完成！", output);
             Assert.Equal(new[] { package }, Directory.GetFiles(dir));
             using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(package))
@@ -78,6 +74,38 @@ namespace IXRONO.Tests
             output = Host.Run(form => form.Close(), Host.Example, "--run", "Export");
             Assert.Contains("MessageBox: 请选择正确路径！", output);
             Assert.Single(Directory.GetFiles(dir));
+
+            // a visible stair goes out once
+            JObject model = JObject.Parse(File.ReadAllText(Host.Example));
+            model["categories"].Last.AddAfterSelf(new JObject { ["id"] = -2000120, ["name"] = "楼梯", ["type"] = "Model" });
+            model["elements"].Last.AddAfterSelf(new JObject { ["id"] = 1401, ["class"] = "Stairs", ["name"] = "整体浇筑楼梯", ["category"] = -2000120, ["level"] = 311 });
+            string stairs = Path.Combine(dir, "stairs.json");
+            File.WriteAllText(stairs, model.ToString());
+            package = Path.Combine(dir, "stairs.telrobexRVT");
+            Host.Run(Save(package), stairs, "--run", "Export");
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(package))
+            {
+                JObject data = JObject.Parse(new StreamReader(zip.GetInputStream(zip.GetEntry("stairs.json"))).ReadToEnd());
+                Assert.Single(data["familyInstances"], i => (int)i["id"] == 1401);
+            }
+
+            // a package that can't be written: no completion, the temporary files stay
+            package = Path.Combine(dir, "locked.telrobexRVT");
+            using (new FileStream(package, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+            {
+                output = Host.Run(Save(package), Host.Example, "--run", "Export");
+            }
+            Assert.DoesNotContain("导出完成！", output);
+            Assert.True(File.Exists(Path.Combine(dir, "locked.json")), output);
+        }
+
+        private static Action<System.Windows.Forms.Form> Save(string package)
+        {
+            return form =>
+            {
+                ((System.Windows.Forms.ComboBox)Host.Field(Host.Dialog(form), "fileNameComboBox")).Text = package;
+                ((System.Windows.Forms.Button)Host.Field(Host.Dialog(form), "openSaveButton")).PerformClick();
+            };
         }
     
         private static JObject NewExport(bool split, params string[] args)
