@@ -96,6 +96,21 @@ namespace IXRONO.Tests
             }
         }
 
+        /// <summary>Clicks 更新 and, once the push has ended, runs then on the form's thread.</summary>
+        private static void Update(Form form, Action then)
+        {
+            Button update = Host.Control<Button>(form, "btnUpdate");
+            update.PerformClick();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (!update.Enabled)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                form.BeginInvoke(then);
+            });
+        }
+
         [Fact]
         public void Login_RefusesAnEmptyPasswordThenKeepsTokenProjectAndCodeMap()
         {
@@ -169,20 +184,11 @@ namespace IXRONO.Tests
             {
                 if (form is IXRONO.Synch.SynchForm)
                 {
-                    Button update = Host.Control<Button>(form, "btnUpdate");
-                    update.PerformClick();
-                    System.Threading.Tasks.Task.Run(() =>
+                    Update(form, () =>
                     {
-                        while (!update.Enabled)
-                        {
-                            System.Threading.Thread.Sleep(100);
-                        }
-                        form.BeginInvoke(new Action(() =>
-                        {
-                            Control tree = form.Controls.Find("treeListView1", true).Single();
-                            typeof(Control).GetMethod("OnKeyUp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tree, new object[] { new KeyEventArgs(Keys.F12) });
-                            form.Close();
-                        }));
+                        Control tree = form.Controls.Find("treeListView1", true).Single();
+                        typeof(Control).GetMethod("OnKeyUp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tree, new object[] { new KeyEventArgs(Keys.F12) });
+                        form.Close();
                     });
                 }
                 else if (Host.Dialog(form) is FolderBrowserDialog folder)
@@ -220,19 +226,7 @@ namespace IXRONO.Tests
             ((JArray)model["elements"].Single(e => (int)e["id"] == 1101)["params"]).Merge(JArray.Parse("[{\"name\":\"说明\",\"group\":\"PG_DATA\",\"value\":\"B\"},{\"name\":\"说明\",\"group\":\"PG_IDENTITY_DATA\",\"value\":\"C\"},{\"name\":\"备注\",\"group\":\"PG_DATA\",\"value\":\"12\\\" 宽\"}]"));
             string file = Path.Combine(Host.TempDir(), "odd.json");
             File.WriteAllText(file, model.ToString());
-            Host.Run(form =>
-            {
-                Button update = Host.Control<Button>(form, "btnUpdate");
-                update.PerformClick();
-                System.Threading.Tasks.Task.Run(() =>
-                {
-                    while (!update.Enabled)
-                    {
-                        System.Threading.Thread.Sleep(100);
-                    }
-                    form.BeginInvoke(new Action(form.Close));
-                });
-            }, "--select", "1101,1501", file, "--run", "SynchTree");
+            Host.Run(form => Update(form, form.Close), "--select", "1101,1501", file, "--run", "SynchTree");
             desk = server.State()["models"].Single(m => (string)m["GJID3"] == "1101");
             Assert.Equal("12\" 宽", (string)JObject.Parse("{" + (string)desk["GJSX"] + "}")["基础信息"]["备注"]);
 
