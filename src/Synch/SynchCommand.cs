@@ -508,11 +508,11 @@ namespace IXRONO.Synch
                                 double minZ = pointList.Min(a => a.Z);
 
                                 // Material ids are grouped and ordered by how many faces use them,
-                                // most frequent first. Each group's key and count go into an h,
+                                // most frequent first. Each group's key and count go into a GroupCount,
                                 // and GetDefault receives list[0].num.
-                                List<h<int, int>> list = faceIndexList.GroupBy(item => item)
+                                List<GroupCount<int, int>> list = faceIndexList.GroupBy(item => item)
                                 .OrderByDescending(gro => gro.Count())
-                                .Select(gro => new h<int, int>(gro.Key,gro.Count())).ToList();
+                                .Select(gro => new GroupCount<int, int>(gro.Key,gro.Count())).ToList();
 
                                 // Also adds this element's entry to gltfMate as a side effect, so
                                 // it runs exactly once per exported element.

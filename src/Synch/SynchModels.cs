@@ -25,12 +25,12 @@ namespace IXRONO.Synch
     /// <summary>
     /// 分组结果：num 为组的键（材质id），count 为个数
     /// </summary>
-    public class h<K, V>
+    public class GroupCount<TKey, TCount>
     {
-        public K num;
-        public V count;
+        public TKey num;
+        public TCount count;
 
-        public h(K num, V count)
+        public GroupCount(TKey num, TCount count)
         {
             this.num = num;
             this.count = count;
