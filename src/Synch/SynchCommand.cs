@@ -599,7 +599,7 @@ namespace IXRONO.Synch
                         // UploadModelZip. Any other code skips the remaining steps, and the
                         // command then closes the progress dialog and returns.
                         string insertFileResult = API.FileInsertFile(insertFileParam);
-                        Reseult<string> insertFileReseult = javaScriptSerializer.Deserialize<Reseult<string>>(insertFileResult);
+                        ApiResult<string> insertFileReseult = javaScriptSerializer.Deserialize<ApiResult<string>>(insertFileResult);
                         if (insertFileReseult.code == 200)
                         {
                             // fileChildId is left empty and fileStep announces the chunk size the
@@ -607,7 +607,7 @@ namespace IXRONO.Synch
                             string preparedUploadParam = "fileChildId=&fileMd5=" + md5 + "&fileSize=" + uploadFileInfo.Length+"&fileStep="+ fileChunkNum;
 
                             string preparedUploadResult = API.FilePreparedUpload(preparedUploadParam);
-                            Reseult<PreparedUpload> preparedUploadReseult = javaScriptSerializer.Deserialize<Reseult<PreparedUpload>>(preparedUploadResult);
+                            ApiResult<PreparedUpload> preparedUploadReseult = javaScriptSerializer.Deserialize<ApiResult<PreparedUpload>>(preparedUploadResult);
                             if (preparedUploadReseult.code == 200)
                             {
                                 PreparedUpload preparedUpload = preparedUploadReseult.result;
@@ -638,7 +638,7 @@ namespace IXRONO.Synch
                                     // the current project.
                                     string uploadModelZipParam = "fileId=" + insertFileReseult.result.ToString()+"&projectId="+GlobalObject.projectId+"&remark=";
                                     string uploadModelZipResult = API.UploadModelZip(uploadModelZipParam);
-                                    Reseult<string> uploadModelZipReseult = javaScriptSerializer.Deserialize<Reseult<string>>(uploadModelZipResult);
+                                    ApiResult<string> uploadModelZipReseult = javaScriptSerializer.Deserialize<ApiResult<string>>(uploadModelZipResult);
                                     if (uploadModelZipReseult.code == 200)
                                     {
                                         //删除文件夹及其中的文件
@@ -775,7 +775,7 @@ namespace IXRONO.Synch
             string uploadFileResult = API.FileUpload(byteImage, cs);
             JavaScriptSerializer js = new JavaScriptSerializer();
             js.MaxJsonLength = Int32.MaxValue;
-            Reseult<PreparedUpload> uploadFileResult2 = js.Deserialize<Reseult<PreparedUpload>>(uploadFileResult);
+            ApiResult<PreparedUpload> uploadFileResult2 = js.Deserialize<ApiResult<PreparedUpload>>(uploadFileResult);
 
             //检查文件上传的情况
             if (uploadFileResult2.code == 200)

@@ -37,7 +37,7 @@ namespace IXRONO.Synch
         }
     }
 
-    public class Reseult<T>
+    public class ApiResult<T>
     {
         public int code;
         public T result;
