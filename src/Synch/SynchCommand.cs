@@ -599,18 +599,18 @@ namespace IXRONO.Synch
                         // UploadModelZip. Any other code skips the remaining steps, and the
                         // command then closes the progress dialog and returns.
                         string insertFileResult = API.FileInsertFile(insertFileParam);
-                        ApiResult<string> insertFileReseult = javaScriptSerializer.Deserialize<ApiResult<string>>(insertFileResult);
-                        if (insertFileReseult.code == 200)
+                        ApiResult<string> insertFileResponse = javaScriptSerializer.Deserialize<ApiResult<string>>(insertFileResult);
+                        if (insertFileResponse.code == 200)
                         {
                             // fileChildId is left empty and fileStep announces the chunk size the
                             // client will use.
                             string preparedUploadParam = "fileChildId=&fileMd5=" + md5 + "&fileSize=" + uploadFileInfo.Length+"&fileStep="+ fileChunkNum;
 
                             string preparedUploadResult = API.FilePreparedUpload(preparedUploadParam);
-                            ApiResult<PreparedUpload> preparedUploadReseult = javaScriptSerializer.Deserialize<ApiResult<PreparedUpload>>(preparedUploadResult);
-                            if (preparedUploadReseult.code == 200)
+                            ApiResult<PreparedUpload> preparedUploadResponse = javaScriptSerializer.Deserialize<ApiResult<PreparedUpload>>(preparedUploadResult);
+                            if (preparedUploadResponse.code == 200)
                             {
-                                PreparedUpload preparedUpload = preparedUploadReseult.result;
+                                PreparedUpload preparedUpload = preparedUploadResponse.result;
                                 bool uploadResult = true;
                                 // Status 0 skips sending chunks and goes straight to
                                 // UploadModelZip. Otherwise sending starts at the offset and child
@@ -636,10 +636,10 @@ namespace IXRONO.Synch
                                 {
                                     // Links the uploaded file, by the id from FileInsertFile, to
                                     // the current project.
-                                    string uploadModelZipParam = "fileId=" + insertFileReseult.result.ToString()+"&projectId="+GlobalObject.projectId+"&remark=";
+                                    string uploadModelZipParam = "fileId=" + insertFileResponse.result.ToString()+"&projectId="+GlobalObject.projectId+"&remark=";
                                     string uploadModelZipResult = API.UploadModelZip(uploadModelZipParam);
-                                    ApiResult<string> uploadModelZipReseult = javaScriptSerializer.Deserialize<ApiResult<string>>(uploadModelZipResult);
-                                    if (uploadModelZipReseult.code == 200)
+                                    ApiResult<string> uploadModelZipResponse = javaScriptSerializer.Deserialize<ApiResult<string>>(uploadModelZipResult);
+                                    if (uploadModelZipResponse.code == 200)
                                     {
                                         //删除文件夹及其中的文件
                                         System.IO.DirectoryInfo di = new DirectoryInfo(filePath);
@@ -669,7 +669,7 @@ namespace IXRONO.Synch
                                         // disk.
                                         p.Close();
                                         isSuccess = false;
-                                        System.Windows.Forms.MessageBox.Show(uploadModelZipReseult.result.ToString());
+                                        System.Windows.Forms.MessageBox.Show(uploadModelZipResponse.result.ToString());
                                         return Result.Succeeded;
                                     }
                                 }
@@ -775,12 +775,12 @@ namespace IXRONO.Synch
             string uploadFileResult = API.FileUpload(byteImage, cs);
             JavaScriptSerializer js = new JavaScriptSerializer();
             js.MaxJsonLength = Int32.MaxValue;
-            ApiResult<PreparedUpload> uploadFileResult2 = js.Deserialize<ApiResult<PreparedUpload>>(uploadFileResult);
+            ApiResult<PreparedUpload> uploadFileResponse = js.Deserialize<ApiResult<PreparedUpload>>(uploadFileResult);
 
             //检查文件上传的情况
-            if (uploadFileResult2.code == 200)
+            if (uploadFileResponse.code == 200)
             {
-                PreparedUpload preparedUpload = uploadFileResult2.result;
+                PreparedUpload preparedUpload = uploadFileResponse.result;
                 if (preparedUpload.status != 0)
                 {
                     //rangeValue表示百分比
