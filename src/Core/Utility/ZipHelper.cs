@@ -9,7 +9,7 @@ namespace IXRONO.Utility
         /// <summary>
         /// 把目录中的文件压缩为 zipFile，进度从 40% 走到 80%
         /// </summary>
-        public void Zip(string folder, string zipFile, string password, Progress p)
+        public void Zip(string folder, string zipFile, string password, Progress progress)
         {
             string[] files = Directory.GetFiles(folder);
             using (ZipOutputStream zs = new ZipOutputStream(File.Create(zipFile)))
@@ -28,9 +28,9 @@ namespace IXRONO.Utility
                     {
                         fs.CopyTo(zs);
                     }
-                    int s = (i + 1) * 100 / files.Length;
-                    int d = 40 + s * 40 / 100;
-                    p.ProgressUpdate(d, d + "%", "正在压缩数据............................................." + s + "%");
+                    int percent = (i + 1) * 100 / files.Length;
+                    int barValue = 40 + percent * 40 / 100;
+                    progress.ProgressUpdate(barValue, barValue + "%", "正在压缩数据............................................." + percent + "%");
                 }
                 zs.Finish();
             }
