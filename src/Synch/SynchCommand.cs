@@ -317,7 +317,7 @@ namespace IXRONO.Synch
                                 // Counts triangles across all faces of the element. Since exactly
                                 // one normal is written per triangle, it doubles as the normal
                                 // index in each face line.
-                                int vertexCount = 0;
+                                int triangleCount = 0;
 
                                 foreach (Face face in faceList)
                                 {
@@ -403,7 +403,7 @@ namespace IXRONO.Synch
 
 
                                             //index的索引值
-                                            vertexCount++;
+                                            triangleCount++;
 
 
                                             // One normal per triangle, taken from its vertex
@@ -475,7 +475,7 @@ namespace IXRONO.Synch
                                                 // (vertex/texture/normal).
                                                 faceCount++;
                                                 //面的索引
-                                                makeFacesString = makeFacesString + faceCount + "/" + i + "/" + vertexCount + " ";
+                                                makeFacesString = makeFacesString + faceCount + "/" + i + "/" + triangleCount + " ";
                                             }
 
                                             //法线应该是三角面的，而非点
