@@ -313,7 +313,7 @@ namespace IXRONO.Synch
                                 ConcurrentDictionary<string, int> dict = new ConcurrentDictionary<string, int>();
 
                                 //面索引
-                                int faceCount = 0;
+                                int cornerCount = 0;
                                 // Counts triangles across all faces of the element. Since exactly
                                 // one normal is written per triangle, it doubles as the normal
                                 // index in each face line.
@@ -473,9 +473,9 @@ namespace IXRONO.Synch
                                                 // running corner count is also the vertex index. The
                                                 // first triangle becomes "f 1/1/1 2/2/1 3/3/1"
                                                 // (vertex/texture/normal).
-                                                faceCount++;
+                                                cornerCount++;
                                                 //面的索引
-                                                makeFacesString = makeFacesString + faceCount + "/" + i + "/" + triangleCount + " ";
+                                                makeFacesString = makeFacesString + cornerCount + "/" + i + "/" + triangleCount + " ";
                                             }
 
                                             //法线应该是三角面的，而非点
