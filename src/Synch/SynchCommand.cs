@@ -41,9 +41,9 @@ namespace IXRONO.Synch
     public class SynchCommand : IExternalCommand
     {
         /// <summary>
-        /// Index into levelArry that picks the triangulation detail; the default 5 selects 0.35.
+        /// Index into detailLevels that picks the triangulation detail; the default 5 selects 0.35.
         /// ExportLevel is given this instance, so the dialog can change it. MeshUpAction and
-        /// MeshDownAction read levelArry at level plus or minus count, so it must stay within the
+        /// MeshDownAction read detailLevels at level plus or minus count, so it must stay within the
         /// array's 16 entries.
         /// </summary>
         public  uint level = 5;
@@ -56,7 +56,7 @@ namespace IXRONO.Synch
         /// Levels of detail passed to Face.Triangulate, which takes a value from 0 (coarsest) to 1
         /// (finest). The entries rise steadily, so a higher index gives a denser mesh.
         /// </summary>
-        public float[] levelArry = new float[] { 0.05F, 0.1F,0.15F, 0.2F, 0.28F, 0.35F, 0.4f,0.45F, 0.53F, 0.6F, 0.65F, 0.7F, 0.78F, 0.85F, 0.9F, 1.0F };
+        public float[] detailLevels = new float[] { 0.05F, 0.1F,0.15F, 0.2F, 0.28F, 0.35F, 0.4f,0.45F, 0.53F, 0.6F, 0.65F, 0.7F, 0.78F, 0.85F, 0.9F, 1.0F };
 
         /// <summary>
         /// Filled once per run by GetMaterial and searched by GetDefault by material element id,
@@ -331,15 +331,15 @@ namespace IXRONO.Synch
                                     // element's colour.
                                     faceIndexList.Add(face.MaterialElementId.IntegerValue);
 
-                                    Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)levelArry[(int)level]);
+                                    Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[(int)level]);
 
                                     //优化栏杆的构件
                                     if (element.Name.Contains("钢栏杆"))
                                     {
                                         // Elements whose name contains "钢栏杆" are always
-                                        // triangulated at levelArry[3], replacing the mesh made at
+                                        // triangulated at detailLevels[3], replacing the mesh made at
                                         // the chosen level.
-                                        mesh = face.Triangulate((double)levelArry[3]);
+                                        mesh = face.Triangulate((double)detailLevels[3]);
                                     }
 
                                     // If triangulation failed, finer levels are tried first while
@@ -694,12 +694,12 @@ namespace IXRONO.Synch
             return Result.Succeeded;
         }
         /// <summary>
-        /// Tries levelArry at level + count. On null it increments the shared count and recurses
+        /// Tries detailLevels at level + count. On null it increments the shared count and recurses
         /// until level + count passes 10, then returns null. With level 5 it can try indices 6 to
         /// 10.
         /// </summary>
         private Autodesk.Revit.DB.Mesh MeshUpAction(Face face) {
-            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)levelArry[level + count]);
+            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[level + count]);
             if (mesh == null) {
                 count++;
                 if (level + count <= 10)
@@ -721,7 +721,7 @@ namespace IXRONO.Synch
         /// 1 it tries indices 4 down to 1.
         /// </summary>
         private Autodesk.Revit.DB.Mesh MeshDownAction(Face face) {
-            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)levelArry[level - count]);
+            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[level - count]);
             if (mesh == null)
             {
                 count++;
