@@ -331,7 +331,7 @@ namespace IXRONO.Synch
                                     // element's colour.
                                     faceIndexList.Add(face.MaterialElementId.IntegerValue);
 
-                                    Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[(int)level]);
+                                    Autodesk.Revit.DB.Mesh mesh = face.Triangulate(detailLevels[level]);
 
                                     //优化栏杆的构件
                                     if (element.Name.Contains("钢栏杆"))
@@ -339,7 +339,7 @@ namespace IXRONO.Synch
                                         // Elements whose name contains "钢栏杆" are always
                                         // triangulated at detailLevels[3], replacing the mesh made at
                                         // the chosen level.
-                                        mesh = face.Triangulate((double)detailLevels[3]);
+                                        mesh = face.Triangulate(detailLevels[3]);
                                     }
 
                                     // If triangulation failed, finer levels are tried first while
@@ -699,7 +699,7 @@ namespace IXRONO.Synch
         /// 10.
         /// </summary>
         private Autodesk.Revit.DB.Mesh MeshUpAction(Face face) {
-            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[level + count]);
+            Autodesk.Revit.DB.Mesh mesh = face.Triangulate(detailLevels[level + count]);
             if (mesh == null) {
                 count++;
                 if (level + count <= 10)
@@ -721,7 +721,7 @@ namespace IXRONO.Synch
         /// 1 it tries indices 4 down to 1.
         /// </summary>
         private Autodesk.Revit.DB.Mesh MeshDownAction(Face face) {
-            Autodesk.Revit.DB.Mesh mesh = face.Triangulate((double)detailLevels[level - count]);
+            Autodesk.Revit.DB.Mesh mesh = face.Triangulate(detailLevels[level - count]);
             if (mesh == null)
             {
                 count++;
