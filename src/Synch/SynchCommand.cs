@@ -1200,25 +1200,25 @@ namespace IXRONO.Synch
                                     // "Brick.png", and "a/b.png|c/d.png" gives "d.png".
                                     if (assetString.Value.Contains("|"))
                                     {
-                                        string[] arry1 = assetString.Value.Split('|');
-                                        if (arry1.Length > 0)
+                                        string[] pieces = assetString.Value.Split('|');
+                                        if (pieces.Length > 0)
                                         {
-                                            string[] arry2 = arry1[arry1.Length - 1].Split('/');
-                                            if (arry2.Length > 0)
+                                            string[] segments = pieces[pieces.Length - 1].Split('/');
+                                            if (segments.Length > 0)
                                             {
-                                                fileName = arry2[arry2.Length - 1];
+                                                fileName = segments[segments.Length - 1];
                                             }
                                         }
                                     }
                                     else if (assetString.Value.Contains("\\"))
                                     {
-                                        string[] arry1 = assetString.Value.Split('\\');
-                                        if (arry1.Length > 0)
+                                        string[] pieces = assetString.Value.Split('\\');
+                                        if (pieces.Length > 0)
                                         {
-                                            string[] arry2 = arry1[arry1.Length - 1].Split('/');
-                                            if (arry2.Length > 0)
+                                            string[] segments = pieces[pieces.Length - 1].Split('/');
+                                            if (segments.Length > 0)
                                             {
-                                                fileName = arry2[arry2.Length - 1];
+                                                fileName = segments[segments.Length - 1];
                                             }
                                         }
                                     }
