@@ -1229,16 +1229,16 @@ namespace IXRONO.Synch
 
                                     // A second pass strips any '/' or '|' still left from the
                                     // branch above.
-                                    string[] arry00 = fileName.Split('/');
-                                    if (arry00.Length > 0)
+                                    string[] slashPieces = fileName.Split('/');
+                                    if (slashPieces.Length > 0)
                                     {
-                                        fileName = arry00[arry00.Length - 1];
+                                        fileName = slashPieces[slashPieces.Length - 1];
                                     }
 
-                                    string[] arry3 = fileName.Split('|');
-                                    if (arry3.Length > 0)
+                                    string[] barPieces = fileName.Split('|');
+                                    if (barPieces.Length > 0)
                                     {
-                                        fileName = arry3[arry3.Length - 1];
+                                        fileName = barPieces[barPieces.Length - 1];
                                     }
                                 }
                             }
