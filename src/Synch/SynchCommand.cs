@@ -101,7 +101,7 @@ namespace IXRONO.Synch
         /// Chunk size of 1 MiB (2^20 bytes), used both to size read buffers and as the fileStep
         /// sent to the server.
         /// </summary>
-        private const long fileChunkNum = 1048576;
+        private const long fileChunkSize = 1048576;
         /// <summary>
         /// Every path returns Succeeded; failures are reported only through message boxes. The
         /// order is fixed: material lookup must finish before geometry export, because GetDefault
@@ -604,7 +604,7 @@ namespace IXRONO.Synch
                         {
                             // fileChildId is left empty and fileStep announces the chunk size the
                             // client will use.
-                            string preparedUploadParam = "fileChildId=&fileMd5=" + md5 + "&fileSize=" + uploadFileInfo.Length+"&fileStep="+ fileChunkNum;
+                            string preparedUploadParam = "fileChildId=&fileMd5=" + md5 + "&fileSize=" + uploadFileInfo.Length+"&fileStep="+ fileChunkSize;
 
                             string preparedUploadResult = API.FilePreparedUpload(preparedUploadParam);
                             ApiResult<PreparedUpload> preparedUploadResponse = javaScriptSerializer.Deserialize<ApiResult<PreparedUpload>>(preparedUploadResult);
@@ -623,12 +623,12 @@ namespace IXRONO.Synch
 
                                     //需要上传的分片总数
 
-                                    fileUploadCount = (int)(fileStream.Length / fileChunkNum);
+                                    fileUploadCount = (int)(fileStream.Length / fileChunkSize);
 
                                     // Integer division floors the chunk count; for example, a 2.5
                                     // MiB zip gives 2, although three chunks are sent. Upload
                                     // clamps its percentage for that reason.
-                                    uploadResult = Upload(preparedUpload.fileChildId, md5, preparedUpload.start.ToString(), fileChunkNum, fileStream,p);
+                                    uploadResult = Upload(preparedUpload.fileChildId, md5, preparedUpload.start.ToString(), fileChunkSize, fileStream,p);
                                     fileStream.Close();
                                 }
 
