@@ -96,7 +96,7 @@ namespace IXRONO.Synch
         /// <summary>
         /// Incremented on every Upload call, so it counts the chunks sent in this command instance.
         /// </summary>
-        int uploadCount = 0;
+        int chunksSent = 0;
         /// <summary>
         /// Chunk size of 1 MiB (2^20 bytes), used both to size read buffers and as the fileStep
         /// sent to the server.
@@ -750,7 +750,7 @@ namespace IXRONO.Synch
         public bool Upload(string fileChildId,string Md5, string start, long fileStep, FileStream Pic,Progress p)
         {
 
-            uploadCount++;
+            chunksSent++;
 
             //选择本地文件指定位置进行读取流
             Pic.Seek(int.Parse(start), SeekOrigin.Begin);//偏移位置  
@@ -784,7 +784,7 @@ namespace IXRONO.Synch
                 if (preparedUpload.status != 0)
                 {
                     //rangeValue表示百分比
-                    int rangeValue = (int)(((double)uploadCount/fileUploadCount)* 100);
+                    int rangeValue = (int)(((double)chunksSent/fileUploadCount)* 100);
                     if (rangeValue > 100) rangeValue = 100;
                     int i = (int)(rangeValue * 0.2)+80;
                     p.ProgressUpdate(i, (i+"%"), "正在上传数据............................................." + rangeValue + "%");
