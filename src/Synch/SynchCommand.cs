@@ -92,7 +92,7 @@ namespace IXRONO.Synch
         /// Number of whole chunks in the zip, set by integer division before upload. Upload uses it
         /// as the denominator of its progress percentage.
         /// </summary>
-        int fileUploadCount = 0;
+        int chunkCount = 0;
         /// <summary>
         /// Incremented on every Upload call, so it counts the chunks sent in this command instance.
         /// </summary>
@@ -623,7 +623,7 @@ namespace IXRONO.Synch
 
                                     //需要上传的分片总数
 
-                                    fileUploadCount = (int)(fileStream.Length / fileChunkSize);
+                                    chunkCount = (int)(fileStream.Length / fileChunkSize);
 
                                     // Integer division floors the chunk count; for example, a 2.5
                                     // MiB zip gives 2, although three chunks are sent. Upload
@@ -784,7 +784,7 @@ namespace IXRONO.Synch
                 if (preparedUpload.status != 0)
                 {
                     //rangeValue表示百分比
-                    int rangeValue = (int)(((double)chunksSent/fileUploadCount)* 100);
+                    int rangeValue = (int)(((double)chunksSent/chunkCount)* 100);
                     if (rangeValue > 100) rangeValue = 100;
                     int i = (int)(rangeValue * 0.2)+80;
                     p.ProgressUpdate(i, (i+"%"), "正在上传数据............................................." + rangeValue + "%");
