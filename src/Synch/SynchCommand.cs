@@ -747,21 +747,21 @@ namespace IXRONO.Synch
         /// therefore equals the number of chunks, and it returns true only when every chunk's
         /// response is 200.
         /// </summary>
-        public bool Upload(string fileChildId,string Md5, string start, long fileStep, FileStream Pic,Progress p)
+        public bool Upload(string fileChildId,string Md5, string start, long fileStep, FileStream zipStream,Progress p)
         {
 
             chunksSent++;
 
             //选择本地文件指定位置进行读取流
-            Pic.Seek(int.Parse(start), SeekOrigin.Begin);//偏移位置  
+            zipStream.Seek(int.Parse(start), SeekOrigin.Begin);//偏移位置  
             // The buffer shrinks to what remains when the last chunk is short. For a 2.5 MiB file
             // starting at 2 MiB, it becomes 0.5 MiB.
             byte[] byteImage = new byte[fileStep];
-            if (Pic.Length - Pic.Position < byteImage.Length)
+            if (zipStream.Length - zipStream.Position < byteImage.Length)
             {
-                byteImage = new byte[Pic.Length - Pic.Position];
+                byteImage = new byte[zipStream.Length - zipStream.Position];
             }
-            int r = Pic.Read(byteImage, 0, byteImage.Length);
+            int r = zipStream.Read(byteImage, 0, byteImage.Length);
             Dictionary<string, string> cs = new Dictionary<string, string>();
             cs.Add("fileChildId", fileChildId);
             cs.Add("fileMd5", Md5);
@@ -788,7 +788,7 @@ namespace IXRONO.Synch
                     if (rangeValue > 100) rangeValue = 100;
                     int i = (int)(rangeValue * 0.2)+80;
                     p.ProgressUpdate(i, (i+"%"), "正在上传数据............................................." + rangeValue + "%");
-                    return Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, Pic,p);
+                    return Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, zipStream,p);
                 }
                 return true;
             }
