@@ -756,23 +756,23 @@ namespace IXRONO.Synch
             zipStream.Seek(int.Parse(start), SeekOrigin.Begin);//偏移位置  
             // The buffer shrinks to what remains when the last chunk is short. For a 2.5 MiB file
             // starting at 2 MiB, it becomes 0.5 MiB.
-            byte[] byteImage = new byte[fileStep];
-            if (zipStream.Length - zipStream.Position < byteImage.Length)
+            byte[] chunk = new byte[fileStep];
+            if (zipStream.Length - zipStream.Position < chunk.Length)
             {
-                byteImage = new byte[zipStream.Length - zipStream.Position];
+                chunk = new byte[zipStream.Length - zipStream.Position];
             }
-            int r = zipStream.Read(byteImage, 0, byteImage.Length);
+            int r = zipStream.Read(chunk, 0, chunk.Length);
             Dictionary<string, string> cs = new Dictionary<string, string>();
             cs.Add("fileChildId", fileChildId);
             cs.Add("fileMd5", Md5);
             cs.Add("start", start);
             // Reports the actual bytes in this chunk, which is less than fileStep for the final
             // piece.
-            cs.Add("fileStep", byteImage.Length.ToString());
+            cs.Add("fileStep", chunk.Length.ToString());
             cs.Add("isThumbnail", "0");
 
             // The chunk bytes go in the request together with the form fields above.
-            string uploadFileResult = API.FileUpload(byteImage, cs);
+            string uploadFileResult = API.FileUpload(chunk, cs);
             JavaScriptSerializer js = new JavaScriptSerializer();
             js.MaxJsonLength = Int32.MaxValue;
             ApiResult<PreparedUpload> uploadFileResponse = js.Deserialize<ApiResult<PreparedUpload>>(uploadFileResult);
