@@ -761,7 +761,7 @@ namespace IXRONO.Synch
             {
                 chunk = new byte[zipStream.Length - zipStream.Position];
             }
-            int r = zipStream.Read(chunk, 0, chunk.Length);
+            zipStream.Read(chunk, 0, chunk.Length);
             Dictionary<string, string> cs = new Dictionary<string, string>();
             cs.Add("fileChildId", fileChildId);
             cs.Add("fileMd5", Md5);
