@@ -155,7 +155,7 @@ namespace IXRONO.Synch
                 ExportOBJUtil.CreateFolder(filePath, fileName);
 
                 //模型导出目录
-                string m_strSavePath ="";
+                string objPath ="";
                 List<ElementId> eidS = new List<ElementId>();
                 string info = "";
                 int num = 0;
@@ -282,14 +282,14 @@ namespace IXRONO.Synch
                                 List<int> faceIndexList = new List<int>();
                                 // One OBJ file per kept element, named by its fileId, inside the
                                 // export folder.
-                                m_strSavePath = string.Format(@"{0}\{1}\{2}.obj", filePath, fileName, upload.fileId);
-                                if (File.Exists(m_strSavePath))
+                                objPath = string.Format(@"{0}\{1}\{2}.obj", filePath, fileName, upload.fileId);
+                                if (File.Exists(objPath))
                                 {
-                                    File.Delete(m_strSavePath);
+                                    File.Delete(objPath);
                                 }
                                 // Any stale file at the same path is deleted just above, so
                                 // CreateNew does not fail on an existing file.
-                                FileStream fs = new FileStream(m_strSavePath, FileMode.CreateNew);
+                                FileStream fs = new FileStream(objPath, FileMode.CreateNew);
                                 StreamWriter sw = new StreamWriter(fs);
 
                                 uploadList.Add(upload);
