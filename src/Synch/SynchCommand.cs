@@ -301,7 +301,7 @@ namespace IXRONO.Synch
                                 // separate buffers. Each OBJ index then counts within its own
                                 // list, and the four lists are written in that order after the
                                 // loop.
-                                StringBuilder makeVertexs = new StringBuilder();
+                                StringBuilder makeVertices = new StringBuilder();
                                 StringBuilder makeNormals = new StringBuilder();
                                 StringBuilder vts = new StringBuilder();
 
@@ -422,7 +422,7 @@ namespace IXRONO.Synch
                                                 // corner, even a repeated one.
                                                 string v1 = string.Format("v {0} {1} {2}", point.X * 0.3048, point.Z * 0.3048, -point.Y * 0.3048);
                                                 //顶点
-                                                makeVertexs.AppendLine(v1);
+                                                makeVertices.AppendLine(v1);
 
                                                 // A texture coordinate is written only the first
                                                 // time a raw coordinate appears within this element.
@@ -523,7 +523,7 @@ namespace IXRONO.Synch
 
                                 // OBJ indices count within each list across the whole file, so
                                 // each list is written in full, in the same order it was indexed.
-                                sw.WriteLine(makeVertexs);
+                                sw.WriteLine(makeVertices);
                                 sw.WriteLine(vts);
                                 sw.WriteLine(makeNormals);
                                 sw.WriteLine(makeFace);
