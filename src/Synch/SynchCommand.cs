@@ -542,11 +542,12 @@ namespace IXRONO.Synch
                                 info = "检测到无法匹配的IFD编码构件，已高亮显示";
                             }
                         }
-                        // s is the share of picked elements processed, and d maps it onto the
-                        // first 40% of the bar. For example, 3 of 10 elements gives s 30 and d 12.
-                        int s = (int)(((double)(num) / totalCount)*100);
-                        int d = (int)(s * 0.4);
-                        p.ProgressUpdate(d, (d + "%"), "正在解析数据............................................." + s + "%");
+                        // percent is the share of picked elements processed, and barValue maps it
+                        // onto the first 40% of the bar. For example, 3 of 10 elements gives
+                        // percent 30 and barValue 12.
+                        int percent = (int)(((double)(num) / totalCount)*100);
+                        int barValue = (int)(percent * 0.4);
+                        p.ProgressUpdate(barValue, (barValue + "%"), "正在解析数据............................................." + percent + "%");
 
                     }
 
