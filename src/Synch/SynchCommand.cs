@@ -787,8 +787,8 @@ namespace IXRONO.Synch
                     //rangeValue表示百分比
                     int rangeValue = (int)(((double)chunksSent/chunkCount)* 100);
                     if (rangeValue > 100) rangeValue = 100;
-                    int i = (int)(rangeValue * 0.2)+80;
-                    p.ProgressUpdate(i, (i+"%"), "正在上传数据............................................." + rangeValue + "%");
+                    int barValue = (int)(rangeValue * 0.2)+80;
+                    p.ProgressUpdate(barValue, (barValue+"%"), "正在上传数据............................................." + rangeValue + "%");
                     return Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, zipStream,p);
                 }
                 return true;
