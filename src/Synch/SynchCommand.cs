@@ -900,11 +900,11 @@ namespace IXRONO.Synch
         {
 
             XYZ p1p2 = p2 - p1;
-            XYZ p2p3 = p3 - p1;
+            XYZ p1p3 = p3 - p1;
 
 
             //相乘
-            XYZ xyz = p1p2.CrossProduct(p2p3);
+            XYZ xyz = p1p2.CrossProduct(p1p3);
             //求出Normal方向的数值
 
             XYZ xyzNormalize = xyz.Normalize();
