@@ -907,9 +907,7 @@ namespace IXRONO.Synch
             XYZ xyz = p1p2.CrossProduct(p1p3);
             //求出Normal方向的数值
 
-            XYZ xyzNormalize = xyz.Normalize();
-
-            return xyzNormalize;
+            return xyz.Normalize();
         }
         /// <summary>
         /// Walks every parameter of an element, grouping non-empty values by the parameter group's
