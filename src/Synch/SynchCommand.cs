@@ -509,14 +509,14 @@ namespace IXRONO.Synch
 
                                 // Material ids are grouped and ordered by how many faces use them,
                                 // most frequent first. Each group's key and count go into a GroupCount,
-                                // and GetDefault receives list[0].num.
-                                List<GroupCount<int, int>> list = faceIndexList.GroupBy(item => item)
+                                // and GetDefault receives materialCounts[0].num.
+                                List<GroupCount<int, int>> materialCounts = faceIndexList.GroupBy(item => item)
                                 .OrderByDescending(gro => gro.Count())
                                 .Select(gro => new GroupCount<int, int>(gro.Key,gro.Count())).ToList();
 
                                 // Also adds this element's entry to gltfMate as a side effect, so
                                 // it runs exactly once per exported element.
-                                upload.color = GetDefault(upload.fileId, list[0].num);
+                                upload.color = GetDefault(upload.fileId, materialCounts[0].num);
 
                                 //obj是右手坐标系
                                 upload.cPoint = (maxX - (maxX - minX) / 2) + "," + (maxZ - (maxZ - minZ) / 2) + "," + (maxY - (maxY-minY) / 2);
