@@ -156,7 +156,7 @@ namespace IXRONO.Synch
 
                 //模型导出目录
                 string objPath ="";
-                List<ElementId> eidS = new List<ElementId>();
+                List<ElementId> unmatchedIds = new List<ElementId>();
                 string info = "";
                 int num = 0;
 
@@ -538,7 +538,7 @@ namespace IXRONO.Synch
                             {
                                 // Elements with faces but no recognised code are gathered so they
                                 // can be selected, and so highlighted, after upload.
-                                eidS.Add(element.Id);
+                                unmatchedIds.Add(element.Id);
                                 info = "检测到无法匹配的IFD编码构件，已高亮显示";
                             }
                         }
@@ -655,7 +655,7 @@ namespace IXRONO.Synch
                                             // Selecting the unmatched elements highlights them in
                                             // the view. This happens only when at least one
                                             // element lacked a recognised code.
-                                            uidoc.Selection.SetElementIds(eidS);
+                                            uidoc.Selection.SetElementIds(unmatchedIds);
                                         }
                                         else
                                         {
