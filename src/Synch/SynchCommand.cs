@@ -1122,11 +1122,11 @@ namespace IXRONO.Synch
                                         // myMaterialList.
                                         continue;
                                     }
-                                    foreach (Autodesk.Revit.Utility.Asset item3 in assetsBrowserAssets)
+                                    foreach (Autodesk.Revit.Utility.Asset libraryAsset in assetsBrowserAssets)
                                     {
-                                        if (item3.Name == renderAsset.Name && item3.LibraryName == renderAsset.LibraryName)
+                                        if (libraryAsset.Name == renderAsset.Name && libraryAsset.LibraryName == renderAsset.LibraryName)
                                         {
-                                            ReadMaterialAsset(item3, material.Id.ToString(), ref myMaterial.materialFileName);
+                                            ReadMaterialAsset(libraryAsset, material.Id.ToString(), ref myMaterial.materialFileName);
                                         }
                                     }
                                 }
