@@ -1265,10 +1265,10 @@ namespace IXRONO.Synch
 
                 // Connected properties hold attached sub-assets such as textures, and each is
                 // searched in the same way.
-                IList<AssetProperty> refAsset2 = prop.GetAllConnectedProperties();
-                foreach (AssetProperty asset9 in refAsset2)
+                IList<AssetProperty> connectedProperties = prop.GetAllConnectedProperties();
+                foreach (AssetProperty connected in connectedProperties)
                 {
-                    ReadMaterialAssetProperty(asset9, strMaterialId, strName, ref fileName);
+                    ReadMaterialAssetProperty(connected, strMaterialId, strName, ref fileName);
                 }
 
             }
