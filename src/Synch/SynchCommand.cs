@@ -158,7 +158,7 @@ namespace IXRONO.Synch
                 string objPath ="";
                 List<ElementId> unmatchedIds = new List<ElementId>();
                 string info = "";
-                int num = 0;
+                int processedCount = 0;
 
                 List<string> keyList = new List<string>();
 
@@ -205,7 +205,7 @@ namespace IXRONO.Synch
                     foreach (Element element in elementList)
                     {
                         // Elements count toward progress whether or not they end up exported.
-                        num++;
+                        processedCount++;
 
                         List<Face> faceList = new List<Face>();
 
@@ -545,7 +545,7 @@ namespace IXRONO.Synch
                         // percent is the share of picked elements processed, and barValue maps it
                         // onto the first 40% of the bar. For example, 3 of 10 elements gives
                         // percent 30 and barValue 12.
-                        int percent = (int)(((double)(num) / totalCount)*100);
+                        int percent = (int)(((double)(processedCount) / totalCount)*100);
                         int barValue = (int)(percent * 0.4);
                         p.ProgressUpdate(barValue, (barValue + "%"), "正在解析数据............................................." + percent + "%");
 
