@@ -220,26 +220,26 @@ namespace IXRONO.Synch
 
                         else
                         {
-                            GeometryElement topsolid = null;
+                            GeometryElement geometry = null;
                             if (element is FamilyInstance)
                             {
                                 // For family instances, GetOriginalGeometry gives geometry in the
                                 // family's own coordinates without the instance placement. That is
                                 // why each mesh is later moved by the instance transform.
-                                topsolid = (element as FamilyInstance).GetOriginalGeometry(new Options() { DetailLevel = ViewDetailLevel.Fine});
+                                geometry = (element as FamilyInstance).GetOriginalGeometry(new Options() { DetailLevel = ViewDetailLevel.Fine});
                             }
                             else
                             {
                                 // Other elements come back already in model coordinates;
                                 // ComputeReferences is requested only on this path.
-                                topsolid = element.get_Geometry(new Options() { DetailLevel = ViewDetailLevel.Fine, ComputeReferences = true });
+                                geometry = element.get_Geometry(new Options() { DetailLevel = ViewDetailLevel.Fine, ComputeReferences = true });
                             }
 
                             List<GeometryObject> objects = new List<GeometryObject>();
                             // RecursionObject flattens nested geometry (such as instances inside
                             // instances) into one list, and ObjToFace pulls the faces out of each
                             // object.
-                            ExportOBJUtil.RecursionObject(topsolid, ref objects);
+                            ExportOBJUtil.RecursionObject(geometry, ref objects);
 
                             foreach (GeometryObject gobj in objects)
                             {
