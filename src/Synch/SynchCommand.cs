@@ -308,9 +308,9 @@ namespace IXRONO.Synch
                                 List<Autodesk.Revit.DB.XYZ> pointList = new List<XYZ>();
 
                                 // Maps a point's raw coordinate string to its 1-based
-                                // texture-coordinate index. dict.Count + 1 is the next free index,
-                                // so the first new point gets 1.
-                                ConcurrentDictionary<string, int> dict = new ConcurrentDictionary<string, int>();
+                                // texture-coordinate index. textureIndices.Count + 1 is the next
+                                // free index, so the first new point gets 1.
+                                ConcurrentDictionary<string, int> textureIndices = new ConcurrentDictionary<string, int>();
 
                                 //面索引
                                 int cornerCount = 0;
@@ -428,8 +428,8 @@ namespace IXRONO.Synch
                                                 // time a raw coordinate appears within this element.
                                                 // It is projected onto the plane facing the
                                                 // triangle's normal.
-                                                if (!dict.TryGetValue(point.X + "," + point.Y + "," + point.Z, out ind)) {
-                                                    dict.GetOrAdd(point.X + "," + point.Y + "," + point.Z, dict.Count + 1);
+                                                if (!textureIndices.TryGetValue(point.X + "," + point.Y + "," + point.Z, out ind)) {
+                                                    textureIndices.GetOrAdd(point.X + "," + point.Y + "," + point.Z, textureIndices.Count + 1);
                                                     string vtsStr = "";
 
 
@@ -468,7 +468,7 @@ namespace IXRONO.Synch
                                                 // Looks up the texture index assigned to this
                                                 // coordinate, whether it was added just now or by an
                                                 // earlier triangle.
-                                                int i = dict[point.X + "," + point.Y + "," + point.Z];
+                                                int i = textureIndices[point.X + "," + point.Y + "," + point.Z];
                                                 // Every corner adds a new vertex line, so the
                                                 // running corner count is also the vertex index. The
                                                 // first triangle becomes "f 1/1/1 2/2/1 3/3/1"
