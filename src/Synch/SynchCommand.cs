@@ -468,14 +468,14 @@ namespace IXRONO.Synch
                                                 // Looks up the texture index assigned to this
                                                 // coordinate, whether it was added just now or by an
                                                 // earlier triangle.
-                                                int i = textureIndices[point.X + "," + point.Y + "," + point.Z];
+                                                int textureIndex = textureIndices[point.X + "," + point.Y + "," + point.Z];
                                                 // Every corner adds a new vertex line, so the
                                                 // running corner count is also the vertex index. The
                                                 // first triangle becomes "f 1/1/1 2/2/1 3/3/1"
                                                 // (vertex/texture/normal).
                                                 cornerCount++;
                                                 //面的索引
-                                                makeFacesString = makeFacesString + cornerCount + "/" + i + "/" + triangleCount + " ";
+                                                makeFacesString = makeFacesString + cornerCount + "/" + textureIndex + "/" + triangleCount + " ";
                                             }
 
                                             //法线应该是三角面的，而非点
