@@ -763,17 +763,17 @@ namespace IXRONO.Synch
                 chunk = new byte[zipStream.Length - zipStream.Position];
             }
             zipStream.Read(chunk, 0, chunk.Length);
-            Dictionary<string, string> cs = new Dictionary<string, string>();
-            cs.Add("fileChildId", fileChildId);
-            cs.Add("fileMd5", Md5);
-            cs.Add("start", start);
+            Dictionary<string, string> formFields = new Dictionary<string, string>();
+            formFields.Add("fileChildId", fileChildId);
+            formFields.Add("fileMd5", Md5);
+            formFields.Add("start", start);
             // Reports the actual bytes in this chunk, which is less than fileStep for the final
             // piece.
-            cs.Add("fileStep", chunk.Length.ToString());
-            cs.Add("isThumbnail", "0");
+            formFields.Add("fileStep", chunk.Length.ToString());
+            formFields.Add("isThumbnail", "0");
 
             // The chunk bytes go in the request together with the form fields above.
-            string uploadFileResult = API.FileUpload(chunk, cs);
+            string uploadFileResult = API.FileUpload(chunk, formFields);
             JavaScriptSerializer js = new JavaScriptSerializer();
             js.MaxJsonLength = Int32.MaxValue;
             ApiResult<PreparedUpload> uploadFileResponse = js.Deserialize<ApiResult<PreparedUpload>>(uploadFileResult);
