@@ -748,7 +748,7 @@ namespace IXRONO.Synch
         /// therefore equals the number of chunks, and it returns true only when every chunk's
         /// response is 200.
         /// </summary>
-        public bool Upload(string fileChildId,string Md5, string start, long fileStep, FileStream zipStream,Progress p)
+        public bool Upload(string fileChildId,string md5, string start, long fileStep, FileStream zipStream,Progress p)
         {
 
             chunksSent++;
@@ -765,7 +765,7 @@ namespace IXRONO.Synch
             zipStream.Read(chunk, 0, chunk.Length);
             Dictionary<string, string> formFields = new Dictionary<string, string>();
             formFields.Add("fileChildId", fileChildId);
-            formFields.Add("fileMd5", Md5);
+            formFields.Add("fileMd5", md5);
             formFields.Add("start", start);
             // Reports the actual bytes in this chunk, which is less than fileStep for the final
             // piece.
@@ -789,7 +789,7 @@ namespace IXRONO.Synch
                     if (rangeValue > 100) rangeValue = 100;
                     int barValue = (int)(rangeValue * 0.2)+80;
                     p.ProgressUpdate(barValue, (barValue+"%"), "正在上传数据............................................." + rangeValue + "%");
-                    return Upload(preparedUpload.fileChildId, Md5, preparedUpload.start.ToString(), fileStep, zipStream,p);
+                    return Upload(preparedUpload.fileChildId, md5, preparedUpload.start.ToString(), fileStep, zipStream,p);
                 }
                 return true;
             }
