@@ -748,7 +748,7 @@ namespace IXRONO.Synch
         /// therefore equals the number of chunks, and it returns true only when every chunk's
         /// response is 200.
         /// </summary>
-        public bool Upload(string fileChildId,string md5, string start, long fileStep, FileStream zipStream,Progress p)
+        public bool Upload(string fileChildId,string md5, string start, long fileStep, FileStream zipStream,Progress progress)
         {
 
             chunksSent++;
@@ -788,8 +788,8 @@ namespace IXRONO.Synch
                     int rangeValue = (int)(((double)chunksSent/chunkCount)* 100);
                     if (rangeValue > 100) rangeValue = 100;
                     int barValue = (int)(rangeValue * 0.2)+80;
-                    p.ProgressUpdate(barValue, (barValue+"%"), "正在上传数据............................................." + rangeValue + "%");
-                    return Upload(preparedUpload.fileChildId, md5, preparedUpload.start.ToString(), fileStep, zipStream,p);
+                    progress.ProgressUpdate(barValue, (barValue+"%"), "正在上传数据............................................." + rangeValue + "%");
+                    return Upload(preparedUpload.fileChildId, md5, preparedUpload.start.ToString(), fileStep, zipStream,progress);
                 }
                 return true;
             }
