@@ -29,7 +29,7 @@ namespace IXRONO.NewExport
         public List<MaterialSubSet> mSubSet;
     }
 
-    public class ComponentInfo1
+    public class ComponentBaseInfo
     {
         public string componentID;
         public string modelID;

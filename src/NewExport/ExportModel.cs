@@ -756,7 +756,7 @@ namespace IXRONO.NewExport
                         return;
                     }
 
-                    ComponentInfo1 componentInfo = new ComponentInfo1();
+                    ComponentBaseInfo componentInfo = new ComponentBaseInfo();
                     componentInfo.componentID = elem.UniqueId;
                     componentInfo.modelID = Guid.NewGuid().ToString().Replace("-", "");
                     componentInfo.componentInfoName = _familyInstance.modelId;
