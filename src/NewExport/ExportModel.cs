@@ -132,8 +132,8 @@ namespace IXRONO.NewExport
             Document doc = uidoc.Document;
 
             DocumentSet documents = commandData.Application.Application.Documents;
-            ExportLevel level = new ExportLevel(this);
-            level.ShowDialog();
+            ExportLevel levelForm = new ExportLevel(this);
+            levelForm.ShowDialog();
             var result = "";
             var exportDirectory = filePath;
             foreach (Document document in documents)
