@@ -171,10 +171,10 @@ namespace IXRONO.NewExport
                 var view = document.ActiveView;
                 if (view != null)
                 {
-                    var fliters = view.GetFilters();
+                    var filters = view.GetFilters();
                     //替换现阶段导出获取颜色的方式，使用filter的方式
                     var color = new Color(255, 255, 255);      
-                    foreach (var item in fliters)
+                    foreach (var item in filters)
                     {
                         if (document.GetElement(item) is ParameterFilterElement element)
                         {
