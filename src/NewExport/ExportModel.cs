@@ -192,8 +192,8 @@ namespace IXRONO.NewExport
                                     }                                   
                                 }
                             }
-                            var overrSetting = view.GetFilterOverrides(item);
-                            color = overrSetting.ProjectionFillColor;
+                            var overrides = view.GetFilterOverrides(item);
+                            color = overrides.ProjectionFillColor;
                             if (color.IsValid)
                             {
                                 MyMaterial myMaterial4SectingFilter = new MyMaterial();
@@ -202,7 +202,7 @@ namespace IXRONO.NewExport
                                 myMaterial4SectingFilter.red = color.Red.ToString();
                                 myMaterial4SectingFilter.green = color.Green.ToString();
                                 myMaterial4SectingFilter.blue = color.Blue.ToString();
-                                myMaterial4SectingFilter.transparency = overrSetting.Transparency;
+                                myMaterial4SectingFilter.transparency = overrides.Transparency;
                                 myMaterial4SectingFilter.materialFileName = "";                              
                                 myMaterialList.Add(myMaterial4SectingFilter);
                             }             
