@@ -196,15 +196,15 @@ namespace IXRONO.NewExport
                             color = overrides.ProjectionFillColor;
                             if (color.IsValid)
                             {
-                                MyMaterial myMaterial4SectingFilter = new MyMaterial();
-                                myMaterial4SectingFilter.id = item.ToString();
-                                myMaterial4SectingFilter.name = element.Name;
-                                myMaterial4SectingFilter.red = color.Red.ToString();
-                                myMaterial4SectingFilter.green = color.Green.ToString();
-                                myMaterial4SectingFilter.blue = color.Blue.ToString();
-                                myMaterial4SectingFilter.transparency = overrides.Transparency;
-                                myMaterial4SectingFilter.materialFileName = "";                              
-                                myMaterialList.Add(myMaterial4SectingFilter);
+                                MyMaterial filterMaterial = new MyMaterial();
+                                filterMaterial.id = item.ToString();
+                                filterMaterial.name = element.Name;
+                                filterMaterial.red = color.Red.ToString();
+                                filterMaterial.green = color.Green.ToString();
+                                filterMaterial.blue = color.Blue.ToString();
+                                filterMaterial.transparency = overrides.Transparency;
+                                filterMaterial.materialFileName = "";                              
+                                myMaterialList.Add(filterMaterial);
                             }             
                            
                         }
