@@ -181,14 +181,14 @@ namespace IXRONO.NewExport
                             var rules = element.GetRules();
                             if (rules.Count > 0)
                             {
-                                ElementParameterFilter epf = new ElementParameterFilter(rules);
-                                FilteredElementCollector fec2 = new FilteredElementCollector(document);
-                                var elements2 = fec2.WherePasses(epf).ToElements();
-                                foreach (Element item2 in elements2)
+                                ElementParameterFilter ruleFilter = new ElementParameterFilter(rules);
+                                FilteredElementCollector filterCollector = new FilteredElementCollector(document);
+                                var filteredElements = filterCollector.WherePasses(ruleFilter).ToElements();
+                                foreach (Element filteredElement in filteredElements)
                                 {
-                                    if (filterMap[item2.Id]==null)
+                                    if (filterMap[filteredElement.Id]==null)
                                     {
-                                        filterMap.Add(item2.Id, item);
+                                        filterMap.Add(filteredElement.Id, item);
                                     }                                   
                                 }
                             }
