@@ -308,19 +308,19 @@ namespace IXRONO.NewExport
                     color[3] = (int)((100 - item.transparency) * 2.55555555);
                     var memberInfo = javascriptSerializer.Serialize(item.modelAttr);
                     var mSubSet = javascriptSerializer.Serialize(item.mSubSet);
-                    foreach (var item2 in item.mSubSet)
+                    foreach (var subSet in item.mSubSet)
                     {
-                        if (item2.MaterialFileName != "")
+                        if (subSet.MaterialFileName != "")
                         {
-                            if (!File.Exists(basePath + item2.MaterialFileName) && File.Exists(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + item2.MaterialFileName))
+                            if (!File.Exists(basePath + subSet.MaterialFileName) && File.Exists(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + subSet.MaterialFileName))
                             {
-                                File.Copy(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + item2.MaterialFileName, basePath + item2.MaterialFileName, true);
+                                File.Copy(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + subSet.MaterialFileName, basePath + subSet.MaterialFileName, true);
                             }
                             else
                             {
-                                if (!File.Exists(basePath + item2.MaterialFileName) && !result.Contains(item2.MaterialFileName))
+                                if (!File.Exists(basePath + subSet.MaterialFileName) && !result.Contains(subSet.MaterialFileName))
                                 {
-                                    result = result + item2.MaterialFileName + "\r\n";
+                                    result = result + subSet.MaterialFileName + "\r\n";
                                 }
 
                             }
