@@ -251,7 +251,7 @@ namespace IXRONO.NewExport
                                 ExtractModelData(element, componentInfoList, treeList);
                             }
                         }
-                        var progressValue = ((int)((double)progressCount / (double)totalCount * 100));
+                        var progressValue = (int)((double)progressCount / totalCount * 100);
                         progress.ProgressUpdate(progressValue, progressValue + "%", "正在导出数据............................................." + progressValue + "%");
                     }
                     if (!isSplitGroup)
@@ -278,7 +278,7 @@ namespace IXRONO.NewExport
                             if (element != null)
                             {
                                 ExtractModelData(element, componentInfoList, treeList);
-                                var progressValue = ((int)((double)progressCount / (double)totalCount * 100));
+                                var progressValue = (int)((double)progressCount / totalCount * 100);
                                 progress.ProgressUpdate(progressValue, progressValue + "%", "正在导出数据............................................." + progressValue + "%");
                             }
                         }
