@@ -593,11 +593,11 @@ namespace IXRONO.NewExport
 
                         for (int t = 0; t < mesh.NumTriangles; t++)
                         {
-                            MeshTriangle meshTrangle = mesh.get_Triangle(t);
+                            MeshTriangle meshTriangle = mesh.get_Triangle(t);
                             for (int j = 0; j < 3; j++)
                             {
-                                XYZ trianglePoint = meshTrangle.get_Vertex(j);
-                                XYZ tPoint = meshTrangle.get_Vertex(j);
+                                XYZ trianglePoint = meshTriangle.get_Vertex(j);
+                                XYZ tPoint = meshTriangle.get_Vertex(j);
                                 //UV坐标
                                 float uValue = 0.0f;
                                 float wValue = 0.0f;
@@ -729,10 +729,10 @@ namespace IXRONO.NewExport
 
                         for (int t = 0; t < mesh.NumTriangles; t++)
                         {
-                            MeshTriangle meshTrangle = mesh.get_Triangle(t);
+                            MeshTriangle meshTriangle = mesh.get_Triangle(t);
                             for (int j = 0; j < 3; j++)
                             {
-                                XYZ trianglePoint = meshTrangle.get_Vertex(j);
+                                XYZ trianglePoint = meshTriangle.get_Vertex(j);
 
                                 if (trf != null && !isGroup)
                                 {
