@@ -600,12 +600,12 @@ namespace IXRONO.NewExport
                                 XYZ tPoint = meshTriangle.get_Vertex(j);
                                 //UV坐标
                                 float uValue = 0.0f;
-                                float wValue = 0.0f;
+                                float vValue = 0.0f;
                                 IntersectionResult result = item.Project(tPoint);
                                 if (result != null)
                                 {
                                     uValue = (float)result.UVPoint.U;
-                                    wValue = (float)result.UVPoint.V;
+                                    vValue = (float)result.UVPoint.V;
                                 }
                                 if (trf != null)
                                 {
@@ -614,7 +614,7 @@ namespace IXRONO.NewExport
                                 if (result != null)
                                 {
                                     textureArray.Add(uValue);
-                                    textureArray.Add(wValue);
+                                    textureArray.Add(vValue);
                                 }
                                 else
                                 {
