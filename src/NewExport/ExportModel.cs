@@ -458,7 +458,7 @@ namespace IXRONO.NewExport
                 {
                     //从这里开始组装
                     List<float> xyzArray = new List<float>();
-                    List<int> faindexArray = new List<int>();
+                    List<int> faceIndexArray = new List<int>();
                     List<float> textureArray = new List<float>();
                     List<int> uvArray = new List<int>();
                     List<float> colorArray = new List<float>();
@@ -624,7 +624,7 @@ namespace IXRONO.NewExport
                                 xyzArray.Add((float)(trianglePoint.X * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Y * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Z * 0.3048));
-                                faindexArray.Add(keyIndex);
+                                faceIndexArray.Add(keyIndex);
                                 keyIndex++;
                             }
                             uvIndex++;
@@ -743,7 +743,7 @@ namespace IXRONO.NewExport
                                 xyzArray.Add((float)(trianglePoint.X * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Y * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Z * 0.3048));
-                                faindexArray.Add(keyIndex);
+                                faceIndexArray.Add(keyIndex);
                                 keyIndex++;
                             }
                             uvIndex++;
@@ -829,7 +829,7 @@ namespace IXRONO.NewExport
                     modelInfo.color = componentInfo.color;
                     modelInfo.transparency = componentInfo.transparency;
                     modelInfo.Vertexs = xyzArray.ToArray();
-                    modelInfo.Faces = faindexArray.ToArray();
+                    modelInfo.Faces = faceIndexArray.ToArray();
                     modelInfo.Uvs = textureArray.ToArray();
                     modelInfo.uvNum = uvArray.ToArray();
                     modelInfo.uvName = materialName;
