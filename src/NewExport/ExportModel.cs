@@ -806,15 +806,15 @@ namespace IXRONO.NewExport
                     componentInfo.point[0] = maxX - (maxX - minX) / 2;
                     componentInfo.point[2] = maxY - (maxY - minY) / 2;
                     componentInfo.point[1] = maxZ - (maxZ - minZ) / 2;
-                    float x2 = maxX - (maxX - minX) / 2;
-                    float y2 = maxY - (maxY - minY) / 2;
-                    float z2 = maxZ - (maxZ - minZ) / 2;
+                    float centerX = maxX - (maxX - minX) / 2;
+                    float centerY = maxY - (maxY - minY) / 2;
+                    float centerZ = maxZ - (maxZ - minZ) / 2;
                     //修改组件顶点数据
                     for (int pointIndex = 0; pointIndex < xyzArray.Count / 3; pointIndex++)
                     {
-                        xyzArray[pointIndex * 3] = xyzArray[pointIndex * 3] - x2;
-                        xyzArray[pointIndex * 3 + 1] = -xyzArray[pointIndex * 3 + 1] - y2;
-                        xyzArray[pointIndex * 3 + 2] = xyzArray[pointIndex * 3 + 2] - z2;
+                        xyzArray[pointIndex * 3] = xyzArray[pointIndex * 3] - centerX;
+                        xyzArray[pointIndex * 3 + 1] = -xyzArray[pointIndex * 3 + 1] - centerY;
+                        xyzArray[pointIndex * 3 + 2] = xyzArray[pointIndex * 3 + 2] - centerZ;
                     }
 
 
