@@ -1288,15 +1288,15 @@ namespace IXRONO.NewExport
                                         {
                                             fileName = propString.Value;
                                         }
-                                        string[] aaa = fileName.Split('/');
-                                        if (aaa.Length > 0)
+                                        string[] slashParts = fileName.Split('/');
+                                        if (slashParts.Length > 0)
                                         {
-                                            fileName = aaa[aaa.Length - 1];
+                                            fileName = slashParts[slashParts.Length - 1];
                                         }
-                                        string[] bbb = fileName.Split('|');
-                                        if (bbb.Length > 0)
+                                        string[] pipeParts = fileName.Split('|');
+                                        if (pipeParts.Length > 0)
                                         {
-                                            fileName = bbb[bbb.Length - 1];
+                                            fileName = pipeParts[pipeParts.Length - 1];
                                         }
                                     }
 
