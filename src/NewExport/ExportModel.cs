@@ -1168,7 +1168,7 @@ namespace IXRONO.NewExport
                     routineColor = null;
                     dyeingColor = new double[] { 1, 1, 1, 1 };
                     isDyeing = false;
-                    ElementId aaid = mat.AppearanceAssetId;
+                    ElementId appearanceAssetId = mat.AppearanceAssetId;
 
                     if (mat.Color.IsValid)
                     {
@@ -1177,9 +1177,9 @@ namespace IXRONO.NewExport
                         myMaterial.blue = mat.Color.Blue.ToString();
                         myMaterial.transparency = mat.Transparency;
                     }
-                    if (aaid != ElementId.InvalidElementId)
+                    if (appearanceAssetId != ElementId.InvalidElementId)
                     {
-                        AppearanceAssetElement appearanceAssetElem = _doc.GetElement(aaid) as AppearanceAssetElement;
+                        AppearanceAssetElement appearanceAssetElem = _doc.GetElement(appearanceAssetId) as AppearanceAssetElement;
                         if (appearanceAssetElem != null)
                         {
 
