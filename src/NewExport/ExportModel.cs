@@ -1183,17 +1183,17 @@ namespace IXRONO.NewExport
                         if (appearanceAssetElem != null)
                         {
 
-                            Autodesk.Revit.Utility.Asset assetne = appearanceAssetElem.GetRenderingAsset();
-                            if (assetne != null)
+                            Autodesk.Revit.Utility.Asset renderingAsset = appearanceAssetElem.GetRenderingAsset();
+                            if (renderingAsset != null)
                             {
                                 //如果为空则为非物理材质；如果不为空则为物理材质；
-                                if (assetne.Size == 0)
+                                if (renderingAsset.Size == 0)
                                 {
                                     if (appearances == null) { continue; }
                                     foreach (Autodesk.Revit.Utility.Asset asset in appearances)
                                     {
 
-                                        if (asset.Name == assetne.Name && asset.LibraryName == assetne.LibraryName)
+                                        if (asset.Name == renderingAsset.Name && asset.LibraryName == renderingAsset.LibraryName)
                                         {
                                             this.ReadMaterialAsset(asset, mat.Id.ToString(), ref myMaterial.materialFileName);
                                         }
@@ -1201,7 +1201,7 @@ namespace IXRONO.NewExport
                                 }
                                 else
                                 {
-                                    this.ReadMaterialAssetProperty(assetne, mat.Id.ToString(), mat.Name, ref myMaterial.materialFileName);
+                                    this.ReadMaterialAssetProperty(renderingAsset, mat.Id.ToString(), mat.Name, ref myMaterial.materialFileName);
                                 }
                             }
                         }
