@@ -1607,17 +1607,17 @@ namespace IXRONO.NewExport
         private void CreateModelLine(Document doc, XYZ p1, XYZ p2)
         {
 
-            using (Line arc = Line.CreateBound(p1, p2))
+            using (Line line = Line.CreateBound(p1, p2))
             {
                 using (SketchPlane plane = SketchPlane.Create(doc, ToPlane(p1, p2)))
                 {
                     if (doc.IsFamilyDocument)
                     {
-                        doc.FamilyCreate.NewModelCurve(arc, plane);
+                        doc.FamilyCreate.NewModelCurve(line, plane);
                     }
                     else
                     {
-                        doc.Create.NewModelCurve(arc, plane);
+                        doc.Create.NewModelCurve(line, plane);
                     }
                 }
             }
