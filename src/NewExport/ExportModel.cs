@@ -1092,7 +1092,7 @@ namespace IXRONO.NewExport
                 }
                 if (hasValue != "")
                 {
-                    bool isExit = false;
+                    bool isListed = false;
                     InfoKV infoKV = new InfoKV();
                     infoKV.key = paraAttr.Trim();
                     infoKV.value = hasValue.Trim();
@@ -1106,20 +1106,20 @@ namespace IXRONO.NewExport
                                 {
                                     if (test.key == infoKV.key && test.value == infoKV.value)
                                     {
-                                        isExit = true;
+                                        isListed = true;
                                         break;
                                     }
                                 }
-                                if (!isExit)
+                                if (!isListed)
                                 {
                                     memberInfo.info.Add(infoKV);
-                                    isExit = true;
+                                    isListed = true;
                                 }
                                 break;
                             }
                         }
                     }
-                    if (!isExit)
+                    if (!isListed)
                     {
                         InfoClass memberItemInfo = new InfoClass();
                         memberItemInfo.value = groupClass;
@@ -1426,7 +1426,7 @@ namespace IXRONO.NewExport
 
                     if (hasValue != "")
                     {
-                        bool isExit = false;
+                        bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
                         infoKV.value = hasValue.Trim();
@@ -1443,21 +1443,21 @@ namespace IXRONO.NewExport
                                     {
                                         if (test.key == infoKV.key && test.value == infoKV.value)
                                         {
-                                            isExit = true;
+                                            isListed = true;
                                             break;
                                         }
                                     }
-                                    if (!isExit)
+                                    if (!isListed)
                                     {
                                         memberInfo.info.Add(infoKV);
-                                        isExit = true;
+                                        isListed = true;
                                     }
                                     break;
                                 }
                             }
                             #endregion
                         }
-                        if (!isExit)
+                        if (!isListed)
                         {
                             #region 创造组信息
                             InfoClass memberItemInfo = new InfoClass();
@@ -1562,7 +1562,7 @@ namespace IXRONO.NewExport
                 {
                     if (hasValue != "")
                     {
-                        bool isExit = false;
+                        bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
                         infoKV.value = hasValue.Trim();
@@ -1576,20 +1576,20 @@ namespace IXRONO.NewExport
                                     {
                                         if (test.key == infoKV.key && test.value == infoKV.value)
                                         {
-                                            isExit = true;
+                                            isListed = true;
                                             break;
                                         }
                                     }
-                                    if (!isExit)
+                                    if (!isListed)
                                     {
                                         memberInfo.info.Add(infoKV);
-                                        isExit = true;
+                                        isListed = true;
                                     }
                                     break;
                                 }
                             }
                         }
-                        if (!isExit)
+                        if (!isListed)
                         {
                             InfoClass memberItemInfo = new InfoClass();
                             memberItemInfo.value = groupClass;
