@@ -1102,9 +1102,9 @@ namespace IXRONO.NewExport
                         {
                             if (groupClass == memberInfo.value)
                             {
-                                foreach (var test in memberInfo.info)
+                                foreach (var listed in memberInfo.info)
                                 {
-                                    if (test.key == infoKV.key && test.value == infoKV.value)
+                                    if (listed.key == infoKV.key && listed.value == infoKV.value)
                                     {
                                         isListed = true;
                                         break;
@@ -1439,9 +1439,9 @@ namespace IXRONO.NewExport
                             {
                                 if (groupClass == memberInfo.value)
                                 {
-                                    foreach (var test in memberInfo.info)
+                                    foreach (var listed in memberInfo.info)
                                     {
-                                        if (test.key == infoKV.key && test.value == infoKV.value)
+                                        if (listed.key == infoKV.key && listed.value == infoKV.value)
                                         {
                                             isListed = true;
                                             break;
@@ -1572,9 +1572,9 @@ namespace IXRONO.NewExport
                             {
                                 if (groupClass == memberInfo.value)
                                 {
-                                    foreach (var test in memberInfo.info)
+                                    foreach (var listed in memberInfo.info)
                                     {
-                                        if (test.key == infoKV.key && test.value == infoKV.value)
+                                        if (listed.key == infoKV.key && listed.value == infoKV.value)
                                         {
                                             isListed = true;
                                             break;
