@@ -1024,7 +1024,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         public List<InfoClass> AddMemberInfo(ParameterSet _paramSet, ref int _materialId, ref int _familySymbolId, ref string _familySymbolName, ref string _familyName, ref string _detailCode, ref string _uniteCode, ref int[] _color)
         {
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
 
@@ -1045,10 +1045,10 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         Element element = _doc.GetElement(_para.AsElementId());
                         if (element != null)
                         {
@@ -1063,39 +1063,39 @@ namespace IXRONO.NewExport
                         element = null;
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null" || hasValue == "<未知值>") hasValue = "";
+                if (paramValue == null || paramValue == "null" || paramValue == "<未知值>") paramValue = "";
                 if ("族" == paraAttr)
                 {
-                    _familyName = hasValue;
+                    _familyName = paramValue;
                 }
                 else if ("类型" == paraAttr)
                 {
-                    _familySymbolName = hasValue;
+                    _familySymbolName = paramValue;
                 }
                 else if ("标记" == paraAttr)
                 {
-                    _detailCode = hasValue;
+                    _detailCode = paramValue;
                 }
-                if (hasValue != "")
+                if (paramValue != "")
                 {
                     bool isListed = false;
                     InfoKV infoKV = new InfoKV();
                     infoKV.key = paraAttr.Trim();
-                    infoKV.value = hasValue.Trim();
+                    infoKV.value = paramValue.Trim();
                     if (memberInfoList.Count > 0)
                     {
                         foreach (InfoClass memberInfo in memberInfoList)
@@ -1378,7 +1378,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         public List<InfoClass> AddMemberInfo3(ParameterSet _paramSet)
         {
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
 
@@ -1399,37 +1399,37 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null") hasValue = "";
+                if (paramValue == null || paramValue == "null") paramValue = "";
 
                 if (_para.StorageType != StorageType.ElementId)
                 {
 
-                    if (hasValue != "")
+                    if (paramValue != "")
                     {
                         bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
-                        infoKV.value = hasValue.Trim();
+                        infoKV.value = paramValue.Trim();
 
 
                         if (memberInfoList.Count > 0)
@@ -1499,7 +1499,7 @@ namespace IXRONO.NewExport
         public List<InfoClass> AddMemberInfo2(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
         {
 
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
             List<InfoClass> memberInfoList = new List<InfoClass>();
@@ -1522,10 +1522,10 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         ElementId elementId = new ElementId(_para.AsElementId().IntegerValue);
                         Element element = _doc.GetElement(elementId);
                         if (element != null && element.Category != null && element.Category.Name == "材质")
@@ -1539,33 +1539,33 @@ namespace IXRONO.NewExport
                         elementId = null;
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null" || hasValue == "<未知值>") hasValue = "";
+                if (paramValue == null || paramValue == "null" || paramValue == "<未知值>") paramValue = "";
                 if ("部件代码" == paraAttr)
                 {
-                    _uniteCode = hasValue;
+                    _uniteCode = paramValue;
                 }
                 if (_para.StorageType != StorageType.ElementId)
                 {
-                    if (hasValue != "")
+                    if (paramValue != "")
                     {
                         bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
-                        infoKV.value = hasValue.Trim();
+                        infoKV.value = paramValue.Trim();
                         if (memberInfoList.Count > 0)
                         {
                             foreach (InfoClass memberInfo in memberInfoList)
