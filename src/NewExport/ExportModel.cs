@@ -463,7 +463,7 @@ namespace IXRONO.NewExport
                     List<int> uvArray = new List<int>();
                     List<float> colorArray = new List<float>();
                     List<MaterialSubSet> mSubSetList = new List<MaterialSubSet>();
-                    string fid = "";
+                    string currentMaterialId = "";
                     string materialName = "";
                     int uvIndex = 0;
                     uvArray.Add(uvIndex);
@@ -477,15 +477,15 @@ namespace IXRONO.NewExport
                             trf = trfList[item];
                         }
 
-                        if (fid != item.MaterialElementId.IntegerValue.ToString())
+                        if (currentMaterialId != item.MaterialElementId.IntegerValue.ToString())
                         {
                             isBreak = false;
-                            fid = item.MaterialElementId.IntegerValue.ToString();
-                            if (fid != "-1" && fid != "0")
+                            currentMaterialId = item.MaterialElementId.IntegerValue.ToString();
+                            if (currentMaterialId != "-1" && currentMaterialId != "0")
                             {
                                 foreach (MyMaterial myMaterial in myMaterialList)
                                 {
-                                    if (myMaterial.id == fid)
+                                    if (myMaterial.id == currentMaterialId)
                                     {
                                         if (_familyInstance.familySymbolName == "Trck_BswySystms_Cooper_RSA_Profile Series_AR111 Closed Back Integral Xfmr" && myMaterial.transparency > 0)
                                         {
@@ -634,21 +634,21 @@ namespace IXRONO.NewExport
 
                     foreach (Mesh mesh in meshList)
                     {
-                        if (fid != mesh.MaterialElementId.IntegerValue.ToString())
+                        if (currentMaterialId != mesh.MaterialElementId.IntegerValue.ToString())
                         {
                             materialCount++;
-                            fid = mesh.MaterialElementId.IntegerValue.ToString();
+                            currentMaterialId = mesh.MaterialElementId.IntegerValue.ToString();
                             if (uvIndex > 0)
                             {
                                 uvArray.Add(uvIndex);
                                 uvArray.Add(uvIndex);
                             }
 
-                            if (fid != "-1" && fid != "0")
+                            if (currentMaterialId != "-1" && currentMaterialId != "0")
                             {
                                 foreach (var item in myMaterialList)
                                 {
-                                    if (item.id == fid)
+                                    if (item.id == currentMaterialId)
                                     {
                                         if (materialCount == 1)
                                         {
