@@ -134,7 +134,7 @@ namespace IXRONO.NewExport
             DocumentSet documents = commandData.Application.Application.Documents;
             ExportLevel levelForm = new ExportLevel(this);
             levelForm.ShowDialog();
-            var result = "";
+            var missingTextures = "";
             var exportDirectory = filePath;
             foreach (Document document in documents)
             {
@@ -318,9 +318,9 @@ namespace IXRONO.NewExport
                             }
                             else
                             {
-                                if (!File.Exists(basePath + subSet.MaterialFileName) && !result.Contains(subSet.MaterialFileName))
+                                if (!File.Exists(basePath + subSet.MaterialFileName) && !missingTextures.Contains(subSet.MaterialFileName))
                                 {
-                                    result = result + subSet.MaterialFileName + "\r\n";
+                                    missingTextures = missingTextures + subSet.MaterialFileName + "\r\n";
                                 }
 
                             }
@@ -335,7 +335,7 @@ namespace IXRONO.NewExport
             TaskDialog.Show("导出", "导出完成！");
             if (isImgTips)
             {
-                TaskDialog.Show("丢失材质", result);
+                TaskDialog.Show("丢失材质", missingTextures);
             }
             return Result.Succeeded;
         }
