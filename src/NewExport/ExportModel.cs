@@ -368,9 +368,9 @@ namespace IXRONO.NewExport
                     });
                 }
 
-                List<GeometryObject> gList = new List<GeometryObject>();
-                ExportOBJUtil.RecursionObject(geomElem, ref gList);
-                foreach (GeometryObject geomObj in gList)
+                List<GeometryObject> geometryObjects = new List<GeometryObject>();
+                ExportOBJUtil.RecursionObject(geomElem, ref geometryObjects);
+                foreach (GeometryObject geomObj in geometryObjects)
                 {
                     faceList.AddRange(ExportOBJUtil.ObjToFace(geomObj));
                     if ((geomObj).GetType().Equals(typeof(Mesh)) && !elem.Category.Name.Contains("照明设备"))
