@@ -19,7 +19,7 @@ namespace IXRONO.NewExport
         public float[] scale;
         public int[] color;
         public int transparency;
-        public float[] Vertexs;
+        public float[] Vertices;
         public int[] Faces;
         public float[] Uvs;
         public int[] uvNum;

@@ -326,7 +326,7 @@ namespace IXRONO.NewExport
                             }
                         }
                     }
-                    RevitCore.AddGeometry(item.ComponentID, item.ModelID, item.pID, item.ComponentInfoName, mSubSet, item.point, item.rotate, item.scale, color, item.Faces.Length / 3, item.Vertexs.Length / 3, item.Faces, item.Vertexs, memberInfo, item.Uvs.Length / 2, item.uvNum.Length, item.uvNum, item.Uvs, item.uvName, item.uvColor);
+                    RevitCore.AddGeometry(item.ComponentID, item.ModelID, item.pID, item.ComponentInfoName, mSubSet, item.point, item.rotate, item.scale, color, item.Faces.Length / 3, item.Vertices.Length / 3, item.Faces, item.Vertices, memberInfo, item.Uvs.Length / 2, item.uvNum.Length, item.uvNum, item.Uvs, item.uvName, item.uvColor);
                 }
                 RevitCore.DataAssembly(filePath, "v2.0", "Revit");
 
@@ -828,7 +828,7 @@ namespace IXRONO.NewExport
                     modelInfo.scale = componentInfo.scale;
                     modelInfo.color = componentInfo.color;
                     modelInfo.transparency = componentInfo.transparency;
-                    modelInfo.Vertexs = xyzArray.ToArray();
+                    modelInfo.Vertices = xyzArray.ToArray();
                     modelInfo.Faces = faceIndexArray.ToArray();
                     modelInfo.Uvs = textureArray.ToArray();
                     modelInfo.uvNum = uvArray.ToArray();
