@@ -29,7 +29,7 @@ namespace IXRONO.NewExport
         public extern static int AddGeometry(string id, string gId, string pId, string name, string texName, float[] position, float[] rotation, float[] scale, int[] color, int facetCount, int vertexCount, int[] vertexIndices, float[] vertexCoords, string modelAttr, int uvCount, int uvNum, int[] pUvCount, float[] pUv, string uvTexture, float[] pUvColor);
 
         [DllImport(RevitCoreDLL, CallingConvention = CallingConvention.Cdecl)]
-        public extern static int DataAssembly(String fileName, string version, string datetype);
+        public extern static int DataAssembly(String fileName, string version, string dataType);
 
     }
 }

@@ -88,7 +88,7 @@ EX int AddGeometry(const char* id, const char* gId, const char* pId, const char*
     return 1;
 }
 
-EX int DataAssembly(const char* fileName, const char* version, const char* datetype)
+EX int DataAssembly(const char* fileName, const char* version, const char* dataType)
 {
     if (!fileName) return 0;
     std::string path = fileName;
@@ -97,7 +97,7 @@ EX int DataAssembly(const char* fileName, const char* version, const char* datet
 #endif
     std::ofstream f(path, std::ios::binary);
     if (!f) return 0;
-    f << "{\"version\":" << S(version) << ",\"type\":" << S(datetype) << ",\"tree\":[";
+    f << "{\"version\":" << S(version) << ",\"type\":" << S(dataType) << ",\"tree\":[";
     for (size_t i = 0; i < trees.size(); i++) f << (i ? "," : "") << trees[i];
     f << "],\"geometries\":[";
     for (size_t i = 0; i < geos.size(); i++) f << (i ? "," : "") << geos[i];
