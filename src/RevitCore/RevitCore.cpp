@@ -14,7 +14,7 @@
 
 static std::vector<std::string> trees, geos;
 
-static std::string S(const char* s)
+static std::string JsonString(const char* s)
 {
     if (!s) return "null";
     std::string r = "\"";
@@ -27,18 +27,18 @@ static std::string S(const char* s)
     return r + "\"";
 }
 
-static std::string N(float v)
+static std::string JsonNumber(float v)
 {
     if (!std::isfinite(v)) return "null";
     char b[32]; snprintf(b, sizeof b, "%.9g", v); return b;
 }
-static std::string N(int v) { return std::to_string(v); }
+static std::string JsonNumber(int v) { return std::to_string(v); }
 
-template <class T> static std::string A(const T* p, long n)
+template <class T> static std::string JsonArray(const T* p, long n)
 {
     if (!p) return "null";
     std::string r = "[";
-    for (long i = 0; i < n; i++) { if (i) r += ','; r += N(p[i]); }
+    for (long i = 0; i < n; i++) { if (i) r += ','; r += JsonNumber(p[i]); }
     return r + "]";
 }
 
@@ -67,7 +67,7 @@ EX int InitializeGeometry(int count, int treeCount)
 
 EX int AddTree(const char* id, const char* pId, const char* name)
 {
-    trees.push_back("{\"id\":" + S(id) + ",\"pId\":" + S(pId) + ",\"name\":" + S(name) + "}");
+    trees.push_back("{\"id\":" + JsonString(id) + ",\"pId\":" + JsonString(pId) + ",\"name\":" + JsonString(name) + "}");
     return 1;
 }
 
@@ -76,14 +76,14 @@ EX int AddGeometry(const char* id, const char* gId, const char* pId, const char*
                    int facetCount, int vertexCount, const int* indices, const float* vertices, const char* modelAttr,
                    int uvCount, int uvNum, const int* pUvCount, const float* pUv, const char* uvTexture, const float* pUvColor)
 {
-    std::string g = "{\"id\":" + S(id) + ",\"gId\":" + S(gId) + ",\"pId\":" + S(pId) + ",\"name\":" + S(name)
-        + ",\"texName\":" + S(texName) + ",\"position\":" + A(position, 3) + ",\"rotation\":" + A(rotation, 3)
-        + ",\"scale\":" + A(scale, 3) + ",\"color\":" + A(color, 4)
-        + ",\"facetCount\":" + N(facetCount) + ",\"vertexCount\":" + N(vertexCount)
-        + ",\"indices\":" + A(indices, 3L * facetCount) + ",\"vertices\":" + A(vertices, 3L * vertexCount)
-        + ",\"modelAttr\":" + S(modelAttr) + ",\"uvCount\":" + N(uvCount) + ",\"uvNum\":" + N(uvNum)
-        + ",\"pUvCount\":" + A(pUvCount, uvNum) + ",\"pUv\":" + A(pUv, 2L * uvCount)
-        + ",\"uvTexture\":" + S(uvTexture) + ",\"pUvColor\":" + A(pUvColor, 4L * Subsets(texName)) + "}";
+    std::string g = "{\"id\":" + JsonString(id) + ",\"gId\":" + JsonString(gId) + ",\"pId\":" + JsonString(pId) + ",\"name\":" + JsonString(name)
+        + ",\"texName\":" + JsonString(texName) + ",\"position\":" + JsonArray(position, 3) + ",\"rotation\":" + JsonArray(rotation, 3)
+        + ",\"scale\":" + JsonArray(scale, 3) + ",\"color\":" + JsonArray(color, 4)
+        + ",\"facetCount\":" + JsonNumber(facetCount) + ",\"vertexCount\":" + JsonNumber(vertexCount)
+        + ",\"indices\":" + JsonArray(indices, 3L * facetCount) + ",\"vertices\":" + JsonArray(vertices, 3L * vertexCount)
+        + ",\"modelAttr\":" + JsonString(modelAttr) + ",\"uvCount\":" + JsonNumber(uvCount) + ",\"uvNum\":" + JsonNumber(uvNum)
+        + ",\"pUvCount\":" + JsonArray(pUvCount, uvNum) + ",\"pUv\":" + JsonArray(pUv, 2L * uvCount)
+        + ",\"uvTexture\":" + JsonString(uvTexture) + ",\"pUvColor\":" + JsonArray(pUvColor, 4L * Subsets(texName)) + "}";
     geos.push_back(std::move(g));
     return 1;
 }
@@ -97,7 +97,7 @@ EX int DataAssembly(const char* fileName, const char* version, const char* dataT
 #endif
     std::ofstream f(path, std::ios::binary);
     if (!f) return 0;
-    f << "{\"version\":" << S(version) << ",\"type\":" << S(dataType) << ",\"tree\":[";
+    f << "{\"version\":" << JsonString(version) << ",\"type\":" << JsonString(dataType) << ",\"tree\":[";
     for (size_t i = 0; i < trees.size(); i++) f << (i ? "," : "") << trees[i];
     f << "],\"geometries\":[";
     for (size_t i = 0; i < geos.size(); i++) f << (i ? "," : "") << geos[i];
