@@ -7,9 +7,9 @@
 #include <vector>
 
 #ifdef _WIN32
-#define EX extern "C" __declspec(dllexport)
+#define EXPORT extern "C" __declspec(dllexport)
 #else
-#define EX extern "C"
+#define EXPORT extern "C"
 #endif
 
 static std::vector<std::string> trees, geos;
@@ -56,22 +56,22 @@ static int Subsets(const char* s)
     return n;
 }
 
-EX int SetConsoleWindow() { return 0; }
+EXPORT int SetConsoleWindow() { return 0; }
 
-EX int InitializeGeometry(int count, int treeCount)
+EXPORT int InitializeGeometry(int count, int treeCount)
 {
     geos.clear(); trees.clear();
     geos.reserve(count > 0 ? count : 0); trees.reserve(treeCount > 0 ? treeCount : 0);
     return 1;
 }
 
-EX int AddTree(const char* id, const char* pId, const char* name)
+EXPORT int AddTree(const char* id, const char* pId, const char* name)
 {
     trees.push_back("{\"id\":" + JsonString(id) + ",\"pId\":" + JsonString(pId) + ",\"name\":" + JsonString(name) + "}");
     return 1;
 }
 
-EX int AddGeometry(const char* id, const char* gId, const char* pId, const char* name, const char* texName,
+EXPORT int AddGeometry(const char* id, const char* gId, const char* pId, const char* name, const char* texName,
                    const float* position, const float* rotation, const float* scale, const int* color,
                    int facetCount, int vertexCount, const int* indices, const float* vertices, const char* modelAttr,
                    int uvCount, int uvNum, const int* pUvCount, const float* pUv, const char* uvTexture, const float* pUvColor)
@@ -88,7 +88,7 @@ EX int AddGeometry(const char* id, const char* gId, const char* pId, const char*
     return 1;
 }
 
-EX int DataAssembly(const char* fileName, const char* version, const char* dataType)
+EXPORT int DataAssembly(const char* fileName, const char* version, const char* dataType)
 {
     if (!fileName) return 0;
     std::string path = fileName;
