@@ -132,9 +132,9 @@ namespace IXRONO.NewExport
             Document doc = uidoc.Document;
 
             DocumentSet documents = commandData.Application.Application.Documents;
-            ExportLevel level = new ExportLevel(this);
-            level.ShowDialog();
-            var result = "";
+            ExportLevel levelForm = new ExportLevel(this);
+            levelForm.ShowDialog();
+            var missingTextures = "";
             var exportDirectory = filePath;
             foreach (Document document in documents)
             {
@@ -171,40 +171,40 @@ namespace IXRONO.NewExport
                 var view = document.ActiveView;
                 if (view != null)
                 {
-                    var fliters = view.GetFilters();
+                    var filters = view.GetFilters();
                     //替换现阶段导出获取颜色的方式，使用filter的方式
                     var color = new Color(255, 255, 255);      
-                    foreach (var item in fliters)
+                    foreach (var item in filters)
                     {
                         if (document.GetElement(item) is ParameterFilterElement element)
                         {
                             var rules = element.GetRules();
                             if (rules.Count > 0)
                             {
-                                ElementParameterFilter epf = new ElementParameterFilter(rules);
-                                FilteredElementCollector fec2 = new FilteredElementCollector(document);
-                                var elements2 = fec2.WherePasses(epf).ToElements();
-                                foreach (Element item2 in elements2)
+                                ElementParameterFilter ruleFilter = new ElementParameterFilter(rules);
+                                FilteredElementCollector filterCollector = new FilteredElementCollector(document);
+                                var filteredElements = filterCollector.WherePasses(ruleFilter).ToElements();
+                                foreach (Element filteredElement in filteredElements)
                                 {
-                                    if (filterMap[item2.Id]==null)
+                                    if (filterMap[filteredElement.Id]==null)
                                     {
-                                        filterMap.Add(item2.Id, item);
+                                        filterMap.Add(filteredElement.Id, item);
                                     }                                   
                                 }
                             }
-                            var overrSetting = view.GetFilterOverrides(item);
-                            color = overrSetting.ProjectionFillColor;
+                            var overrides = view.GetFilterOverrides(item);
+                            color = overrides.ProjectionFillColor;
                             if (color.IsValid)
                             {
-                                MyMaterial myMaterial4SectingFilter = new MyMaterial();
-                                myMaterial4SectingFilter.id = item.ToString();
-                                myMaterial4SectingFilter.name = element.Name;
-                                myMaterial4SectingFilter.red = color.Red.ToString();
-                                myMaterial4SectingFilter.green = color.Green.ToString();
-                                myMaterial4SectingFilter.blue = color.Blue.ToString();
-                                myMaterial4SectingFilter.transparency = overrSetting.Transparency;
-                                myMaterial4SectingFilter.materialFileName = "";                              
-                                myMaterialList.Add(myMaterial4SectingFilter);
+                                MyMaterial filterMaterial = new MyMaterial();
+                                filterMaterial.id = item.ToString();
+                                filterMaterial.name = element.Name;
+                                filterMaterial.red = color.Red.ToString();
+                                filterMaterial.green = color.Green.ToString();
+                                filterMaterial.blue = color.Blue.ToString();
+                                filterMaterial.transparency = overrides.Transparency;
+                                filterMaterial.materialFileName = "";                              
+                                myMaterialList.Add(filterMaterial);
                             }             
                            
                         }
@@ -251,7 +251,7 @@ namespace IXRONO.NewExport
                                 ExtractModelData(element, componentInfoList, treeList);
                             }
                         }
-                        var progressValue = ((int)((double)progressCount / (double)totalCount * 100));
+                        var progressValue = (int)((double)progressCount / totalCount * 100);
                         progress.ProgressUpdate(progressValue, progressValue + "%", "正在导出数据............................................." + progressValue + "%");
                     }
                     if (!isSplitGroup)
@@ -278,7 +278,7 @@ namespace IXRONO.NewExport
                             if (element != null)
                             {
                                 ExtractModelData(element, componentInfoList, treeList);
-                                var progressValue = ((int)((double)progressCount / (double)totalCount * 100));
+                                var progressValue = (int)((double)progressCount / totalCount * 100);
                                 progress.ProgressUpdate(progressValue, progressValue + "%", "正在导出数据............................................." + progressValue + "%");
                             }
                         }
@@ -308,25 +308,25 @@ namespace IXRONO.NewExport
                     color[3] = (int)((100 - item.transparency) * 2.55555555);
                     var memberInfo = javascriptSerializer.Serialize(item.modelAttr);
                     var mSubSet = javascriptSerializer.Serialize(item.mSubSet);
-                    foreach (var item2 in item.mSubSet)
+                    foreach (var subSet in item.mSubSet)
                     {
-                        if (item2.MaterialFileName != "")
+                        if (subSet.MaterialFileName != "")
                         {
-                            if (!File.Exists(basePath + item2.MaterialFileName) && File.Exists(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + item2.MaterialFileName))
+                            if (!File.Exists(basePath + subSet.MaterialFileName) && File.Exists(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + subSet.MaterialFileName))
                             {
-                                File.Copy(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + item2.MaterialFileName, basePath + item2.MaterialFileName, true);
+                                File.Copy(@"C:\Program Files (x86)\Common Files\Autodesk Shared\Materials\Textures\1\Mats\" + subSet.MaterialFileName, basePath + subSet.MaterialFileName, true);
                             }
                             else
                             {
-                                if (!File.Exists(basePath + item2.MaterialFileName) && !result.Contains(item2.MaterialFileName))
+                                if (!File.Exists(basePath + subSet.MaterialFileName) && !missingTextures.Contains(subSet.MaterialFileName))
                                 {
-                                    result = result + item2.MaterialFileName + "\r\n";
+                                    missingTextures = missingTextures + subSet.MaterialFileName + "\r\n";
                                 }
 
                             }
                         }
                     }
-                    RevitCore.AddGeometry(item.ComponentID, item.ModelID, item.pID, item.ComponentInfoName, mSubSet, item.point, item.rotate, item.scale, color, item.Faces.Length / 3, item.Vertexs.Length / 3, item.Faces, item.Vertexs, memberInfo, item.Uvs.Length / 2, item.uvNum.Length, item.uvNum, item.Uvs, item.uvName, item.uvColor);
+                    RevitCore.AddGeometry(item.ComponentID, item.ModelID, item.pID, item.ComponentInfoName, mSubSet, item.point, item.rotate, item.scale, color, item.Faces.Length / 3, item.Vertices.Length / 3, item.Faces, item.Vertices, memberInfo, item.Uvs.Length / 2, item.uvNum.Length, item.uvNum, item.Uvs, item.uvName, item.uvColor);
                 }
                 RevitCore.DataAssembly(filePath, "v2.0", "Revit");
 
@@ -335,7 +335,7 @@ namespace IXRONO.NewExport
             TaskDialog.Show("导出", "导出完成！");
             if (isImgTips)
             {
-                TaskDialog.Show("丢失材质", result);
+                TaskDialog.Show("丢失材质", missingTextures);
             }
             return Result.Succeeded;
         }
@@ -368,9 +368,9 @@ namespace IXRONO.NewExport
                     });
                 }
 
-                List<GeometryObject> gList = new List<GeometryObject>();
-                ExportOBJUtil.RecursionObject(geomElem, ref gList);
-                foreach (GeometryObject geomObj in gList)
+                List<GeometryObject> geometryObjects = new List<GeometryObject>();
+                ExportOBJUtil.RecursionObject(geomElem, ref geometryObjects);
+                foreach (GeometryObject geomObj in geometryObjects)
                 {
                     faceList.AddRange(ExportOBJUtil.ObjToFace(geomObj));
                     if ((geomObj).GetType().Equals(typeof(Mesh)) && !elem.Category.Name.Contains("照明设备"))
@@ -458,12 +458,12 @@ namespace IXRONO.NewExport
                 {
                     //从这里开始组装
                     List<float> xyzArray = new List<float>();
-                    List<int> faindexArray = new List<int>();
+                    List<int> faceIndexArray = new List<int>();
                     List<float> textureArray = new List<float>();
                     List<int> uvArray = new List<int>();
                     List<float> colorArray = new List<float>();
                     List<MaterialSubSet> mSubSetList = new List<MaterialSubSet>();
-                    string fid = "";
+                    string currentMaterialId = "";
                     string materialName = "";
                     int uvIndex = 0;
                     uvArray.Add(uvIndex);
@@ -477,15 +477,15 @@ namespace IXRONO.NewExport
                             trf = trfList[item];
                         }
 
-                        if (fid != item.MaterialElementId.IntegerValue.ToString())
+                        if (currentMaterialId != item.MaterialElementId.IntegerValue.ToString())
                         {
                             isBreak = false;
-                            fid = item.MaterialElementId.IntegerValue.ToString();
-                            if (fid != "-1" && fid != "0")
+                            currentMaterialId = item.MaterialElementId.IntegerValue.ToString();
+                            if (currentMaterialId != "-1" && currentMaterialId != "0")
                             {
                                 foreach (MyMaterial myMaterial in myMaterialList)
                                 {
-                                    if (myMaterial.id == fid)
+                                    if (myMaterial.id == currentMaterialId)
                                     {
                                         if (_familyInstance.familySymbolName == "Trck_BswySystms_Cooper_RSA_Profile Series_AR111 Closed Back Integral Xfmr" && myMaterial.transparency > 0)
                                         {
@@ -593,19 +593,19 @@ namespace IXRONO.NewExport
 
                         for (int t = 0; t < mesh.NumTriangles; t++)
                         {
-                            MeshTriangle meshTrangle = mesh.get_Triangle(t);
+                            MeshTriangle meshTriangle = mesh.get_Triangle(t);
                             for (int j = 0; j < 3; j++)
                             {
-                                XYZ trianglePoint = meshTrangle.get_Vertex(j);
-                                XYZ tPoint = meshTrangle.get_Vertex(j);
+                                XYZ trianglePoint = meshTriangle.get_Vertex(j);
+                                XYZ tPoint = meshTriangle.get_Vertex(j);
                                 //UV坐标
                                 float uValue = 0.0f;
-                                float wValue = 0.0f;
+                                float vValue = 0.0f;
                                 IntersectionResult result = item.Project(tPoint);
                                 if (result != null)
                                 {
                                     uValue = (float)result.UVPoint.U;
-                                    wValue = (float)result.UVPoint.V;
+                                    vValue = (float)result.UVPoint.V;
                                 }
                                 if (trf != null)
                                 {
@@ -614,7 +614,7 @@ namespace IXRONO.NewExport
                                 if (result != null)
                                 {
                                     textureArray.Add(uValue);
-                                    textureArray.Add(wValue);
+                                    textureArray.Add(vValue);
                                 }
                                 else
                                 {
@@ -624,7 +624,7 @@ namespace IXRONO.NewExport
                                 xyzArray.Add((float)(trianglePoint.X * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Y * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Z * 0.3048));
-                                faindexArray.Add(keyIndex);
+                                faceIndexArray.Add(keyIndex);
                                 keyIndex++;
                             }
                             uvIndex++;
@@ -634,21 +634,21 @@ namespace IXRONO.NewExport
 
                     foreach (Mesh mesh in meshList)
                     {
-                        if (fid != mesh.MaterialElementId.IntegerValue.ToString())
+                        if (currentMaterialId != mesh.MaterialElementId.IntegerValue.ToString())
                         {
                             materialCount++;
-                            fid = mesh.MaterialElementId.IntegerValue.ToString();
+                            currentMaterialId = mesh.MaterialElementId.IntegerValue.ToString();
                             if (uvIndex > 0)
                             {
                                 uvArray.Add(uvIndex);
                                 uvArray.Add(uvIndex);
                             }
 
-                            if (fid != "-1" && fid != "0")
+                            if (currentMaterialId != "-1" && currentMaterialId != "0")
                             {
                                 foreach (var item in myMaterialList)
                                 {
-                                    if (item.id == fid)
+                                    if (item.id == currentMaterialId)
                                     {
                                         if (materialCount == 1)
                                         {
@@ -729,10 +729,10 @@ namespace IXRONO.NewExport
 
                         for (int t = 0; t < mesh.NumTriangles; t++)
                         {
-                            MeshTriangle meshTrangle = mesh.get_Triangle(t);
+                            MeshTriangle meshTriangle = mesh.get_Triangle(t);
                             for (int j = 0; j < 3; j++)
                             {
-                                XYZ trianglePoint = meshTrangle.get_Vertex(j);
+                                XYZ trianglePoint = meshTriangle.get_Vertex(j);
 
                                 if (trf != null && !isGroup)
                                 {
@@ -743,7 +743,7 @@ namespace IXRONO.NewExport
                                 xyzArray.Add((float)(trianglePoint.X * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Y * 0.3048));
                                 xyzArray.Add((float)(trianglePoint.Z * 0.3048));
-                                faindexArray.Add(keyIndex);
+                                faceIndexArray.Add(keyIndex);
                                 keyIndex++;
                             }
                             uvIndex++;
@@ -756,7 +756,7 @@ namespace IXRONO.NewExport
                         return;
                     }
 
-                    ComponentInfo1 componentInfo = new ComponentInfo1();
+                    ComponentBaseInfo componentInfo = new ComponentBaseInfo();
                     componentInfo.componentID = elem.UniqueId;
                     componentInfo.modelID = Guid.NewGuid().ToString().Replace("-", "");
                     componentInfo.componentInfoName = _familyInstance.modelId;
@@ -806,15 +806,15 @@ namespace IXRONO.NewExport
                     componentInfo.point[0] = maxX - (maxX - minX) / 2;
                     componentInfo.point[2] = maxY - (maxY - minY) / 2;
                     componentInfo.point[1] = maxZ - (maxZ - minZ) / 2;
-                    float x2 = maxX - (maxX - minX) / 2;
-                    float y2 = maxY - (maxY - minY) / 2;
-                    float z2 = maxZ - (maxZ - minZ) / 2;
+                    float centerX = maxX - (maxX - minX) / 2;
+                    float centerY = maxY - (maxY - minY) / 2;
+                    float centerZ = maxZ - (maxZ - minZ) / 2;
                     //修改组件顶点数据
                     for (int pointIndex = 0; pointIndex < xyzArray.Count / 3; pointIndex++)
                     {
-                        xyzArray[pointIndex * 3] = xyzArray[pointIndex * 3] - x2;
-                        xyzArray[pointIndex * 3 + 1] = -xyzArray[pointIndex * 3 + 1] - y2;
-                        xyzArray[pointIndex * 3 + 2] = xyzArray[pointIndex * 3 + 2] - z2;
+                        xyzArray[pointIndex * 3] = xyzArray[pointIndex * 3] - centerX;
+                        xyzArray[pointIndex * 3 + 1] = -xyzArray[pointIndex * 3 + 1] - centerY;
+                        xyzArray[pointIndex * 3 + 2] = xyzArray[pointIndex * 3 + 2] - centerZ;
                     }
 
 
@@ -828,8 +828,8 @@ namespace IXRONO.NewExport
                     modelInfo.scale = componentInfo.scale;
                     modelInfo.color = componentInfo.color;
                     modelInfo.transparency = componentInfo.transparency;
-                    modelInfo.Vertexs = xyzArray.ToArray();
-                    modelInfo.Faces = faindexArray.ToArray();
+                    modelInfo.Vertices = xyzArray.ToArray();
+                    modelInfo.Faces = faceIndexArray.ToArray();
                     modelInfo.Uvs = textureArray.ToArray();
                     modelInfo.uvNum = uvArray.ToArray();
                     modelInfo.uvName = materialName;
@@ -1024,7 +1024,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         public List<InfoClass> AddMemberInfo(ParameterSet _paramSet, ref int _materialId, ref int _familySymbolId, ref string _familySymbolName, ref string _familyName, ref string _detailCode, ref string _uniteCode, ref int[] _color)
         {
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
 
@@ -1045,10 +1045,10 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         Element element = _doc.GetElement(_para.AsElementId());
                         if (element != null)
                         {
@@ -1063,63 +1063,63 @@ namespace IXRONO.NewExport
                         element = null;
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null" || hasValue == "<未知值>") hasValue = "";
+                if (paramValue == null || paramValue == "null" || paramValue == "<未知值>") paramValue = "";
                 if ("族" == paraAttr)
                 {
-                    _familyName = hasValue;
+                    _familyName = paramValue;
                 }
                 else if ("类型" == paraAttr)
                 {
-                    _familySymbolName = hasValue;
+                    _familySymbolName = paramValue;
                 }
                 else if ("标记" == paraAttr)
                 {
-                    _detailCode = hasValue;
+                    _detailCode = paramValue;
                 }
-                if (hasValue != "")
+                if (paramValue != "")
                 {
-                    bool isExit = false;
+                    bool isListed = false;
                     InfoKV infoKV = new InfoKV();
                     infoKV.key = paraAttr.Trim();
-                    infoKV.value = hasValue.Trim();
+                    infoKV.value = paramValue.Trim();
                     if (memberInfoList.Count > 0)
                     {
                         foreach (InfoClass memberInfo in memberInfoList)
                         {
                             if (groupClass == memberInfo.value)
                             {
-                                foreach (var test in memberInfo.info)
+                                foreach (var listed in memberInfo.info)
                                 {
-                                    if (test.key == infoKV.key && test.value == infoKV.value)
+                                    if (listed.key == infoKV.key && listed.value == infoKV.value)
                                     {
-                                        isExit = true;
+                                        isListed = true;
                                         break;
                                     }
                                 }
-                                if (!isExit)
+                                if (!isListed)
                                 {
                                     memberInfo.info.Add(infoKV);
-                                    isExit = true;
+                                    isListed = true;
                                 }
                                 break;
                             }
                         }
                     }
-                    if (!isExit)
+                    if (!isListed)
                     {
                         InfoClass memberItemInfo = new InfoClass();
                         memberItemInfo.value = groupClass;
@@ -1168,7 +1168,7 @@ namespace IXRONO.NewExport
                     routineColor = null;
                     dyeingColor = new double[] { 1, 1, 1, 1 };
                     isDyeing = false;
-                    ElementId aaid = mat.AppearanceAssetId;
+                    ElementId appearanceAssetId = mat.AppearanceAssetId;
 
                     if (mat.Color.IsValid)
                     {
@@ -1177,23 +1177,23 @@ namespace IXRONO.NewExport
                         myMaterial.blue = mat.Color.Blue.ToString();
                         myMaterial.transparency = mat.Transparency;
                     }
-                    if (aaid != ElementId.InvalidElementId)
+                    if (appearanceAssetId != ElementId.InvalidElementId)
                     {
-                        AppearanceAssetElement appearanceAssetElem = _doc.GetElement(aaid) as AppearanceAssetElement;
+                        AppearanceAssetElement appearanceAssetElem = _doc.GetElement(appearanceAssetId) as AppearanceAssetElement;
                         if (appearanceAssetElem != null)
                         {
 
-                            Autodesk.Revit.Utility.Asset assetne = appearanceAssetElem.GetRenderingAsset();
-                            if (assetne != null)
+                            Autodesk.Revit.Utility.Asset renderingAsset = appearanceAssetElem.GetRenderingAsset();
+                            if (renderingAsset != null)
                             {
                                 //如果为空则为非物理材质；如果不为空则为物理材质；
-                                if (assetne.Size == 0)
+                                if (renderingAsset.Size == 0)
                                 {
                                     if (appearances == null) { continue; }
                                     foreach (Autodesk.Revit.Utility.Asset asset in appearances)
                                     {
 
-                                        if (asset.Name == assetne.Name && asset.LibraryName == assetne.LibraryName)
+                                        if (asset.Name == renderingAsset.Name && asset.LibraryName == renderingAsset.LibraryName)
                                         {
                                             this.ReadMaterialAsset(asset, mat.Id.ToString(), ref myMaterial.materialFileName);
                                         }
@@ -1201,7 +1201,7 @@ namespace IXRONO.NewExport
                                 }
                                 else
                                 {
-                                    this.ReadMaterialAssetProperty(assetne, mat.Id.ToString(), mat.Name, ref myMaterial.materialFileName);
+                                    this.ReadMaterialAssetProperty(renderingAsset, mat.Id.ToString(), mat.Name, ref myMaterial.materialFileName);
                                 }
                             }
                         }
@@ -1288,15 +1288,15 @@ namespace IXRONO.NewExport
                                         {
                                             fileName = propString.Value;
                                         }
-                                        string[] aaa = fileName.Split('/');
-                                        if (aaa.Length > 0)
+                                        string[] slashParts = fileName.Split('/');
+                                        if (slashParts.Length > 0)
                                         {
-                                            fileName = aaa[aaa.Length - 1];
+                                            fileName = slashParts[slashParts.Length - 1];
                                         }
-                                        string[] bbb = fileName.Split('|');
-                                        if (bbb.Length > 0)
+                                        string[] pipeParts = fileName.Split('|');
+                                        if (pipeParts.Length > 0)
                                         {
-                                            fileName = bbb[bbb.Length - 1];
+                                            fileName = pipeParts[pipeParts.Length - 1];
                                         }
                                     }
 
@@ -1378,7 +1378,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         public List<InfoClass> AddMemberInfo3(ParameterSet _paramSet)
         {
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
 
@@ -1399,37 +1399,37 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null") hasValue = "";
+                if (paramValue == null || paramValue == "null") paramValue = "";
 
                 if (_para.StorageType != StorageType.ElementId)
                 {
 
-                    if (hasValue != "")
+                    if (paramValue != "")
                     {
-                        bool isExit = false;
+                        bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
-                        infoKV.value = hasValue.Trim();
+                        infoKV.value = paramValue.Trim();
 
 
                         if (memberInfoList.Count > 0)
@@ -1439,25 +1439,25 @@ namespace IXRONO.NewExport
                             {
                                 if (groupClass == memberInfo.value)
                                 {
-                                    foreach (var test in memberInfo.info)
+                                    foreach (var listed in memberInfo.info)
                                     {
-                                        if (test.key == infoKV.key && test.value == infoKV.value)
+                                        if (listed.key == infoKV.key && listed.value == infoKV.value)
                                         {
-                                            isExit = true;
+                                            isListed = true;
                                             break;
                                         }
                                     }
-                                    if (!isExit)
+                                    if (!isListed)
                                     {
                                         memberInfo.info.Add(infoKV);
-                                        isExit = true;
+                                        isListed = true;
                                     }
                                     break;
                                 }
                             }
                             #endregion
                         }
-                        if (!isExit)
+                        if (!isListed)
                         {
                             #region 创造组信息
                             InfoClass memberItemInfo = new InfoClass();
@@ -1499,7 +1499,7 @@ namespace IXRONO.NewExport
         public List<InfoClass> AddMemberInfo2(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
         {
 
-            string hasValue = string.Empty;
+            string paramValue = string.Empty;
             string paraAttr = string.Empty;
             string groupClass = string.Empty;
             List<InfoClass> memberInfoList = new List<InfoClass>();
@@ -1522,10 +1522,10 @@ namespace IXRONO.NewExport
                 switch (_para.StorageType)
                 {
                     case StorageType.Double:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.ElementId:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         ElementId elementId = new ElementId(_para.AsElementId().IntegerValue);
                         Element element = _doc.GetElement(elementId);
                         if (element != null && element.Category != null && element.Category.Name == "材质")
@@ -1539,57 +1539,57 @@ namespace IXRONO.NewExport
                         elementId = null;
                         break;
                     case StorageType.Integer:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     case StorageType.String:
-                        hasValue = _para.AsString();
+                        paramValue = _para.AsString();
                         break;
                     case StorageType.None:
-                        hasValue = _para.AsValueString();
+                        paramValue = _para.AsValueString();
                         break;
                     default:
-                        hasValue = "<未知值>";
+                        paramValue = "<未知值>";
                         break;
                 }
 
                 //判断参数是否有值
-                if (hasValue == null || hasValue == "null" || hasValue == "<未知值>") hasValue = "";
+                if (paramValue == null || paramValue == "null" || paramValue == "<未知值>") paramValue = "";
                 if ("部件代码" == paraAttr)
                 {
-                    _uniteCode = hasValue;
+                    _uniteCode = paramValue;
                 }
                 if (_para.StorageType != StorageType.ElementId)
                 {
-                    if (hasValue != "")
+                    if (paramValue != "")
                     {
-                        bool isExit = false;
+                        bool isListed = false;
                         InfoKV infoKV = new InfoKV();
                         infoKV.key = paraAttr.Trim();
-                        infoKV.value = hasValue.Trim();
+                        infoKV.value = paramValue.Trim();
                         if (memberInfoList.Count > 0)
                         {
                             foreach (InfoClass memberInfo in memberInfoList)
                             {
                                 if (groupClass == memberInfo.value)
                                 {
-                                    foreach (var test in memberInfo.info)
+                                    foreach (var listed in memberInfo.info)
                                     {
-                                        if (test.key == infoKV.key && test.value == infoKV.value)
+                                        if (listed.key == infoKV.key && listed.value == infoKV.value)
                                         {
-                                            isExit = true;
+                                            isListed = true;
                                             break;
                                         }
                                     }
-                                    if (!isExit)
+                                    if (!isListed)
                                     {
                                         memberInfo.info.Add(infoKV);
-                                        isExit = true;
+                                        isListed = true;
                                     }
                                     break;
                                 }
                             }
                         }
-                        if (!isExit)
+                        if (!isListed)
                         {
                             InfoClass memberItemInfo = new InfoClass();
                             memberItemInfo.value = groupClass;
@@ -1607,17 +1607,17 @@ namespace IXRONO.NewExport
         private void CreateModelLine(Document doc, XYZ p1, XYZ p2)
         {
 
-            using (Line arc = Line.CreateBound(p1, p2))
+            using (Line line = Line.CreateBound(p1, p2))
             {
                 using (SketchPlane plane = SketchPlane.Create(doc, ToPlane(p1, p2)))
                 {
                     if (doc.IsFamilyDocument)
                     {
-                        doc.FamilyCreate.NewModelCurve(arc, plane);
+                        doc.FamilyCreate.NewModelCurve(line, plane);
                     }
                     else
                     {
-                        doc.Create.NewModelCurve(arc, plane);
+                        doc.Create.NewModelCurve(line, plane);
                     }
                 }
             }
