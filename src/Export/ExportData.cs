@@ -59,7 +59,7 @@ namespace IXRONO.Export
         public List<string> listColor = new List<string>();
 
         int clrModel = 0;
-        string strSystemType = "";
+        string elementMaterialId = "";
 
         /// <summary>
         /// 构造函数
@@ -1769,7 +1769,7 @@ namespace IXRONO.Export
             foreach (Element e in collector)
             {
                 clrModel = 0;
-                strSystemType = "";
+                elementMaterialId = "";
                 fastyle2 = "";
                 fastyle = "";
                 fastyle3 = "";
@@ -1822,7 +1822,7 @@ namespace IXRONO.Export
                                 _bIsMat = true;
                             }
 
-                            if (_e != null && strSystemType == "")
+                            if (_e != null && elementMaterialId == "")
                             {
                                 GetElementParameterColor(_e, _bIsMat);
                             }
@@ -1860,11 +1860,11 @@ namespace IXRONO.Export
                 }
                 else
                 {
-                    if (strSystemType != "")
+                    if (elementMaterialId != "")
                     {
                         foreach (Core.MyMaterial _return in myMaterialList)
                         {
-                            if (_return.id == strSystemType)
+                            if (_return.id == elementMaterialId)
                             {
                                 fastyle = _return.red + "," + _return.green + "," + _return.blue + "," + _return.transparency;
 
@@ -1983,10 +1983,10 @@ namespace IXRONO.Export
         {
             if (isMat)
             {
-                strSystemType = _elem.Id.ToString();
+                elementMaterialId = _elem.Id.ToString();
             }
 
-            if (strSystemType != "") return;
+            if (elementMaterialId != "") return;
 
             bool _bIsMat = false;
             foreach (Parameter q in _elem.Parameters)
@@ -2014,11 +2014,11 @@ namespace IXRONO.Export
                     _bIsMat = true;
                 }
 
-                if (_e != null && strSystemType == "")
+                if (_e != null && elementMaterialId == "")
                 {
                     GetElementParameterColor(_e, _bIsMat);
                 }
-                if (strSystemType != "")
+                if (elementMaterialId != "")
                 {
                     break;
                 }
