@@ -1963,18 +1963,18 @@ namespace IXRONO.Export
         /// 获取模型颜色
         /// </summary>
         /// <param name="_elem"></param>
-        /// <param name="_strSystemType"></param>
+        /// <param name="_strMaterialId"></param>
         /// <returns></returns>
-        private string GetElementParameterMaterialColor(Element _elem, string _strSystemType)
+        private string GetElementParameterMaterialColor(Element _elem, string _strMaterialId)
         {
-            string fastyle = _strSystemType;
+            string materialId = _strMaterialId;
 
             if (_elem.GetType() == typeof(Autodesk.Revit.DB.Material))
             {
-                fastyle = _elem.Id.ToString();
+                materialId = _elem.Id.ToString();
             }
 
-            return fastyle;
+            return materialId;
         }
         /// <summary>
         /// 父级参数查询
