@@ -118,31 +118,31 @@ namespace IXRONO.Export
             #endregion
 
             #region 风管
-            int kmall1 = 0;
-            int kmall2 = 0;
-            int kmall3 = 0;
+            int allDuctCount = 0;
+            int typeDuctCount = 0;
+            int instanceDuctCount = 0;
             foreach (Element e in collectorAll)
             {
                 if (e is Duct)
                 {
-                    kmall1++;
+                    allDuctCount++;
                 }
             }
             foreach (Element e in collectorFamilySymbol)
             {
                 if (e is Duct)
                 {
-                    kmall2++;
+                    typeDuctCount++;
                 }
             }
             foreach (Element e in collectorFamilyInstance)
             {
                 if (e is Duct)
                 {
-                    kmall3++;
+                    instanceDuctCount++;
                 }
             }
-            TaskDialog.Show("duct", kmall1 + "," + kmall2 + "," + kmall3);
+            TaskDialog.Show("duct", allDuctCount + "," + typeDuctCount + "," + instanceDuctCount);
             #endregion
         }
         /// <summary>
