@@ -1017,13 +1017,13 @@ namespace IXRONO.Export
         private Autodesk.Revit.DB.Parameter FindParameter(Autodesk.Revit.DB.Element element)
         {
             Parameter parameter = null;
-            int kkkk = 0;
+            int groupParameterCount = 0;
             foreach (Parameter p in element.Parameters)
             {
                 if (-5000101 == (int)p.Definition.ParameterGroup)
                 {
                     TaskDialog.Show("G", p.Definition.Name);
-                    kkkk++;
+                    groupParameterCount++;
                 }
                 Definition d = p.Definition;
                 if ((int)d.ParameterGroup == -5000105 && d.ParameterType == ParameterType.Material)
@@ -1032,7 +1032,7 @@ namespace IXRONO.Export
                     break;
                 }
             }
-            TaskDialog.Show("i", kkkk + "个");
+            TaskDialog.Show("i", groupParameterCount + "个");
 
             return parameter;
         }
