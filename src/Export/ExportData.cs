@@ -1761,30 +1761,30 @@ namespace IXRONO.Export
             string key = string.Empty;
             string clazz = string.Empty;
             modelInfo.Clear();
-            string fastyle = "";
-            string fastyle2 = "";
-            string fastyle3 = "";
+            string fieldText = "";
+            string colorRow = "";
+            string typeName = "";
             listColor.Add("构件编号,R,G,B,A");
 
             foreach (Element e in collector)
             {
                 clrModel = 0;
                 elementMaterialId = "";
-                fastyle2 = "";
-                fastyle = "";
-                fastyle3 = "";
+                colorRow = "";
+                fieldText = "";
+                typeName = "";
 
                 if (e.IsHidden(_revitView))
                 {
                     continue;
                 }
                 
-                if (e.LookupParameter("族") != null) fastyle = e.LookupParameter("族").AsValueString();
+                if (e.LookupParameter("族") != null) fieldText = e.LookupParameter("族").AsValueString();
                 else Debug.Print("构件编号>>>>>>>>>" + e.Name + " [" + e.Id + "]");
 
-                fastyle3 = e.Name;
-                fastyle2 = fastyle + " " + fastyle3 + " [" + e.Id + "],";
-                val = SetListColumn("构件编号") + ":" + fastyle2;
+                typeName = e.Name;
+                colorRow = fieldText + " " + typeName + " [" + e.Id + "],";
+                val = SetListColumn("构件编号") + ":" + colorRow;
                 val = val + SetListColumn("构件唯一ID") + ":" + e.Id + ",";
 
                 bool _bIsMat = false;
@@ -1853,10 +1853,10 @@ namespace IXRONO.Export
                 if (clrModel > 0)
                 {
                     byte[] bRGBA = ConvertClrRGBA(clrModel);
-                    fastyle = bRGBA[3] + "," + bRGBA[2] + "," + bRGBA[1] + "," + bRGBA[0];
+                    fieldText = bRGBA[3] + "," + bRGBA[2] + "," + bRGBA[1] + "," + bRGBA[0];
 
-                    fastyle2 = fastyle2 + fastyle;
-                    listColor.Add(fastyle2);
+                    colorRow = colorRow + fieldText;
+                    listColor.Add(colorRow);
                 }
                 else
                 {
@@ -1866,10 +1866,10 @@ namespace IXRONO.Export
                         {
                             if (_return.id == elementMaterialId)
                             {
-                                fastyle = _return.red + "," + _return.green + "," + _return.blue + "," + _return.transparency;
+                                fieldText = _return.red + "," + _return.green + "," + _return.blue + "," + _return.transparency;
 
-                                fastyle2 = fastyle2 + fastyle;
-                                listColor.Add(fastyle2);
+                                colorRow = colorRow + fieldText;
+                                listColor.Add(colorRow);
                                 break;
                             }
                         }
