@@ -565,13 +565,13 @@ namespace IXRONO.Export
             if (instance.materialId > 0)
             {
                 string _materialId = instance.materialId.ToString();
-                foreach (Core.MyMaterial _return in myMaterialList)
+                foreach (Core.MyMaterial material in myMaterialList)
                 {
-                    if (_return.id == _materialId)
+                    if (material.id == _materialId)
                     {
-                        instance.color = int.Parse(_return.red) + int.Parse(_return.green) * 256 + int.Parse(_return.blue) * 256 * 256;
-                        instance.materialFileName = _return.materialFileName;
-                        instance.transparency = _return.transparency;
+                        instance.color = int.Parse(material.red) + int.Parse(material.green) * 256 + int.Parse(material.blue) * 256 * 256;
+                        instance.materialFileName = material.materialFileName;
+                        instance.transparency = material.transparency;
                         break;
                     }
                 }
@@ -1862,11 +1862,11 @@ namespace IXRONO.Export
                 {
                     if (elementMaterialId != "")
                     {
-                        foreach (Core.MyMaterial _return in myMaterialList)
+                        foreach (Core.MyMaterial material in myMaterialList)
                         {
-                            if (_return.id == elementMaterialId)
+                            if (material.id == elementMaterialId)
                             {
-                                fieldText = _return.red + "," + _return.green + "," + _return.blue + "," + _return.transparency;
+                                fieldText = material.red + "," + material.green + "," + material.blue + "," + material.transparency;
 
                                 colorRow = colorRow + fieldText;
                                 listColor.Add(colorRow);
