@@ -52,7 +52,7 @@ namespace IXRONO.Export
                 this.Close();
                 return;
             }
-            SaveFileDate();
+            SaveFileData();
             this.Close();
         }
 
@@ -79,7 +79,7 @@ namespace IXRONO.Export
             }
         }
 
-        private void SaveFileDate()
+        private void SaveFileData()
         {
             string filename = m_exportData.GetProjectInformation();
             // Strips only the last extension, so "A.B.rvt" becomes "A.B"; a name with no dot is
