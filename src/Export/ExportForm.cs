@@ -101,8 +101,7 @@ namespace IXRONO.Export
             // Example: choosing "D:\out\House.telrobexRVT" gives base name "House", temporary
             // files "D:\out/House.fbx" and "D:\out/House.json", and the package at the full chosen
             // path.
-            string projectName1 = Path.GetFileName(outputPath).Replace(".telrobexRVT", "");
-            filename = projectName1;
+            filename = Path.GetFileName(outputPath).Replace(".telrobexRVT", "");
             path = Path.GetDirectoryName(path);
             string fbxPath = path + "/" + filename + ".fbx";
             string jsonPath = path + "/" + filename + ".json";
