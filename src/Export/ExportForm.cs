@@ -118,15 +118,15 @@ namespace IXRONO.Export
             m_exportData.FbxExport(path, filename + ".fbx");
 
             // 创建压缩文件
-            List<string> arr = new List<string>();
+            List<string> filesToPack = new List<string>();
             // Only files that actually exist are packed, so if one step produced nothing the
             // package holds just the other file.
             if (File.Exists(fbxPath))
-                arr.Add(fbxPath);
+                filesToPack.Add(fbxPath);
             if (File.Exists(jsonPath))
-                arr.Add(jsonPath);
+                filesToPack.Add(jsonPath);
 
-            if (!CreateZipFile(arr.ToArray(), outputPath, ""))
+            if (!CreateZipFile(filesToPack.ToArray(), outputPath, ""))
             {
                 return;
             }
