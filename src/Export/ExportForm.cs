@@ -153,16 +153,16 @@ namespace IXRONO.Export
         /// 创建zip包文件 
         /// </summary> 
         /// <param name="files">要压缩的文件列表</param> 
-        /// <param name="sTempFile">压缩后文件路径</param> 
+        /// <param name="zipFilePath">压缩后文件路径</param> 
         /// <param name="sPassWord">加密密码</param> 
-        private bool CreateZipFile(string[] files, string sTempFile, string sPassWord)
+        private bool CreateZipFile(string[] files, string zipFilePath, string sPassWord)
         {
             // Any exception is shown and returns false, so the caller keeps the temporary files and
             // reports no completion.
             try
             {
                 //File Stream will be closed automatically when close ZipOutputStream. 
-                using (ZipOutputStream s = new ZipOutputStream(File.Create(sTempFile)))//压缩文件名 
+                using (ZipOutputStream s = new ZipOutputStream(File.Create(zipFilePath)))//压缩文件名 
                 {
                     //Compression is 0-9. 
                     s.SetLevel(9);
