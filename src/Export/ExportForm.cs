@@ -162,15 +162,15 @@ namespace IXRONO.Export
             try
             {
                 //File Stream will be closed automatically when close ZipOutputStream. 
-                using (ZipOutputStream s = new ZipOutputStream(File.Create(zipFilePath)))//压缩文件名 
+                using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(zipFilePath)))//压缩文件名 
                 {
                     //Compression is 0-9. 
-                    s.SetLevel(9);
+                    zipStream.SetLevel(9);
 
                     //加密码 
                     if (sPassWord != "")
                     {
-                        s.Password = sPassWord;
+                        zipStream.Password = sPassWord;
                     }
                     byte[] buffer = new byte[4096];
                     foreach (string filename in files)
@@ -185,7 +185,7 @@ namespace IXRONO.Export
                                 // directory structure.
                                 ZipEntry entry = new ZipEntry(Path.GetFileName(filename)); //文件名 
                                 entry.DateTime = System.DateTime.Now;
-                                s.PutNextEntry(entry);
+                                zipStream.PutNextEntry(entry);
                                 using (FileStream fs = File.OpenRead(filename))
                                 {
                                     int sourceBytes;
@@ -194,7 +194,7 @@ namespace IXRONO.Export
                                     do
                                     {
                                         sourceBytes = fs.Read(buffer, 0, buffer.Length);
-                                        s.Write(buffer, 0, sourceBytes);
+                                        zipStream.Write(buffer, 0, sourceBytes);
                                     } while (sourceBytes > 0);
                                 }
                             }
@@ -205,8 +205,8 @@ namespace IXRONO.Export
                         }
                     }
 
-                    s.Finish();
-                    s.Close();
+                    zipStream.Finish();
+                    zipStream.Close();
                 }
             }
             catch (Exception ex)
