@@ -1254,16 +1254,11 @@ namespace IXRONO.Export
         /// </summary>
         public bool FbxExport(string exportFolder, string exportFileName)
         {
-            string exportPath = exportFolder;
-            string fileName = exportFileName;
-            bool isExport = false;
             ViewSet viewSet = new ViewSet();
             viewSet.Insert(_revitView);
             FBXExportOptions options = new FBXExportOptions();
 
-            isExport = _revitDoc.Export(exportPath, fileName, viewSet, options);
-
-            return isExport;
+            return _revitDoc.Export(exportFolder, exportFileName, viewSet, options);
         }
         /// <summary>
         /// 得到模型颜色
