@@ -2142,7 +2142,7 @@ namespace IXRONO.Export
 
         public void CreateFamilyTreeTest(Document myDoc)
         {
-            IEnumerable<Element> ee
+            IEnumerable<Element> families
               = new FilteredElementCollector(myDoc)
                 .OfClass(typeof(FamilyInstance))
                 .WhereElementIsNotElementType()
@@ -2152,7 +2152,7 @@ namespace IXRONO.Export
 
             Dictionary<string, List<Element>> categoryTypeDictionary = new Dictionary<string, List<Element>>();
             Dictionary<string, Category> categoryNameLookup = new Dictionary<string, Category>();
-            foreach (Element element in ee)
+            foreach (Element element in families)
             {
                 if (element.Category != null)
                 {
