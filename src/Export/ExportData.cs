@@ -1628,9 +1628,9 @@ namespace IXRONO.Export
                         {
                             foreach (Face curFace in sol.Faces)
                             {
-                                BoundingBoxUV c = curFace.GetBoundingBox();
-                                UV b = c.get_Bounds(0);
-                                Debug.Print("U:{" + b.U + "} V{" + b.V + "}");
+                                BoundingBoxUV faceBox = curFace.GetBoundingBox();
+                                UV boxMin = faceBox.get_Bounds(0);
+                                Debug.Print("U:{" + boxMin.U + "} V{" + boxMin.V + "}");
                             }
 
                             foreach (Edge anEdge in sol.Edges)
