@@ -1585,7 +1585,7 @@ namespace IXRONO.Export
         /// <summary>
         /// 测试（所有族物体） 
         /// </summary>
-        public void ShowElement1()
+        public void ShowWallFaceBounds()
         {
             UIDocument ui = ExportCommand.CommandData.Application.ActiveUIDocument;
 
