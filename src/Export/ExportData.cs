@@ -1731,7 +1731,7 @@ namespace IXRONO.Export
         /// <summary>
         /// （实例参数值）
         /// </summary>
-        public void ShowElement2()
+        public void BuildParameterTable()
         {
             listStr.Clear();
             listColor.Clear();
