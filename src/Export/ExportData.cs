@@ -1657,13 +1657,13 @@ namespace IXRONO.Export
         /// <param name="id"></param>
         private int SetTypeElement(int id)
         {
-            int ivalue = -1;
+            int index = -1;
             bool isFind = false;
             if (listTypeElement.Count > 0)
             {
                 for (int i = 0; i < listTypeElement.Count; i++)
                 {
-                    ivalue = i;
+                    index = i;
 
                     if (id == listTypeElement[i])
                     {
@@ -1675,10 +1675,10 @@ namespace IXRONO.Export
             if (!isFind)
             {
                 listTypeElement.Add(id);
-                ivalue = listTypeElement.Count - 1;
+                index = listTypeElement.Count - 1;
             }
 
-            return ivalue;
+            return index;
         }
 
         /// <summary>
@@ -1688,15 +1688,15 @@ namespace IXRONO.Export
         private int SetListColumn(string name)
         {
             name = name.Trim();
-            int ivalue = -1;
+            int index = -1;
             bool isFind = false;
             if (listColumn.Count > 0)
             {
                 for (int i = 0; i < listColumn.Count; i++)
                 {
-                    ivalue = i;
+                    index = i;
 
-                    if (name == listColumn[ivalue])
+                    if (name == listColumn[index])
                     {
                         isFind = true;
                         break;
@@ -1706,10 +1706,10 @@ namespace IXRONO.Export
             if (!isFind)
             {
                 listColumn.Add(name);
-                ivalue = listColumn.Count - 1;
+                index = listColumn.Count - 1;
             }
 
-            return ivalue;
+            return index;
         }
 
         /// <summary>
