@@ -1521,7 +1521,7 @@ namespace IXRONO.Export
             List<Workset> _worksets = new List<Workset>();
             List<Element> _levels = new List<Element>();
 
-            int _SumCount1 = 0;
+            int _worksetCount = 0;
 
             #region （方法1）过滤工作集
             FilteredWorksetCollector wsFilter = new FilteredWorksetCollector(_revitDoc);
@@ -1533,21 +1533,21 @@ namespace IXRONO.Export
             {
                 _worksets.Add(ws);
                 Debug.Print(ws.Name);
-                ++_SumCount1;
+                ++_worksetCount;
             }
-            TaskDialog.Show("_SumCount", _SumCount1.ToString());
+            TaskDialog.Show("_SumCount", _worksetCount.ToString());
             #endregion
 
 
-            int _SumCount2 = 0;
+            int _scannedWorksetCount = 0;
 
             #region （方法2）获取工作集中的构件
             foreach (Workset ws in _worksets)
             {
                 WorksetElements(_revitDoc, ws);
-                ++_SumCount2;
+                ++_scannedWorksetCount;
             }
-            TaskDialog.Show("_SumCount2", _SumCount2.ToString());
+            TaskDialog.Show("_SumCount2", _scannedWorksetCount.ToString());
             #endregion
         }
         /// <summary>
