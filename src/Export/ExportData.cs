@@ -2036,37 +2036,37 @@ namespace IXRONO.Export
                 }
 
                 strAll = strAll + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
-                string fastyle = "";
+                string valueText = "";
                 switch (q.StorageType)
                 {
                     case StorageType.Double:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.ElementId:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
 
                         ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                         Element _e = _revitDoc.GetElement(paramId);
                         if (_e != null) strAll = GetElementParameter(strAll, _e);
                         break;
                     case StorageType.Integer:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.String:
-                        fastyle = q.AsString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.None:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     default:
                         break;
