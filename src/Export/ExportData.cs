@@ -1753,7 +1753,7 @@ namespace IXRONO.Export
             collector.WherePasses(orfilter);
 
             string val = string.Empty;
-            string key = string.Empty;
+            string valueText = string.Empty;
             string clazz = string.Empty;
             modelInfo.Clear();
             string fieldText = "";
@@ -1795,18 +1795,18 @@ namespace IXRONO.Export
                     }
 
                     val = val + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
-                    key = "";
+                    valueText = "";
                     switch (q.StorageType)
                     {
                         case StorageType.Double:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            val = val + valueText + ",";
                             break;
                         case StorageType.ElementId:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            val = val + valueText + ",";
 
                             ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                             Element _e = _revitDoc.GetElement(paramId);
@@ -1823,19 +1823,19 @@ namespace IXRONO.Export
                             }
                             break;
                         case StorageType.Integer:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            val = val + valueText + ",";
                             break;
                         case StorageType.String:
-                            key = q.AsString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            val = val + valueText + ",";
                             break;
                         case StorageType.None:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            val = val + valueText + ",";
                             break;
                         default:
                             break;
