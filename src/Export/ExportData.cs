@@ -1752,7 +1752,7 @@ namespace IXRONO.Export
             LogicalOrFilter orfilter = new LogicalOrFilter(list);
             collector.WherePasses(orfilter);
 
-            string val = string.Empty;
+            string row = string.Empty;
             string valueText = string.Empty;
             string clazz = string.Empty;
             modelInfo.Clear();
@@ -1779,8 +1779,8 @@ namespace IXRONO.Export
 
                 typeName = e.Name;
                 colorRow = fieldText + " " + typeName + " [" + e.Id + "],";
-                val = SetListColumn("构件编号") + ":" + colorRow;
-                val = val + SetListColumn("构件唯一ID") + ":" + e.Id + ",";
+                row = SetListColumn("构件编号") + ":" + colorRow;
+                row = row + SetListColumn("构件唯一ID") + ":" + e.Id + ",";
 
                 bool _bIsMat = false;
                 foreach (Parameter q in e.Parameters)
@@ -1794,19 +1794,19 @@ namespace IXRONO.Export
                         continue;
                     }
 
-                    val = val + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
+                    row = row + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
                     valueText = "";
                     switch (q.StorageType)
                     {
                         case StorageType.Double:
                             valueText = q.AsValueString();
                             if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
-                            val = val + valueText + ",";
+                            row = row + valueText + ",";
                             break;
                         case StorageType.ElementId:
                             valueText = q.AsValueString();
                             if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
-                            val = val + valueText + ",";
+                            row = row + valueText + ",";
 
                             ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                             Element _e = _revitDoc.GetElement(paramId);
@@ -1825,17 +1825,17 @@ namespace IXRONO.Export
                         case StorageType.Integer:
                             valueText = q.AsValueString();
                             if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
-                            val = val + valueText + ",";
+                            row = row + valueText + ",";
                             break;
                         case StorageType.String:
                             valueText = q.AsString();
                             if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
-                            val = val + valueText + ",";
+                            row = row + valueText + ",";
                             break;
                         case StorageType.None:
                             valueText = q.AsValueString();
                             if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
-                            val = val + valueText + ",";
+                            row = row + valueText + ",";
                             break;
                         default:
                             break;
@@ -1843,7 +1843,7 @@ namespace IXRONO.Export
                 }
 
                 SetTypeElement(e.GetTypeId().IntegerValue);
-                listValue.Add(val);
+                listValue.Add(row);
 
                 if (clrModel > 0)
                 {
