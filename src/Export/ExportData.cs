@@ -1123,25 +1123,25 @@ namespace IXRONO.Export
                             {
                                 if (propString.Value.Contains("|"))
                                 {
-                                    string[] temp1 = propString.Value.Split(new char[] { '|' });
-                                    if (temp1.Length > 0)
+                                    string[] pathParts = propString.Value.Split(new char[] { '|' });
+                                    if (pathParts.Length > 0)
                                     {
-                                        string[] temp2 = temp1[temp1.Length - 1].Split(new char[] { '/' });
-                                        if (temp2.Length > 0)
+                                        string[] nameParts = pathParts[pathParts.Length - 1].Split(new char[] { '/' });
+                                        if (nameParts.Length > 0)
                                         {
-                                            fileName = temp2[temp2.Length - 1];
+                                            fileName = nameParts[nameParts.Length - 1];
                                         }
                                     }
                                 }
                                 else if (propString.Value.Contains("\\"))
                                 {
-                                    string[] temp1 = propString.Value.Split(new char[] { '\\' });
-                                    if (temp1.Length > 0)
+                                    string[] pathParts = propString.Value.Split(new char[] { '\\' });
+                                    if (pathParts.Length > 0)
                                     {
-                                        string[] temp2 = temp1[temp1.Length - 1].Split(new char[] { '/' });
-                                        if (temp2.Length > 0)
+                                        string[] nameParts = pathParts[pathParts.Length - 1].Split(new char[] { '/' });
+                                        if (nameParts.Length > 0)
                                         {
-                                            fileName = temp2[temp2.Length - 1];
+                                            fileName = nameParts[nameParts.Length - 1];
                                         }
                                     }
                                 }
@@ -1151,16 +1151,16 @@ namespace IXRONO.Export
                                 }
 
 
-                                string[] temp3 = fileName.Split(new char[] { '/' });
-                                if (temp3.Length > 0)
+                                string[] slashParts = fileName.Split(new char[] { '/' });
+                                if (slashParts.Length > 0)
                                 {
-                                    fileName = temp3[temp3.Length - 1];
+                                    fileName = slashParts[slashParts.Length - 1];
                                 }
 
-                                string[] temp4 = fileName.Split(new char[] { '|' });
-                                if (temp4.Length > 0)
+                                string[] barParts = fileName.Split(new char[] { '|' });
+                                if (barParts.Length > 0)
                                 {
-                                    fileName = temp4[temp4.Length - 1];
+                                    fileName = barParts[barParts.Length - 1];
                                 }
                             }
                         }
