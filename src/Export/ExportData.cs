@@ -1431,8 +1431,7 @@ namespace IXRONO.Export
                         Material material = ui.Document.GetElement(layer.MaterialId) as Material;
                         if (material != null)
                         {
-                            string materialName = material.Name;
-                            message += materialName + "\n";
+                            message += material.Name + "\n";
                         }
                     }
                 }
