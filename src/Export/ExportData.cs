@@ -59,7 +59,7 @@ namespace IXRONO.Export
         public List<string> listColor = new List<string>();
 
         int clrModel = 0;
-        string strSystemType = "";
+        string elementMaterialId = "";
 
         /// <summary>
         /// 构造函数
@@ -118,31 +118,31 @@ namespace IXRONO.Export
             #endregion
 
             #region 风管
-            int kmall1 = 0;
-            int kmall2 = 0;
-            int kmall3 = 0;
+            int allDuctCount = 0;
+            int typeDuctCount = 0;
+            int instanceDuctCount = 0;
             foreach (Element e in collectorAll)
             {
                 if (e is Duct)
                 {
-                    kmall1++;
+                    allDuctCount++;
                 }
             }
             foreach (Element e in collectorFamilySymbol)
             {
                 if (e is Duct)
                 {
-                    kmall2++;
+                    typeDuctCount++;
                 }
             }
             foreach (Element e in collectorFamilyInstance)
             {
                 if (e is Duct)
                 {
-                    kmall3++;
+                    instanceDuctCount++;
                 }
             }
-            TaskDialog.Show("duct", kmall1 + "," + kmall2 + "," + kmall3);
+            TaskDialog.Show("duct", allDuctCount + "," + typeDuctCount + "," + instanceDuctCount);
             #endregion
         }
         /// <summary>
@@ -565,13 +565,13 @@ namespace IXRONO.Export
             if (instance.materialId > 0)
             {
                 string _materialId = instance.materialId.ToString();
-                foreach (Core.MyMaterial _return in myMaterialList)
+                foreach (Core.MyMaterial material in myMaterialList)
                 {
-                    if (_return.id == _materialId)
+                    if (material.id == _materialId)
                     {
-                        instance.color = int.Parse(_return.red) + int.Parse(_return.green) * 256 + int.Parse(_return.blue) * 256 * 256;
-                        instance.materialFileName = _return.materialFileName;
-                        instance.transparency = _return.transparency;
+                        instance.color = int.Parse(material.red) + int.Parse(material.green) * 256 + int.Parse(material.blue) * 256 * 256;
+                        instance.materialFileName = material.materialFileName;
+                        instance.transparency = material.transparency;
                         break;
                     }
                 }
@@ -1017,13 +1017,13 @@ namespace IXRONO.Export
         private Autodesk.Revit.DB.Parameter FindParameter(Autodesk.Revit.DB.Element element)
         {
             Parameter parameter = null;
-            int kkkk = 0;
+            int groupParameterCount = 0;
             foreach (Parameter p in element.Parameters)
             {
                 if (-5000101 == (int)p.Definition.ParameterGroup)
                 {
                     TaskDialog.Show("G", p.Definition.Name);
-                    kkkk++;
+                    groupParameterCount++;
                 }
                 Definition d = p.Definition;
                 if ((int)d.ParameterGroup == -5000105 && d.ParameterType == ParameterType.Material)
@@ -1032,7 +1032,7 @@ namespace IXRONO.Export
                     break;
                 }
             }
-            TaskDialog.Show("i", kkkk + "个");
+            TaskDialog.Show("i", groupParameterCount + "个");
 
             return parameter;
         }
@@ -1123,25 +1123,25 @@ namespace IXRONO.Export
                             {
                                 if (propString.Value.Contains("|"))
                                 {
-                                    string[] temp1 = propString.Value.Split(new char[] { '|' });
-                                    if (temp1.Length > 0)
+                                    string[] pathParts = propString.Value.Split(new char[] { '|' });
+                                    if (pathParts.Length > 0)
                                     {
-                                        string[] temp2 = temp1[temp1.Length - 1].Split(new char[] { '/' });
-                                        if (temp2.Length > 0)
+                                        string[] nameParts = pathParts[pathParts.Length - 1].Split(new char[] { '/' });
+                                        if (nameParts.Length > 0)
                                         {
-                                            fileName = temp2[temp2.Length - 1];
+                                            fileName = nameParts[nameParts.Length - 1];
                                         }
                                     }
                                 }
                                 else if (propString.Value.Contains("\\"))
                                 {
-                                    string[] temp1 = propString.Value.Split(new char[] { '\\' });
-                                    if (temp1.Length > 0)
+                                    string[] pathParts = propString.Value.Split(new char[] { '\\' });
+                                    if (pathParts.Length > 0)
                                     {
-                                        string[] temp2 = temp1[temp1.Length - 1].Split(new char[] { '/' });
-                                        if (temp2.Length > 0)
+                                        string[] nameParts = pathParts[pathParts.Length - 1].Split(new char[] { '/' });
+                                        if (nameParts.Length > 0)
                                         {
-                                            fileName = temp2[temp2.Length - 1];
+                                            fileName = nameParts[nameParts.Length - 1];
                                         }
                                     }
                                 }
@@ -1151,16 +1151,16 @@ namespace IXRONO.Export
                                 }
 
 
-                                string[] temp3 = fileName.Split(new char[] { '/' });
-                                if (temp3.Length > 0)
+                                string[] slashParts = fileName.Split(new char[] { '/' });
+                                if (slashParts.Length > 0)
                                 {
-                                    fileName = temp3[temp3.Length - 1];
+                                    fileName = slashParts[slashParts.Length - 1];
                                 }
 
-                                string[] temp4 = fileName.Split(new char[] { '|' });
-                                if (temp4.Length > 0)
+                                string[] barParts = fileName.Split(new char[] { '|' });
+                                if (barParts.Length > 0)
                                 {
-                                    fileName = temp4[temp4.Length - 1];
+                                    fileName = barParts[barParts.Length - 1];
                                 }
                             }
                         }
@@ -1254,16 +1254,11 @@ namespace IXRONO.Export
         /// </summary>
         public bool FbxExport(string exportFolder, string exportFileName)
         {
-            string exportPath = exportFolder;
-            string fileName = exportFileName;
-            bool isExport = false;
             ViewSet viewSet = new ViewSet();
             viewSet.Insert(_revitView);
             FBXExportOptions options = new FBXExportOptions();
 
-            isExport = _revitDoc.Export(exportPath, fileName, viewSet, options);
-
-            return isExport;
+            return _revitDoc.Export(exportFolder, exportFileName, viewSet, options);
         }
         /// <summary>
         /// 得到模型颜色
@@ -1436,8 +1431,7 @@ namespace IXRONO.Export
                         Material material = ui.Document.GetElement(layer.MaterialId) as Material;
                         if (material != null)
                         {
-                            string materialName = material.Name;
-                            message += materialName + "\n";
+                            message += material.Name + "\n";
                         }
                     }
                 }
@@ -1526,7 +1520,7 @@ namespace IXRONO.Export
             List<Workset> _worksets = new List<Workset>();
             List<Element> _levels = new List<Element>();
 
-            int _SumCount1 = 0;
+            int _worksetCount = 0;
 
             #region （方法1）过滤工作集
             FilteredWorksetCollector wsFilter = new FilteredWorksetCollector(_revitDoc);
@@ -1538,21 +1532,21 @@ namespace IXRONO.Export
             {
                 _worksets.Add(ws);
                 Debug.Print(ws.Name);
-                ++_SumCount1;
+                ++_worksetCount;
             }
-            TaskDialog.Show("_SumCount", _SumCount1.ToString());
+            TaskDialog.Show("_SumCount", _worksetCount.ToString());
             #endregion
 
 
-            int _SumCount2 = 0;
+            int _scannedWorksetCount = 0;
 
             #region （方法2）获取工作集中的构件
             foreach (Workset ws in _worksets)
             {
                 WorksetElements(_revitDoc, ws);
-                ++_SumCount2;
+                ++_scannedWorksetCount;
             }
-            TaskDialog.Show("_SumCount2", _SumCount2.ToString());
+            TaskDialog.Show("_SumCount2", _scannedWorksetCount.ToString());
             #endregion
         }
         /// <summary>
@@ -1590,7 +1584,7 @@ namespace IXRONO.Export
         /// <summary>
         /// 测试（所有族物体） 
         /// </summary>
-        public void ShowElement1()
+        public void ShowWallFaceBounds()
         {
             UIDocument ui = ExportCommand.CommandData.Application.ActiveUIDocument;
 
@@ -1633,9 +1627,9 @@ namespace IXRONO.Export
                         {
                             foreach (Face curFace in sol.Faces)
                             {
-                                BoundingBoxUV c = curFace.GetBoundingBox();
-                                UV b = c.get_Bounds(0);
-                                Debug.Print("U:{" + b.U + "} V{" + b.V + "}");
+                                BoundingBoxUV faceBox = curFace.GetBoundingBox();
+                                UV boxMin = faceBox.get_Bounds(0);
+                                Debug.Print("U:{" + boxMin.U + "} V{" + boxMin.V + "}");
                             }
 
                             foreach (Edge anEdge in sol.Edges)
@@ -1662,13 +1656,13 @@ namespace IXRONO.Export
         /// <param name="id"></param>
         private int SetTypeElement(int id)
         {
-            int ivalue = -1;
+            int index = -1;
             bool isFind = false;
             if (listTypeElement.Count > 0)
             {
                 for (int i = 0; i < listTypeElement.Count; i++)
                 {
-                    ivalue = i;
+                    index = i;
 
                     if (id == listTypeElement[i])
                     {
@@ -1680,10 +1674,10 @@ namespace IXRONO.Export
             if (!isFind)
             {
                 listTypeElement.Add(id);
-                ivalue = listTypeElement.Count - 1;
+                index = listTypeElement.Count - 1;
             }
 
-            return ivalue;
+            return index;
         }
 
         /// <summary>
@@ -1693,15 +1687,15 @@ namespace IXRONO.Export
         private int SetListColumn(string name)
         {
             name = name.Trim();
-            int ivalue = -1;
+            int index = -1;
             bool isFind = false;
             if (listColumn.Count > 0)
             {
                 for (int i = 0; i < listColumn.Count; i++)
                 {
-                    ivalue = i;
+                    index = i;
 
-                    if (name == listColumn[ivalue])
+                    if (name == listColumn[index])
                     {
                         isFind = true;
                         break;
@@ -1711,10 +1705,10 @@ namespace IXRONO.Export
             if (!isFind)
             {
                 listColumn.Add(name);
-                ivalue = listColumn.Count - 1;
+                index = listColumn.Count - 1;
             }
 
-            return ivalue;
+            return index;
         }
 
         /// <summary>
@@ -1736,7 +1730,7 @@ namespace IXRONO.Export
         /// <summary>
         /// （实例参数值）
         /// </summary>
-        public void ShowElement2()
+        public void BuildParameterTable()
         {
             listStr.Clear();
             listColor.Clear();
@@ -1757,35 +1751,35 @@ namespace IXRONO.Export
             LogicalOrFilter orfilter = new LogicalOrFilter(list);
             collector.WherePasses(orfilter);
 
-            string val = string.Empty;
-            string key = string.Empty;
+            string row = string.Empty;
+            string valueText = string.Empty;
             string clazz = string.Empty;
             modelInfo.Clear();
-            string fastyle = "";
-            string fastyle2 = "";
-            string fastyle3 = "";
+            string fieldText = "";
+            string colorRow = "";
+            string typeName = "";
             listColor.Add("构件编号,R,G,B,A");
 
             foreach (Element e in collector)
             {
                 clrModel = 0;
-                strSystemType = "";
-                fastyle2 = "";
-                fastyle = "";
-                fastyle3 = "";
+                elementMaterialId = "";
+                colorRow = "";
+                fieldText = "";
+                typeName = "";
 
                 if (e.IsHidden(_revitView))
                 {
                     continue;
                 }
                 
-                if (e.LookupParameter("族") != null) fastyle = e.LookupParameter("族").AsValueString();
+                if (e.LookupParameter("族") != null) fieldText = e.LookupParameter("族").AsValueString();
                 else Debug.Print("构件编号>>>>>>>>>" + e.Name + " [" + e.Id + "]");
 
-                fastyle3 = e.Name;
-                fastyle2 = fastyle + " " + fastyle3 + " [" + e.Id + "],";
-                val = SetListColumn("构件编号") + ":" + fastyle2;
-                val = val + SetListColumn("构件唯一ID") + ":" + e.Id + ",";
+                typeName = e.Name;
+                colorRow = fieldText + " " + typeName + " [" + e.Id + "],";
+                row = SetListColumn("构件编号") + ":" + colorRow;
+                row = row + SetListColumn("构件唯一ID") + ":" + e.Id + ",";
 
                 bool _bIsMat = false;
                 foreach (Parameter q in e.Parameters)
@@ -1799,19 +1793,19 @@ namespace IXRONO.Export
                         continue;
                     }
 
-                    val = val + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
-                    key = "";
+                    row = row + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
+                    valueText = "";
                     switch (q.StorageType)
                     {
                         case StorageType.Double:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            row = row + valueText + ",";
                             break;
                         case StorageType.ElementId:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            row = row + valueText + ",";
 
                             ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                             Element _e = _revitDoc.GetElement(paramId);
@@ -1822,25 +1816,25 @@ namespace IXRONO.Export
                                 _bIsMat = true;
                             }
 
-                            if (_e != null && strSystemType == "")
+                            if (_e != null && elementMaterialId == "")
                             {
                                 GetElementParameterColor(_e, _bIsMat);
                             }
                             break;
                         case StorageType.Integer:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            row = row + valueText + ",";
                             break;
                         case StorageType.String:
-                            key = q.AsString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            row = row + valueText + ",";
                             break;
                         case StorageType.None:
-                            key = q.AsValueString();
-                            if (key != null) key = key.Replace(',', '，').Replace('\n', ' ');
-                            val = val + key + ",";
+                            valueText = q.AsValueString();
+                            if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                            row = row + valueText + ",";
                             break;
                         default:
                             break;
@@ -1848,28 +1842,28 @@ namespace IXRONO.Export
                 }
 
                 SetTypeElement(e.GetTypeId().IntegerValue);
-                listValue.Add(val);
+                listValue.Add(row);
 
                 if (clrModel > 0)
                 {
                     byte[] bRGBA = ConvertClrRGBA(clrModel);
-                    fastyle = bRGBA[3] + "," + bRGBA[2] + "," + bRGBA[1] + "," + bRGBA[0];
+                    fieldText = bRGBA[3] + "," + bRGBA[2] + "," + bRGBA[1] + "," + bRGBA[0];
 
-                    fastyle2 = fastyle2 + fastyle;
-                    listColor.Add(fastyle2);
+                    colorRow = colorRow + fieldText;
+                    listColor.Add(colorRow);
                 }
                 else
                 {
-                    if (strSystemType != "")
+                    if (elementMaterialId != "")
                     {
-                        foreach (Core.MyMaterial _return in myMaterialList)
+                        foreach (Core.MyMaterial material in myMaterialList)
                         {
-                            if (_return.id == strSystemType)
+                            if (material.id == elementMaterialId)
                             {
-                                fastyle = _return.red + "," + _return.green + "," + _return.blue + "," + _return.transparency;
+                                fieldText = material.red + "," + material.green + "," + material.blue + "," + material.transparency;
 
-                                fastyle2 = fastyle2 + fastyle;
-                                listColor.Add(fastyle2);
+                                colorRow = colorRow + fieldText;
+                                listColor.Add(colorRow);
                                 break;
                             }
                         }
@@ -1963,18 +1957,18 @@ namespace IXRONO.Export
         /// 获取模型颜色
         /// </summary>
         /// <param name="_elem"></param>
-        /// <param name="_strSystemType"></param>
+        /// <param name="_strMaterialId"></param>
         /// <returns></returns>
-        private string GetElementParameterMaterialColor(Element _elem, string _strSystemType)
+        private string GetElementParameterMaterialColor(Element _elem, string _strMaterialId)
         {
-            string fastyle = _strSystemType;
+            string materialId = _strMaterialId;
 
             if (_elem.GetType() == typeof(Autodesk.Revit.DB.Material))
             {
-                fastyle = _elem.Id.ToString();
+                materialId = _elem.Id.ToString();
             }
 
-            return fastyle;
+            return materialId;
         }
         /// <summary>
         /// 父级参数查询
@@ -1983,10 +1977,10 @@ namespace IXRONO.Export
         {
             if (isMat)
             {
-                strSystemType = _elem.Id.ToString();
+                elementMaterialId = _elem.Id.ToString();
             }
 
-            if (strSystemType != "") return;
+            if (elementMaterialId != "") return;
 
             bool _bIsMat = false;
             foreach (Parameter q in _elem.Parameters)
@@ -2014,11 +2008,11 @@ namespace IXRONO.Export
                     _bIsMat = true;
                 }
 
-                if (_e != null && strSystemType == "")
+                if (_e != null && elementMaterialId == "")
                 {
                     GetElementParameterColor(_e, _bIsMat);
                 }
-                if (strSystemType != "")
+                if (elementMaterialId != "")
                 {
                     break;
                 }
@@ -2041,37 +2035,37 @@ namespace IXRONO.Export
                 }
 
                 strAll = strAll + SetListColumn(q.Definition.Name.Replace(':', '：')) + ":";
-                string fastyle = "";
+                string valueText = "";
                 switch (q.StorageType)
                 {
                     case StorageType.Double:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.ElementId:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
 
                         ElementId paramId = new ElementId(q.AsElementId().IntegerValue);
                         Element _e = _revitDoc.GetElement(paramId);
                         if (_e != null) strAll = GetElementParameter(strAll, _e);
                         break;
                     case StorageType.Integer:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.String:
-                        fastyle = q.AsString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     case StorageType.None:
-                        fastyle = q.AsValueString();
-                        if (fastyle != null) fastyle = fastyle.Replace(',', '，').Replace('\n', ' ');
-                        strAll = strAll + fastyle + ",";
+                        valueText = q.AsValueString();
+                        if (valueText != null) valueText = valueText.Replace(',', '，').Replace('\n', ' ');
+                        strAll = strAll + valueText + ",";
                         break;
                     default:
                         break;
@@ -2147,7 +2141,7 @@ namespace IXRONO.Export
 
         public void CreateFamilyTreeTest(Document myDoc)
         {
-            IEnumerable<Element> ee
+            IEnumerable<Element> families
               = new FilteredElementCollector(myDoc)
                 .OfClass(typeof(FamilyInstance))
                 .WhereElementIsNotElementType()
@@ -2157,7 +2151,7 @@ namespace IXRONO.Export
 
             Dictionary<string, List<Element>> categoryTypeDictionary = new Dictionary<string, List<Element>>();
             Dictionary<string, Category> categoryNameLookup = new Dictionary<string, Category>();
-            foreach (Element element in ee)
+            foreach (Element element in families)
             {
                 if (element.Category != null)
                 {

@@ -52,7 +52,7 @@ namespace IXRONO.Export
                 this.Close();
                 return;
             }
-            SaveFileDate();
+            SaveFileData();
             this.Close();
         }
 
@@ -79,7 +79,7 @@ namespace IXRONO.Export
             }
         }
 
-        private void SaveFileDate()
+        private void SaveFileData()
         {
             string filename = m_exportData.GetProjectInformation();
             // Strips only the last extension, so "A.B.rvt" becomes "A.B"; a name with no dot is
@@ -101,8 +101,7 @@ namespace IXRONO.Export
             // Example: choosing "D:\out\House.telrobexRVT" gives base name "House", temporary
             // files "D:\out/House.fbx" and "D:\out/House.json", and the package at the full chosen
             // path.
-            string projectName1 = Path.GetFileName(outputPath).Replace(".telrobexRVT", "");
-            filename = projectName1;
+            filename = Path.GetFileName(outputPath).Replace(".telrobexRVT", "");
             path = Path.GetDirectoryName(path);
             string fbxPath = path + "/" + filename + ".fbx";
             string jsonPath = path + "/" + filename + ".json";
@@ -119,15 +118,15 @@ namespace IXRONO.Export
             m_exportData.FbxExport(path, filename + ".fbx");
 
             // 创建压缩文件
-            List<string> arr = new List<string>();
+            List<string> filesToPack = new List<string>();
             // Only files that actually exist are packed, so if one step produced nothing the
             // package holds just the other file.
             if (File.Exists(fbxPath))
-                arr.Add(fbxPath);
+                filesToPack.Add(fbxPath);
             if (File.Exists(jsonPath))
-                arr.Add(jsonPath);
+                filesToPack.Add(jsonPath);
 
-            if (!CreateZipFile(arr.ToArray(), outputPath, ""))
+            if (!CreateZipFile(filesToPack.ToArray(), outputPath, ""))
             {
                 return;
             }
@@ -154,24 +153,24 @@ namespace IXRONO.Export
         /// 创建zip包文件 
         /// </summary> 
         /// <param name="files">要压缩的文件列表</param> 
-        /// <param name="sTempFile">压缩后文件路径</param> 
+        /// <param name="zipFilePath">压缩后文件路径</param> 
         /// <param name="sPassWord">加密密码</param> 
-        private bool CreateZipFile(string[] files, string sTempFile, string sPassWord)
+        private bool CreateZipFile(string[] files, string zipFilePath, string sPassWord)
         {
             // Any exception is shown and returns false, so the caller keeps the temporary files and
             // reports no completion.
             try
             {
                 //File Stream will be closed automatically when close ZipOutputStream. 
-                using (ZipOutputStream s = new ZipOutputStream(File.Create(sTempFile)))//压缩文件名 
+                using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(zipFilePath)))//压缩文件名 
                 {
                     //Compression is 0-9. 
-                    s.SetLevel(9);
+                    zipStream.SetLevel(9);
 
                     //加密码 
                     if (sPassWord != "")
                     {
-                        s.Password = sPassWord;
+                        zipStream.Password = sPassWord;
                     }
                     byte[] buffer = new byte[4096];
                     foreach (string filename in files)
@@ -186,7 +185,7 @@ namespace IXRONO.Export
                                 // directory structure.
                                 ZipEntry entry = new ZipEntry(Path.GetFileName(filename)); //文件名 
                                 entry.DateTime = System.DateTime.Now;
-                                s.PutNextEntry(entry);
+                                zipStream.PutNextEntry(entry);
                                 using (FileStream fs = File.OpenRead(filename))
                                 {
                                     int sourceBytes;
@@ -195,7 +194,7 @@ namespace IXRONO.Export
                                     do
                                     {
                                         sourceBytes = fs.Read(buffer, 0, buffer.Length);
-                                        s.Write(buffer, 0, sourceBytes);
+                                        zipStream.Write(buffer, 0, sourceBytes);
                                     } while (sourceBytes > 0);
                                 }
                             }
@@ -206,8 +205,8 @@ namespace IXRONO.Export
                         }
                     }
 
-                    s.Finish();
-                    s.Close();
+                    zipStream.Finish();
+                    zipStream.Close();
                 }
             }
             catch (Exception ex)
