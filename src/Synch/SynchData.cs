@@ -95,8 +95,8 @@ namespace IXRONO.Synch
                     continue;
                 }
 
-                ParasFactorys factorys = new ParasFactorys(elem);
-                SortableBindingList<Para> list = factorys.CreateParas();
+                ParasFactory factory = new ParasFactory(elem);
+                SortableBindingList<Para> list = factory.CreateParas();
 
 
                 foreach (Para item in list)
@@ -618,8 +618,8 @@ namespace IXRONO.Synch
                 }
 
                 Autodesk.Revit.DB.Element ele = _revitDoc.GetElement(new ElementId(id));
-                ParasFactorys factorys = new ParasFactorys(ele);
-                SortableBindingList<Para> list = factorys.CreateParas();
+                ParasFactory factory = new ParasFactory(ele);
+                SortableBindingList<Para> list = factory.CreateParas();
 
                 foreach (Autodesk.Revit.DB.Parameter paramDic in ele.Parameters)
                 {

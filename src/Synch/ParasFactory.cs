@@ -16,11 +16,11 @@ namespace IXRONO.Synch
     /// <summary>
     /// 构件的参数列表：先实例参数，再类型参数
     /// </summary>
-    public class ParasFactorys
+    public class ParasFactory
     {
         private Element m_element;
 
-        public ParasFactorys(Element element)
+        public ParasFactory(Element element)
         {
             m_element = element;
         }
