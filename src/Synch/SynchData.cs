@@ -407,9 +407,9 @@ namespace IXRONO.Synch
 
                 if (clanList.Length == 5)
                 {
-                    List<NodeDataS> clanList2 = CreateTreeNode(listCode);
+                    List<NodeDataS> splitCodes = CreateTreeNode(listCode);
                     //循环
-                    foreach (NodeDataS nsi in clanList2)
+                    foreach (NodeDataS nsi in splitCodes)
                     {
                         AddTreeNode(nsi.N1, nsi.N2, nsi.N3, nsi.N4, nsi.N5, 5);
 
@@ -432,24 +432,24 @@ namespace IXRONO.Synch
         List<NodeDataS> CreateTreeNode(List<string> li)
         {
             string[] clanList;
-            List<NodeDataS> clanList2 = new List<NodeDataS>();
+            List<NodeDataS> splitCodes = new List<NodeDataS>();
             foreach (string strCode in li)
             {
                 clanList = strCode.Split('_');
-                NodeDataS NDS001 = new NodeDataS();
+                NodeDataS segments = new NodeDataS();
                 if (clanList.Length > 0)
-                    NDS001.N1 = clanList[0];
+                    segments.N1 = clanList[0];
                 if (clanList.Length > 1)
-                    NDS001.N2 = clanList[1];
+                    segments.N2 = clanList[1];
                 if (clanList.Length > 2)
-                    NDS001.N3 = clanList[2];
+                    segments.N3 = clanList[2];
                 if (clanList.Length > 3)
-                    NDS001.N4 = clanList[3];
+                    segments.N4 = clanList[3];
                 if (clanList.Length > 4)
-                    NDS001.N5 = clanList[4];
-                clanList2.Add(NDS001);
+                    segments.N5 = clanList[4];
+                splitCodes.Add(segments);
             }
-            return clanList2;
+            return splitCodes;
         }
 
         private void AddTreeNode(string n1, string n2, string n3, string n4, string n5, int i)
