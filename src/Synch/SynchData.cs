@@ -43,7 +43,7 @@ namespace IXRONO.Synch
         public void AddModelData()
         {
             int num = 1;
-            Dictionary<string, ModelData> DicKeyText = new Dictionary<string, ModelData>();
+            Dictionary<string, ModelData> modelsByCode = new Dictionary<string, ModelData>();
             List<ElementAttribute> li = new List<ElementAttribute>();
             //选中当前视图可见图元
             Autodesk.Revit.UI.UIDocument uidoc = SynchCommand.CommandData.Application.ActiveUIDocument;
@@ -57,7 +57,7 @@ namespace IXRONO.Synch
                 Autodesk.Revit.UI.TaskDialog.Show("数据同步", "请至少选择一个元素！");
                 return;
             }
-            DicKeyText.Clear();
+            modelsByCode.Clear();
 
             foreach (Autodesk.Revit.DB.Element elem in elementSet)
             {
@@ -360,9 +360,9 @@ namespace IXRONO.Synch
                         modeldt.Param = parameter;
                         if (modeldt != null)
                         {
-                            if (!DicKeyText.ContainsKey(partscode))
+                            if (!modelsByCode.ContainsKey(partscode))
                             {
-                                DicKeyText.Add(partscode, modeldt);
+                                modelsByCode.Add(partscode, modeldt);
                             }
                             else
                             {
@@ -375,9 +375,9 @@ namespace IXRONO.Synch
                 }
 
             }
-            if (DicKeyText.Count > 0)
+            if (modelsByCode.Count > 0)
             {
-                _scedt._modeldt = DicKeyText;
+                _scedt._modeldt = modelsByCode;
                 AddNodeData();
             }
         }
@@ -386,10 +386,10 @@ namespace IXRONO.Synch
         public void AddNodeData()
         {
 
-            Dictionary<string, ModelData> DicKeyText = _scedt._modeldt;
+            Dictionary<string, ModelData> modelsByCode = _scedt._modeldt;
 
             List<string> listCode = new List<string>();
-            foreach (ModelData md in DicKeyText.Values)
+            foreach (ModelData md in modelsByCode.Values)
             {
                 listCode.Add(md.Code);
             }
