@@ -42,7 +42,7 @@ namespace IXRONO.Synch
         /// </summary>
         public void AddModelData()
         {
-            int num = 1;
+            int missingCount = 1;
             Dictionary<string, ModelData> modelsByCode = new Dictionary<string, ModelData>();
             List<ElementAttribute> li = new List<ElementAttribute>();
             //选中当前视图可见图元
@@ -114,7 +114,7 @@ namespace IXRONO.Synch
                         else
                         {
                             System.Diagnostics.Debug.Print("标记 Code : " + partscode);
-                            num = num + 1;
+                            missingCount = missingCount + 1;
                         }
                     }
 
@@ -129,7 +129,7 @@ namespace IXRONO.Synch
                         else
                         {
                             System.Diagnostics.Debug.Print("注释 Code : " + partscode);
-                            num = num + 1;
+                            missingCount = missingCount + 1;
                         }
                     }
                 }
