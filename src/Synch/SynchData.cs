@@ -229,9 +229,9 @@ namespace IXRONO.Synch
                                 ElementAttribute ysab = new ElementAttribute();
                                 ysab.AttributeName = paramAttr.ParaName;
                                 ysab.AttributeValue = paramAttr.Value;
-                                var annot1 = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
+                                var existing = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
-                                if (annot1 != null)
+                                if (existing != null)
                                 {
                                     if (ysab.AttributeValue != null && ysab.AttributeValue != "")
                                     {
@@ -276,17 +276,17 @@ namespace IXRONO.Synch
                             ElementAttribute ysab = new ElementAttribute();
                             ysab.AttributeName = paramAttr.ParaName;
                             ysab.AttributeValue = paramAttr.Value;
-                            var annot = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
+                            var existing = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
-                            if (annot != null)
+                            if (existing != null)
                             {
-                                if (ysab.AttributeName == annot.AttributeName)
+                                if (ysab.AttributeName == existing.AttributeName)
                                 {
-                                    if (ysab.AttributeValue == annot.AttributeValue)
+                                    if (ysab.AttributeValue == existing.AttributeValue)
                                     {
                                         continue;
                                     }
-                                    else if (annot.AttributeValue != null && annot.AttributeValue != "")
+                                    else if (existing.AttributeValue != null && existing.AttributeValue != "")
                                     {
                                         continue;
                                     }
