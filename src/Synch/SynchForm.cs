@@ -50,7 +50,7 @@ namespace IXRONO.Synch
 		private int n_count = 0;
 
 		/// <summary>
-		/// Target folder for the RunFun4 export; the F12 export uses its own local path.
+		/// Target folder of the CSV that ExportCodes writes; the F12 export uses its own local path.
 		/// </summary>
 		public string filePath = "";
 
@@ -403,7 +403,7 @@ namespace IXRONO.Synch
 			// dictionary key appears exactly once as a model node in the tree.
 			backgroundWorker1.ReportProgress(n_check * 100 / n_count, n_check);
 		}
-		private bool RunFun()
+		private bool SaveAllTaskData()
 		{
 			// Mode 1 resets the counters and runs SaveTaskData from the root list with parent id
 			// "0".
@@ -414,7 +414,7 @@ namespace IXRONO.Synch
 			return ret;
 		}
 		//进入查询属性
-		private bool RunFun2()
+		private bool UpdateAllModelProperties()
 		{
 			// Mode 2 updates property data for every dictionary entry directly, without touching
 			// scene nodes, and checks IsRun before each model.
@@ -461,7 +461,7 @@ namespace IXRONO.Synch
 			return ret;
 		}
 
-		private bool RunFun3()
+		private bool SaveAllSceneData()
 		{
 			// Mode 3, started by the update button, resets the counters and pushes the scene tree
 			// from root parent "0".
@@ -473,7 +473,7 @@ namespace IXRONO.Synch
 		}
 
 		//code
-		private bool RunFun4()
+		private bool ExportCodes()
 		{
 			// Mode 4 collects an "Id,Code" line per model, keeping what it has if IsRun clears,
 			// then writes the lines to a timestamped CSV in filePath; nothing is written when no
@@ -525,17 +525,17 @@ namespace IXRONO.Synch
 				switch (iFun)
 				{
 					case 1:
-						e.Result = RunFun();
+						e.Result = SaveAllTaskData();
 						break;
 
 					case 2:
-						e.Result = RunFun2();
+						e.Result = UpdateAllModelProperties();
 						break;
 					case 3:
-						e.Result = RunFun3();
+						e.Result = SaveAllSceneData();
 						break;
 					case 4:
-						e.Result = RunFun4();
+						e.Result = ExportCodes();
 						break;
 					
 
@@ -596,7 +596,7 @@ namespace IXRONO.Synch
 					btnUpdate3.Enabled = false;
 					button1.Enabled = false;
 
-					// The argument 3 selects RunFun3 in DoWork; the buttons stay disabled until
+					// The argument 3 selects SaveAllSceneData in DoWork; the buttons stay disabled until
 					// RunWorkerCompleted, because starting the worker again while it is busy would
 					// throw.
 					backgroundWorker1.RunWorkerAsync(3);
