@@ -519,10 +519,10 @@ namespace IXRONO.Synch
 		{
 			// e.Argument carries the mode number passed to RunWorkerAsync; an unknown mode leaves
 			// e.Result null.
-			int iFun = (int)e.Argument;
+			int mode = (int)e.Argument;
 			if (!backgroundWorker1.CancellationPending)
 			{
-				switch (iFun)
+				switch (mode)
 				{
 					case 1:
 						e.Result = SaveAllTaskData();
