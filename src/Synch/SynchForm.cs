@@ -78,11 +78,11 @@ namespace IXRONO.Synch
 		{
 
 			lsTNodeData = new List<NodeData>();
-			AddTreeListViewDate();
+			AddTreeListViewData();
 		}
 
 		//treeListView1
-		private void AddTreeListViewDate()
+		private void AddTreeListViewData()
 		{
 			// Clearing first means a repeated call rebuilds the tree rather than appending
 			// duplicate roots.
