@@ -172,7 +172,7 @@ namespace IXRONO.Synch
 
 				if (nodeData.Count > 0)
 				{
-					bool js = false;
+					bool nodeExists = false;
 					string ised = "0";
 					string iData = "";
 					string codeId = "";
@@ -180,7 +180,7 @@ namespace IXRONO.Synch
 
 					foreach (NodeData nd in nodeData)
 					{
-						js = false;
+						nodeExists = false;
 						iData = "";
 						ised = "0";
 						j_scene = null;
@@ -193,12 +193,12 @@ namespace IXRONO.Synch
 							j_scene = JsonHelper.DeserializeJsonToObject<JsonSceneData>(iData);
 							if (j_scene != null)
 							{
-								js = true;
+								nodeExists = true;
 							}
 						}
 
 						//添加新的节点
-						if (!js)
+						if (!nodeExists)
 						{
 							if (nd.IsModel)
 							{
@@ -218,7 +218,7 @@ namespace IXRONO.Synch
 
 								if (j_scene != null)
 								{
-									js = true;
+									nodeExists = true;
 								}
 
 								System.Diagnostics.Debug.WriteLine("AddSceneNode [" + nd.CodeId + "] : " + j_scene?.JDBH);
@@ -304,7 +304,7 @@ namespace IXRONO.Synch
 
 						// Children are pushed only when this node exists remotely, since their
 						// parent id is this node's JDBH.
-						if (js && nd.lsNode!=null)
+						if (nodeExists && nd.lsNode!=null)
 						{
 							bRun = SaveSceneData(nd.lsNode, j_scene.JDBH);
 						}
@@ -330,7 +330,7 @@ namespace IXRONO.Synch
 				if (nodeData.Count > 0)
 				{
 					int b = 0;
-					bool js = false;
+					bool nodeExists = false;
 					string iData = "";
 					string iBM = "";
 					string codeId = "";
@@ -341,7 +341,7 @@ namespace IXRONO.Synch
 					foreach (NodeData nd in nodeData)
 					{
 						j_scene = null;
-						js = false;
+						nodeExists = false;
 						iData = "";
 						iBM = "";
 
