@@ -173,7 +173,7 @@ namespace IXRONO.Synch
 				if (nodeData.Count > 0)
 				{
 					bool nodeExists = false;
-					string ised = "0";
+					string modelFlag = "0";
 					string iData = "";
 					string codeId = "";
 					JsonSceneData j_scene = null;
@@ -182,7 +182,7 @@ namespace IXRONO.Synch
 					{
 						nodeExists = false;
 						iData = "";
-						ised = "0";
+						modelFlag = "0";
 						j_scene = null;
 
 						// Looks the node up first so an existing node is reused instead of added
@@ -204,14 +204,14 @@ namespace IXRONO.Synch
 							{
 								// The fourth AddSceneNode argument flags model nodes with "1" and
 								// other nodes with "0".
-								ised = "1";
+								modelFlag = "1";
 							}
 							else
 							{
-								ised = "0";
+								modelFlag = "0";
 							}
 
-							iData = API.AddSceneNode(nd.CodeId, nd.Name, pId, ised);
+							iData = API.AddSceneNode(nd.CodeId, nd.Name, pId, modelFlag);
 							if (iData != "")
 							{
 								j_scene = JsonHelper.DeserializeJsonToObject<JsonSceneData>(iData);
