@@ -335,7 +335,7 @@ namespace IXRONO.Synch
 					string iBM = "";
 					string codeId = "";
 
-					string sA = "";
+					string prefixCode = "";
 
 					JsonTaskData j_scene = null;
 					foreach (NodeData nd in nodeData)
@@ -345,18 +345,18 @@ namespace IXRONO.Synch
 						iData = "";
 						iBM = "";
 
-						codeId = sA = nd.CodeId;
+						codeId = prefixCode = nd.CodeId;
 
 						//1.生成BM码
 						if (nd.CodeId.Split('-').Length > 1)
 						{
-							sA = nd.CodeId.Split('-')[0];
-							iData = API.GetModel(sA);
+							prefixCode = nd.CodeId.Split('-')[0];
+							iData = API.GetModel(prefixCode);
 							if (iData == "")
 							{
-								iData = API.AddModel("", sA, "0", "0");
+								iData = API.AddModel("", prefixCode, "0", "0");
 								
-								System.Diagnostics.Debug.WriteLine("AddModel [" + sA + "] : " + iData);
+								System.Diagnostics.Debug.WriteLine("AddModel [" + prefixCode + "] : " + iData);
 							}
 
 						}
