@@ -329,7 +329,6 @@ namespace IXRONO.Synch
 
 				if (nodeData.Count > 0)
 				{
-					int b = 0;
 					bool nodeExists = false;
 					string iData = "";
 					string iBM = "";
