@@ -630,11 +630,11 @@ namespace IXRONO.Synch
 			// into the folder returned by SysDialog.SelectFilePath.
 			if (e.KeyData == Keys.F12)
 			{
-				int c = this.m_synchData._scedt._modeldt.Count;
+				int modelCount = this.m_synchData._scedt._modeldt.Count;
 				// This local hides the public filePath field.
 				string filePath = SysDialog.SelectFilePath();
 				string s_data = "";
-				if (filePath != "" && c > 0)
+				if (filePath != "" && modelCount > 0)
 				{
 
 					StreamWriter sw = new StreamWriter(
