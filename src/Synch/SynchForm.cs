@@ -482,7 +482,7 @@ namespace IXRONO.Synch
 
 			n_count = m_synchData._scedt._modeldt.Count;
 
-			List< string > c_data = new List<string>();
+			List< string > csvLines = new List<string>();
 			foreach (ModelData data in m_synchData._scedt._modeldt.Values)
 			{
 				if (!IsRun)
@@ -493,17 +493,17 @@ namespace IXRONO.Synch
 				}
 
 				System.Diagnostics.Debug.WriteLine(data.Code + " : " + data.Id);
-				c_data.Add(data.Id + "," + data.Code);
+				csvLines.Add(data.Id + "," + data.Code);
 
 				n_check++;
 				backgroundWorker1.ReportProgress(n_check * 100 / n_count, n_check);
 			}
 
-			if (c_data.Count > 0)
+			if (csvLines.Count > 0)
 			{
 				StreamWriter sw = new StreamWriter(
 					filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv");
-				foreach (string s in c_data)
+				foreach (string s in csvLines)
 				{
 					sw.WriteLine(s);
 				}
