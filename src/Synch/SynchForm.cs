@@ -421,7 +421,7 @@ namespace IXRONO.Synch
 			n_check = 0;
 			n_count = m_synchData._scedt._modeldt.Count;
 
-			string s_code = "";
+			string response = "";
 			foreach (ModelData data in m_synchData._scedt._modeldt.Values)
 			{
 				if (!IsRun)
@@ -430,16 +430,16 @@ namespace IXRONO.Synch
 					ret = false;
 					break;
 				}
-				s_code = API.GetModel(data.Code); //1-10006
+				response = API.GetModel(data.Code); //1-10006
 				//JSON解析
-				if (s_code != "")
+				if (response != "")
 				{
-					JsonModelData jd = JsonHelper.DeserializeJsonToObject<JsonModelData>(s_code);
+					JsonModelData jd = JsonHelper.DeserializeJsonToObject<JsonModelData>(response);
 					if (jd != null)
 					{
 						if(data.Param!=null)
 						{ 
-							s_code = API.UpdateModelBaseInfo(jd.BH, data.Param.data.Replace('%', '％'));
+							response = API.UpdateModelBaseInfo(jd.BH, data.Param.data.Replace('%', '％'));
 
 							System.Diagnostics.Debug.WriteLine(data.Code + " : " + jd.BH);
 						}
