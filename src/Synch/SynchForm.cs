@@ -97,13 +97,13 @@ namespace IXRONO.Synch
 				{
 					// Root rows carry only the name; the Id, UniqueId and Code columns are filled
 					// only for model rows below the root level.
-					TreeListViewItem treeNode1 = new TreeListViewItem("", 0);
-					treeNode1.Name = nd.CodeId;
-					treeNode1.Text = nd.Name;
-					this.treeListView1.Items.Add(treeNode1);
+					TreeListViewItem rootItem = new TreeListViewItem("", 0);
+					rootItem.Name = nd.CodeId;
+					rootItem.Text = nd.Name;
+					this.treeListView1.Items.Add(rootItem);
 					if (nd.lsNode != null)
 					{
-						AddTreeNode(treeNode1, nd.lsNode);
+						AddTreeNode(rootItem, nd.lsNode);
 					}
 				}
 
