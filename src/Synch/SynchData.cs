@@ -84,10 +84,10 @@ namespace IXRONO.Synch
                 Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
                 partscode = ysParPartsCode?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
-                string[] clanList = partscode.Split('_');
-                if (clanList.Length == 4)
+                string[] codeParts = partscode.Split('_');
+                if (codeParts.Length == 4)
                 {
-                    partscode = clanList[0] + "_" + clanList[1] + "_" + clanList[2] + "_" + clanList[3];
+                    partscode = codeParts[0] + "_" + codeParts[1] + "_" + codeParts[2] + "_" + codeParts[3];
                 }
                 else
                 {
@@ -398,14 +398,14 @@ namespace IXRONO.Synch
             {
                 lsTNodeData.Clear();
                 //创建节点
-                string[] clanList = listCode[0].Split('_');
+                string[] codeParts = listCode[0].Split('_');
                 NodeData nd = new NodeData();
-                nd.CodeId = clanList[0];
-                nd.Name = clanList[0];
+                nd.CodeId = codeParts[0];
+                nd.Name = codeParts[0];
                 nd.lsNode = new List<NodeData>();
                 lsTNodeData.Add(nd);
 
-                if (clanList.Length == 5)
+                if (codeParts.Length == 5)
                 {
                     List<NodeDataS> splitCodes = CreateTreeNode(listCode);
                     //循环
@@ -431,22 +431,22 @@ namespace IXRONO.Synch
         /// </summary>
         List<NodeDataS> CreateTreeNode(List<string> li)
         {
-            string[] clanList;
+            string[] codeParts;
             List<NodeDataS> splitCodes = new List<NodeDataS>();
             foreach (string strCode in li)
             {
-                clanList = strCode.Split('_');
+                codeParts = strCode.Split('_');
                 NodeDataS segments = new NodeDataS();
-                if (clanList.Length > 0)
-                    segments.N1 = clanList[0];
-                if (clanList.Length > 1)
-                    segments.N2 = clanList[1];
-                if (clanList.Length > 2)
-                    segments.N3 = clanList[2];
-                if (clanList.Length > 3)
-                    segments.N4 = clanList[3];
-                if (clanList.Length > 4)
-                    segments.N5 = clanList[4];
+                if (codeParts.Length > 0)
+                    segments.N1 = codeParts[0];
+                if (codeParts.Length > 1)
+                    segments.N2 = codeParts[1];
+                if (codeParts.Length > 2)
+                    segments.N3 = codeParts[2];
+                if (codeParts.Length > 3)
+                    segments.N4 = codeParts[3];
+                if (codeParts.Length > 4)
+                    segments.N5 = codeParts[4];
                 splitCodes.Add(segments);
             }
             return splitCodes;
@@ -605,16 +605,16 @@ namespace IXRONO.Synch
                 Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
                 partscode = ysParPartsCode?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
-                string[] clanList = partscode.Split('_');
+                string[] codeParts = partscode.Split('_');
                 //3个 为自创// SD_020101_S20_0001       5个为 标准 4D_31_08_01_001
-                if (clanList.Length == 3)
+                if (codeParts.Length == 3)
                 {
                     partscode = "SD_" + partscode;
                 }
 
-                if (clanList.Length == 5)
+                if (codeParts.Length == 5)
                 {
-                    partscode = clanList[1] + "_" + clanList[2] + "_" + clanList[3] + "_" + clanList[4];
+                    partscode = codeParts[1] + "_" + codeParts[2] + "_" + codeParts[3] + "_" + codeParts[4];
                 }
 
                 Autodesk.Revit.DB.Element ele = _revitDoc.GetElement(new ElementId(id));
