@@ -24,7 +24,7 @@ namespace IXRONO.Core
     /// <summary>
     /// 编码按 '_' 拆开的五段
     /// </summary>
-    public class NodeDataS
+    public class CodeSegments
     {
         public string N1;
         public string N2;

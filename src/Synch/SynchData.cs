@@ -407,9 +407,9 @@ namespace IXRONO.Synch
 
                 if (codeParts.Length == 5)
                 {
-                    List<NodeDataS> splitCodes = CreateTreeNode(listCode);
+                    List<CodeSegments> splitCodes = CreateTreeNode(listCode);
                     //循环
-                    foreach (NodeDataS nsi in splitCodes)
+                    foreach (CodeSegments nsi in splitCodes)
                     {
                         AddTreeNode(nsi.N1, nsi.N2, nsi.N3, nsi.N4, nsi.N5, 5);
 
@@ -429,14 +429,14 @@ namespace IXRONO.Synch
         /// <summary>
         /// 创建树节点数据
         /// </summary>
-        List<NodeDataS> CreateTreeNode(List<string> li)
+        List<CodeSegments> CreateTreeNode(List<string> li)
         {
             string[] codeParts;
-            List<NodeDataS> splitCodes = new List<NodeDataS>();
+            List<CodeSegments> splitCodes = new List<CodeSegments>();
             foreach (string strCode in li)
             {
                 codeParts = strCode.Split('_');
-                NodeDataS segments = new NodeDataS();
+                CodeSegments segments = new CodeSegments();
                 if (codeParts.Length > 0)
                     segments.N1 = codeParts[0];
                 if (codeParts.Length > 1)
