@@ -77,7 +77,7 @@ namespace IXRONO.Synch
                 //模型id
                 id = elem.Id.ToString().Trim();
                 //模型唯一id
-                onlyId = elem.UniqueId.ToString();
+                onlyId = elem.UniqueId;
                 //构件名称
                 name = elem.Name.Trim();
                 //构件编号，构件族类型
@@ -594,7 +594,7 @@ namespace IXRONO.Synch
                 //模型id
                 ClanId = e.Id.ToString().Trim();
                 //模型唯一id
-                TheonlyId = e.UniqueId.ToString();
+                TheonlyId = e.UniqueId;
                 //构件分类名称
                 ClanName = e.Category.Name.Trim();
                 //构件类型id
@@ -624,9 +624,9 @@ namespace IXRONO.Synch
                 foreach (Autodesk.Revit.DB.Parameter paramDic in ele.Parameters)
                 {
                     //判断是否是族
-                    if (paramDic.Definition.Name.ToString().Trim() == "族")
+                    if (paramDic.Definition.Name.Trim() == "族")
                     {
-                        YsClassification = paramDic.AsValueString().ToString().Trim();
+                        YsClassification = paramDic.AsValueString().Trim();
                         break;
                     }
                 }
