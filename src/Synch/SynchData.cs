@@ -665,10 +665,7 @@ namespace IXRONO.Synch
                     li.Add(tvd);
                 }
             }
-            var q = li.OrderBy(c => c.Partscode);
-
-            li = q.ToList();
-            return li;
+            return li.OrderBy(c => c.Partscode).ToList();
         }
     }
 }
