@@ -81,8 +81,8 @@ namespace IXRONO.Synch
                 //构件名称
                 name = elem.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode?.AsString() ?? "";
+                Autodesk.Revit.DB.Parameter partsCodeParam = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = partsCodeParam?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
                 string[] codeParts = partscode.Split('_');
                 if (codeParts.Length == 4)
@@ -602,8 +602,8 @@ namespace IXRONO.Synch
                 //构件名称
                 YsType = e.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode?.AsString() ?? "";
+                Autodesk.Revit.DB.Parameter partsCodeParam = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = partsCodeParam?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
                 string[] codeParts = partscode.Split('_');
                 //3个 为自创// SD_020101_S20_0001       5个为 标准 4D_31_08_01_001
