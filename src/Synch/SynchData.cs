@@ -42,8 +42,8 @@ namespace IXRONO.Synch
         /// </summary>
         public void AddModelData()
         {
-            int num = 1;
-            Dictionary<string, ModelData> DicKeyText = new Dictionary<string, ModelData>();
+            int missingCount = 1;
+            Dictionary<string, ModelData> modelsByCode = new Dictionary<string, ModelData>();
             List<ElementAttribute> li = new List<ElementAttribute>();
             //选中当前视图可见图元
             Autodesk.Revit.UI.UIDocument uidoc = SynchCommand.CommandData.Application.ActiveUIDocument;
@@ -57,7 +57,7 @@ namespace IXRONO.Synch
                 Autodesk.Revit.UI.TaskDialog.Show("数据同步", "请至少选择一个元素！");
                 return;
             }
-            DicKeyText.Clear();
+            modelsByCode.Clear();
 
             foreach (Autodesk.Revit.DB.Element elem in elementSet)
             {
@@ -77,17 +77,17 @@ namespace IXRONO.Synch
                 //模型id
                 id = elem.Id.ToString().Trim();
                 //模型唯一id
-                onlyId = elem.UniqueId.ToString();
+                onlyId = elem.UniqueId;
                 //构件名称
                 name = elem.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode?.AsString() ?? "";
+                Autodesk.Revit.DB.Parameter partsCodeParam = _revitDoc.GetElement(elem.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = partsCodeParam?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
-                string[] clanList = partscode.Split('_');
-                if (clanList.Length == 4)
+                string[] codeParts = partscode.Split('_');
+                if (codeParts.Length == 4)
                 {
-                    partscode = clanList[0] + "_" + clanList[1] + "_" + clanList[2] + "_" + clanList[3];
+                    partscode = codeParts[0] + "_" + codeParts[1] + "_" + codeParts[2] + "_" + codeParts[3];
                 }
                 else
                 {
@@ -95,8 +95,8 @@ namespace IXRONO.Synch
                     continue;
                 }
 
-                ParasFactorys factorys = new ParasFactorys(elem);
-                SortableBindingList<Para> list = factorys.CreateParas();
+                ParasFactory factory = new ParasFactory(elem);
+                SortableBindingList<Para> list = factory.CreateParas();
 
 
                 foreach (Para item in list)
@@ -114,7 +114,7 @@ namespace IXRONO.Synch
                         else
                         {
                             System.Diagnostics.Debug.Print("标记 Code : " + partscode);
-                            num = num + 1;
+                            missingCount = missingCount + 1;
                         }
                     }
 
@@ -129,7 +129,7 @@ namespace IXRONO.Synch
                         else
                         {
                             System.Diagnostics.Debug.Print("注释 Code : " + partscode);
-                            num = num + 1;
+                            missingCount = missingCount + 1;
                         }
                     }
                 }
@@ -229,9 +229,9 @@ namespace IXRONO.Synch
                                 ElementAttribute ysab = new ElementAttribute();
                                 ysab.AttributeName = paramAttr.ParaName;
                                 ysab.AttributeValue = paramAttr.Value;
-                                var annot1 = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
+                                var existing = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
-                                if (annot1 != null)
+                                if (existing != null)
                                 {
                                     if (ysab.AttributeValue != null && ysab.AttributeValue != "")
                                     {
@@ -276,17 +276,17 @@ namespace IXRONO.Synch
                             ElementAttribute ysab = new ElementAttribute();
                             ysab.AttributeName = paramAttr.ParaName;
                             ysab.AttributeValue = paramAttr.Value;
-                            var annot = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
+                            var existing = li.FirstOrDefault(c => c.AttributeName == ysab.AttributeName);
 
-                            if (annot != null)
+                            if (existing != null)
                             {
-                                if (ysab.AttributeName == annot.AttributeName)
+                                if (ysab.AttributeName == existing.AttributeName)
                                 {
-                                    if (ysab.AttributeValue == annot.AttributeValue)
+                                    if (ysab.AttributeValue == existing.AttributeValue)
                                     {
                                         continue;
                                     }
-                                    else if (annot.AttributeValue != null && annot.AttributeValue != "")
+                                    else if (existing.AttributeValue != null && existing.AttributeValue != "")
                                     {
                                         continue;
                                     }
@@ -360,9 +360,9 @@ namespace IXRONO.Synch
                         modeldt.Param = parameter;
                         if (modeldt != null)
                         {
-                            if (!DicKeyText.ContainsKey(partscode))
+                            if (!modelsByCode.ContainsKey(partscode))
                             {
-                                DicKeyText.Add(partscode, modeldt);
+                                modelsByCode.Add(partscode, modeldt);
                             }
                             else
                             {
@@ -375,9 +375,9 @@ namespace IXRONO.Synch
                 }
 
             }
-            if (DicKeyText.Count > 0)
+            if (modelsByCode.Count > 0)
             {
-                _scedt._modeldt = DicKeyText;
+                _scedt._modeldt = modelsByCode;
                 AddNodeData();
             }
         }
@@ -386,10 +386,10 @@ namespace IXRONO.Synch
         public void AddNodeData()
         {
 
-            Dictionary<string, ModelData> DicKeyText = _scedt._modeldt;
+            Dictionary<string, ModelData> modelsByCode = _scedt._modeldt;
 
             List<string> listCode = new List<string>();
-            foreach (ModelData md in DicKeyText.Values)
+            foreach (ModelData md in modelsByCode.Values)
             {
                 listCode.Add(md.Code);
             }
@@ -398,18 +398,18 @@ namespace IXRONO.Synch
             {
                 lsTNodeData.Clear();
                 //创建节点
-                string[] clanList = listCode[0].Split('_');
+                string[] codeParts = listCode[0].Split('_');
                 NodeData nd = new NodeData();
-                nd.CodeId = clanList[0];
-                nd.Name = clanList[0];
+                nd.CodeId = codeParts[0];
+                nd.Name = codeParts[0];
                 nd.lsNode = new List<NodeData>();
                 lsTNodeData.Add(nd);
 
-                if (clanList.Length == 5)
+                if (codeParts.Length == 5)
                 {
-                    List<NodeDataS> clanList2 = CreateTreeNode(listCode);
+                    List<CodeSegments> splitCodes = CreateTreeNode(listCode);
                     //循环
-                    foreach (NodeDataS nsi in clanList2)
+                    foreach (CodeSegments nsi in splitCodes)
                     {
                         AddTreeNode(nsi.N1, nsi.N2, nsi.N3, nsi.N4, nsi.N5, 5);
 
@@ -429,27 +429,27 @@ namespace IXRONO.Synch
         /// <summary>
         /// 创建树节点数据
         /// </summary>
-        List<NodeDataS> CreateTreeNode(List<string> li)
+        List<CodeSegments> CreateTreeNode(List<string> li)
         {
-            string[] clanList;
-            List<NodeDataS> clanList2 = new List<NodeDataS>();
+            string[] codeParts;
+            List<CodeSegments> splitCodes = new List<CodeSegments>();
             foreach (string strCode in li)
             {
-                clanList = strCode.Split('_');
-                NodeDataS NDS001 = new NodeDataS();
-                if (clanList.Length > 0)
-                    NDS001.N1 = clanList[0];
-                if (clanList.Length > 1)
-                    NDS001.N2 = clanList[1];
-                if (clanList.Length > 2)
-                    NDS001.N3 = clanList[2];
-                if (clanList.Length > 3)
-                    NDS001.N4 = clanList[3];
-                if (clanList.Length > 4)
-                    NDS001.N5 = clanList[4];
-                clanList2.Add(NDS001);
+                codeParts = strCode.Split('_');
+                CodeSegments segments = new CodeSegments();
+                if (codeParts.Length > 0)
+                    segments.N1 = codeParts[0];
+                if (codeParts.Length > 1)
+                    segments.N2 = codeParts[1];
+                if (codeParts.Length > 2)
+                    segments.N3 = codeParts[2];
+                if (codeParts.Length > 3)
+                    segments.N4 = codeParts[3];
+                if (codeParts.Length > 4)
+                    segments.N5 = codeParts[4];
+                splitCodes.Add(segments);
             }
-            return clanList2;
+            return splitCodes;
         }
 
         private void AddTreeNode(string n1, string n2, string n3, string n4, string n5, int i)
@@ -594,7 +594,7 @@ namespace IXRONO.Synch
                 //模型id
                 ClanId = e.Id.ToString().Trim();
                 //模型唯一id
-                TheonlyId = e.UniqueId.ToString();
+                TheonlyId = e.UniqueId;
                 //构件分类名称
                 ClanName = e.Category.Name.Trim();
                 //构件类型id
@@ -602,31 +602,31 @@ namespace IXRONO.Synch
                 //构件名称
                 YsType = e.Name.Trim();
                 //构件编号，构件族类型
-                Autodesk.Revit.DB.Parameter ysParPartsCode = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
-                partscode = ysParPartsCode?.AsString() ?? "";
+                Autodesk.Revit.DB.Parameter partsCodeParam = _revitDoc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+                partscode = partsCodeParam?.AsString() ?? "";
                 //分割,如果不是 说明可能有问题，不添加
-                string[] clanList = partscode.Split('_');
+                string[] codeParts = partscode.Split('_');
                 //3个 为自创// SD_020101_S20_0001       5个为 标准 4D_31_08_01_001
-                if (clanList.Length == 3)
+                if (codeParts.Length == 3)
                 {
                     partscode = "SD_" + partscode;
                 }
 
-                if (clanList.Length == 5)
+                if (codeParts.Length == 5)
                 {
-                    partscode = clanList[1] + "_" + clanList[2] + "_" + clanList[3] + "_" + clanList[4];
+                    partscode = codeParts[1] + "_" + codeParts[2] + "_" + codeParts[3] + "_" + codeParts[4];
                 }
 
                 Autodesk.Revit.DB.Element ele = _revitDoc.GetElement(new ElementId(id));
-                ParasFactorys factorys = new ParasFactorys(ele);
-                SortableBindingList<Para> list = factorys.CreateParas();
+                ParasFactory factory = new ParasFactory(ele);
+                SortableBindingList<Para> list = factory.CreateParas();
 
                 foreach (Autodesk.Revit.DB.Parameter paramDic in ele.Parameters)
                 {
                     //判断是否是族
-                    if (paramDic.Definition.Name.ToString().Trim() == "族")
+                    if (paramDic.Definition.Name.Trim() == "族")
                     {
-                        YsClassification = paramDic.AsValueString().ToString().Trim();
+                        YsClassification = paramDic.AsValueString().Trim();
                         break;
                     }
                 }
@@ -665,10 +665,7 @@ namespace IXRONO.Synch
                     li.Add(tvd);
                 }
             }
-            var q = li.OrderBy(c => c.Partscode);
-
-            li = q.ToList();
-            return li;
+            return li.OrderBy(c => c.Partscode).ToList();
         }
     }
 }

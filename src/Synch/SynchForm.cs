@@ -50,7 +50,7 @@ namespace IXRONO.Synch
 		private int n_count = 0;
 
 		/// <summary>
-		/// Target folder for the RunFun4 export; the F12 export uses its own local path.
+		/// Target folder of the CSV that ExportCodes writes; the F12 export uses its own local path.
 		/// </summary>
 		public string filePath = "";
 
@@ -78,11 +78,11 @@ namespace IXRONO.Synch
 		{
 
 			lsTNodeData = new List<NodeData>();
-			AddTreeListViewDate();
+			AddTreeListViewData();
 		}
 
 		//treeListView1
-		private void AddTreeListViewDate()
+		private void AddTreeListViewData()
 		{
 			// Clearing first means a repeated call rebuilds the tree rather than appending
 			// duplicate roots.
@@ -97,13 +97,13 @@ namespace IXRONO.Synch
 				{
 					// Root rows carry only the name; the Id, UniqueId and Code columns are filled
 					// only for model rows below the root level.
-					TreeListViewItem treeNode1 = new TreeListViewItem("", 0);
-					treeNode1.Name = nd.CodeId;
-					treeNode1.Text = nd.Name;
-					this.treeListView1.Items.Add(treeNode1);
+					TreeListViewItem rootItem = new TreeListViewItem("", 0);
+					rootItem.Name = nd.CodeId;
+					rootItem.Text = nd.Name;
+					this.treeListView1.Items.Add(rootItem);
 					if (nd.lsNode != null)
 					{
-						AddTreeNode(treeNode1, nd.lsNode);
+						AddTreeNode(rootItem, nd.lsNode);
 					}
 				}
 
@@ -172,17 +172,17 @@ namespace IXRONO.Synch
 
 				if (nodeData.Count > 0)
 				{
-					bool js = false;
-					string ised = "0";
+					bool nodeExists = false;
+					string modelFlag = "0";
 					string iData = "";
 					string codeId = "";
 					JsonSceneData j_scene = null;
 
 					foreach (NodeData nd in nodeData)
 					{
-						js = false;
+						nodeExists = false;
 						iData = "";
-						ised = "0";
+						modelFlag = "0";
 						j_scene = null;
 
 						// Looks the node up first so an existing node is reused instead of added
@@ -193,32 +193,32 @@ namespace IXRONO.Synch
 							j_scene = JsonHelper.DeserializeJsonToObject<JsonSceneData>(iData);
 							if (j_scene != null)
 							{
-								js = true;
+								nodeExists = true;
 							}
 						}
 
 						//添加新的节点
-						if (!js)
+						if (!nodeExists)
 						{
 							if (nd.IsModel)
 							{
 								// The fourth AddSceneNode argument flags model nodes with "1" and
 								// other nodes with "0".
-								ised = "1";
+								modelFlag = "1";
 							}
 							else
 							{
-								ised = "0";
+								modelFlag = "0";
 							}
 
-							iData = API.AddSceneNode(nd.CodeId, nd.Name, pId, ised);
+							iData = API.AddSceneNode(nd.CodeId, nd.Name, pId, modelFlag);
 							if (iData != "")
 							{
 								j_scene = JsonHelper.DeserializeJsonToObject<JsonSceneData>(iData);
 
 								if (j_scene != null)
 								{
-									js = true;
+									nodeExists = true;
 								}
 
 								System.Diagnostics.Debug.WriteLine("AddSceneNode [" + nd.CodeId + "] : " + j_scene?.JDBH);
@@ -304,7 +304,7 @@ namespace IXRONO.Synch
 
 						// Children are pushed only when this node exists remotely, since their
 						// parent id is this node's JDBH.
-						if (js && nd.lsNode!=null)
+						if (nodeExists && nd.lsNode!=null)
 						{
 							bRun = SaveSceneData(nd.lsNode, j_scene.JDBH);
 						}
@@ -329,34 +329,33 @@ namespace IXRONO.Synch
 
 				if (nodeData.Count > 0)
 				{
-					int b = 0;
-					bool js = false;
+					bool nodeExists = false;
 					string iData = "";
 					string iBM = "";
 					string codeId = "";
 
-					string sA = "";
+					string prefixCode = "";
 
 					JsonTaskData j_scene = null;
 					foreach (NodeData nd in nodeData)
 					{
 						j_scene = null;
-						js = false;
+						nodeExists = false;
 						iData = "";
 						iBM = "";
 
-						codeId = sA = nd.CodeId;
+						codeId = prefixCode = nd.CodeId;
 
 						//1.生成BM码
 						if (nd.CodeId.Split('-').Length > 1)
 						{
-							sA = nd.CodeId.Split('-')[0];
-							iData = API.GetModel(sA);
+							prefixCode = nd.CodeId.Split('-')[0];
+							iData = API.GetModel(prefixCode);
 							if (iData == "")
 							{
-								iData = API.AddModel("", sA, "0", "0");
+								iData = API.AddModel("", prefixCode, "0", "0");
 								
-								System.Diagnostics.Debug.WriteLine("AddModel [" + sA + "] : " + iData);
+								System.Diagnostics.Debug.WriteLine("AddModel [" + prefixCode + "] : " + iData);
 							}
 
 						}
@@ -403,7 +402,7 @@ namespace IXRONO.Synch
 			// dictionary key appears exactly once as a model node in the tree.
 			backgroundWorker1.ReportProgress(n_check * 100 / n_count, n_check);
 		}
-		private bool RunFun()
+		private bool SaveAllTaskData()
 		{
 			// Mode 1 resets the counters and runs SaveTaskData from the root list with parent id
 			// "0".
@@ -414,7 +413,7 @@ namespace IXRONO.Synch
 			return ret;
 		}
 		//进入查询属性
-		private bool RunFun2()
+		private bool UpdateAllModelProperties()
 		{
 			// Mode 2 updates property data for every dictionary entry directly, without touching
 			// scene nodes, and checks IsRun before each model.
@@ -422,7 +421,7 @@ namespace IXRONO.Synch
 			n_check = 0;
 			n_count = m_synchData._scedt._modeldt.Count;
 
-			string s_code = "";
+			string response = "";
 			foreach (ModelData data in m_synchData._scedt._modeldt.Values)
 			{
 				if (!IsRun)
@@ -431,16 +430,16 @@ namespace IXRONO.Synch
 					ret = false;
 					break;
 				}
-				s_code = API.GetModel(data.Code); //1-10006
+				response = API.GetModel(data.Code); //1-10006
 				//JSON解析
-				if (s_code != "")
+				if (response != "")
 				{
-					JsonModelData jd = JsonHelper.DeserializeJsonToObject<JsonModelData>(s_code);
+					JsonModelData jd = JsonHelper.DeserializeJsonToObject<JsonModelData>(response);
 					if (jd != null)
 					{
 						if(data.Param!=null)
 						{ 
-							s_code = API.UpdateModelBaseInfo(jd.BH, data.Param.data.Replace('%', '％'));
+							response = API.UpdateModelBaseInfo(jd.BH, data.Param.data.Replace('%', '％'));
 
 							System.Diagnostics.Debug.WriteLine(data.Code + " : " + jd.BH);
 						}
@@ -461,7 +460,7 @@ namespace IXRONO.Synch
 			return ret;
 		}
 
-		private bool RunFun3()
+		private bool SaveAllSceneData()
 		{
 			// Mode 3, started by the update button, resets the counters and pushes the scene tree
 			// from root parent "0".
@@ -473,7 +472,7 @@ namespace IXRONO.Synch
 		}
 
 		//code
-		private bool RunFun4()
+		private bool ExportCodes()
 		{
 			// Mode 4 collects an "Id,Code" line per model, keeping what it has if IsRun clears,
 			// then writes the lines to a timestamped CSV in filePath; nothing is written when no
@@ -483,7 +482,7 @@ namespace IXRONO.Synch
 
 			n_count = m_synchData._scedt._modeldt.Count;
 
-			List< string > c_data = new List<string>();
+			List< string > csvLines = new List<string>();
 			foreach (ModelData data in m_synchData._scedt._modeldt.Values)
 			{
 				if (!IsRun)
@@ -494,17 +493,17 @@ namespace IXRONO.Synch
 				}
 
 				System.Diagnostics.Debug.WriteLine(data.Code + " : " + data.Id);
-				c_data.Add(data.Id + "," + data.Code);
+				csvLines.Add(data.Id + "," + data.Code);
 
 				n_check++;
 				backgroundWorker1.ReportProgress(n_check * 100 / n_count, n_check);
 			}
 
-			if (c_data.Count > 0)
+			if (csvLines.Count > 0)
 			{
 				StreamWriter sw = new StreamWriter(
 					filePath + "/ixrono_code_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv");
-				foreach (string s in c_data)
+				foreach (string s in csvLines)
 				{
 					sw.WriteLine(s);
 				}
@@ -519,23 +518,23 @@ namespace IXRONO.Synch
 		{
 			// e.Argument carries the mode number passed to RunWorkerAsync; an unknown mode leaves
 			// e.Result null.
-			int iFun = (int)e.Argument;
+			int mode = (int)e.Argument;
 			if (!backgroundWorker1.CancellationPending)
 			{
-				switch (iFun)
+				switch (mode)
 				{
 					case 1:
-						e.Result = RunFun();
+						e.Result = SaveAllTaskData();
 						break;
 
 					case 2:
-						e.Result = RunFun2();
+						e.Result = UpdateAllModelProperties();
 						break;
 					case 3:
-						e.Result = RunFun3();
+						e.Result = SaveAllSceneData();
 						break;
 					case 4:
-						e.Result = RunFun4();
+						e.Result = ExportCodes();
 						break;
 					
 
@@ -596,7 +595,7 @@ namespace IXRONO.Synch
 					btnUpdate3.Enabled = false;
 					button1.Enabled = false;
 
-					// The argument 3 selects RunFun3 in DoWork; the buttons stay disabled until
+					// The argument 3 selects SaveAllSceneData in DoWork; the buttons stay disabled until
 					// RunWorkerCompleted, because starting the worker again while it is busy would
 					// throw.
 					backgroundWorker1.RunWorkerAsync(3);
@@ -631,11 +630,11 @@ namespace IXRONO.Synch
 			// into the folder returned by SysDialog.SelectFilePath.
 			if (e.KeyData == Keys.F12)
 			{
-				int c = this.m_synchData._scedt._modeldt.Count;
+				int modelCount = this.m_synchData._scedt._modeldt.Count;
 				// This local hides the public filePath field.
 				string filePath = SysDialog.SelectFilePath();
 				string s_data = "";
-				if (filePath != "" && c > 0)
+				if (filePath != "" && modelCount > 0)
 				{
 
 					StreamWriter sw = new StreamWriter(
