@@ -18,7 +18,7 @@ namespace IXRONO.Core
         private static string client_id = "YOUR_CLIENT_ID";
 
 
-        private static string assecc_token;
+        private static string access_token;
         private static string pro_id;
         private static string pro_pkg_id;
 
@@ -40,7 +40,7 @@ namespace IXRONO.Core
         public static bool IsLogin()
         {
             bool b = false;
-            if (!string.IsNullOrEmpty(assecc_token) && !string.IsNullOrEmpty(pro_id) && !string.IsNullOrEmpty(pro_pkg_id))
+            if (!string.IsNullOrEmpty(access_token) && !string.IsNullOrEmpty(pro_id) && !string.IsNullOrEmpty(pro_pkg_id))
             {
                 b = true;
             }
@@ -52,7 +52,7 @@ namespace IXRONO.Core
         /// <returns>bool值，true为退出；否则为未退出</returns>
         public static bool Logout()
         {
-            assecc_token = "";
+            access_token = "";
             pro_id = "";
             pro_pkg_id = "";
             return true;
@@ -65,7 +65,7 @@ namespace IXRONO.Core
 
         public static void SetTokenId(string id)
         {
-            assecc_token = id;
+            access_token = id;
         }
 
         public static void SetProId(string id)
@@ -90,7 +90,7 @@ namespace IXRONO.Core
         public static string GetProPkgList()
         {
             string res = "";
-            string url = String.Format(Utility.API_Url.api_url_pkg, server_ip, assecc_token, pro_id);
+            string url = String.Format(Utility.API_Url.api_url_pkg, server_ip, access_token, pro_id);
             try
             {
                 res = HttpHelper.GetResponseString(HttpHelper.CreatePostHttpResponse(url, null, "", null));
@@ -103,7 +103,7 @@ namespace IXRONO.Core
 
         public static string GetSceneTreeNode(string FJDBH)
         {
-            string url = String.Format(Utility.API_Url.api_url_scene_tree_node_query, server_ip, assecc_token, pro_pkg_id, FJDBH);
+            string url = String.Format(Utility.API_Url.api_url_scene_tree_node_query, server_ip, access_token, pro_pkg_id, FJDBH);
             string res = "";
             try
             {
@@ -117,7 +117,7 @@ namespace IXRONO.Core
 
         public static string GetSceneNode(string JDBM, string FJDBH)
         {
-            string url = String.Format(Utility.API_Url.api_url_scene_node_query, server_ip, assecc_token, pro_pkg_id, JDBM, FJDBH);
+            string url = String.Format(Utility.API_Url.api_url_scene_node_query, server_ip, access_token, pro_pkg_id, JDBM, FJDBH);
             string res = "";
             try
             {
@@ -131,7 +131,7 @@ namespace IXRONO.Core
 
         public static string AddSceneNode(string JDBM, string JDMC, string FJDBH, string SFMX)
         {
-            string url = String.Format(Utility.API_Url.api_url_scene_node_add, server_ip, assecc_token, pro_pkg_id, JDBM, JDMC, FJDBH, SFMX);
+            string url = String.Format(Utility.API_Url.api_url_scene_node_add, server_ip, access_token, pro_pkg_id, JDBM, JDMC, FJDBH, SFMX);
             string res = "";
             try
             {
@@ -145,7 +145,7 @@ namespace IXRONO.Core
 
         public static string GetTaskNode(string JDBM, string FJDBH)
         {
-            string url = String.Format(Utility.API_Url.api_url_task_node_query, server_ip, assecc_token, pro_pkg_id, FJDBH, JDBM);
+            string url = String.Format(Utility.API_Url.api_url_task_node_query, server_ip, access_token, pro_pkg_id, FJDBH, JDBM);
             string res = "";
             try
             {
@@ -159,7 +159,7 @@ namespace IXRONO.Core
 
         public static string AddTaskNode(string JDBM, string JDMC, string FJDBH, int PXM)
         {
-            string url = String.Format(Utility.API_Url.api_url_task_node_add, server_ip, assecc_token, pro_pkg_id, JDBM, JDMC, FJDBH, PXM);
+            string url = String.Format(Utility.API_Url.api_url_task_node_add, server_ip, access_token, pro_pkg_id, JDBM, JDMC, FJDBH, PXM);
             string res = "";
             try
             {
@@ -173,7 +173,7 @@ namespace IXRONO.Core
 
         public static string GetModel(string GJBM)
         {
-            string url = String.Format(Utility.API_Url.api_url_model_query, server_ip, assecc_token, pro_pkg_id, GJBM);
+            string url = String.Format(Utility.API_Url.api_url_model_query, server_ip, access_token, pro_pkg_id, GJBM);
             string res = "";
             try
             {
@@ -187,7 +187,7 @@ namespace IXRONO.Core
 
         public static string AddModel(string FJDBH, string GJBM, string GJID3, string GJUID3)
         {
-            string url = String.Format(Utility.API_Url.api_url_model_add, server_ip, assecc_token, pro_pkg_id, FJDBH, GJBM, GJID3, GJUID3);
+            string url = String.Format(Utility.API_Url.api_url_model_add, server_ip, access_token, pro_pkg_id, FJDBH, GJBM, GJID3, GJUID3);
             string res = "";
             try
             {
@@ -204,7 +204,7 @@ namespace IXRONO.Core
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("GJBH", GJBH);
             parameters.Add("GJSX", GJSX);
-            string url = String.Format(Utility.API_Url.api_url_model_base_info_update, server_ip, assecc_token);
+            string url = String.Format(Utility.API_Url.api_url_model_base_info_update, server_ip, access_token);
             string res = "";
             try
             {
@@ -288,7 +288,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpPostNew(url, data, API.assecc_token);
+                res = HttpHelper.HttpPostNew(url, data, API.access_token);
             }
             catch (Exception ex)
             {
@@ -301,7 +301,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpPostNew(url, data, API.assecc_token);
+                res = HttpHelper.HttpPostNew(url, data, API.access_token);
             }
             catch (Exception ex)
             {
@@ -315,7 +315,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpUploadFile(url, pic, dic, API.assecc_token);
+                res = HttpHelper.HttpUploadFile(url, pic, dic, API.access_token);
             }
             catch (Exception ex)
             {
@@ -329,7 +329,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpPostNew(url, data, API.assecc_token);
+                res = HttpHelper.HttpPostNew(url, data, API.access_token);
             }
             catch (Exception ex)
             {
@@ -343,7 +343,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpPostNew(url, data, API.assecc_token);
+                res = HttpHelper.HttpPostNew(url, data, API.access_token);
             }
             catch (Exception ex)
             {
@@ -357,7 +357,7 @@ namespace IXRONO.Core
             string res = "";
             try
             {
-                res = HttpHelper.HttpPostNew(url, data, API.assecc_token);
+                res = HttpHelper.HttpPostNew(url, data, API.access_token);
             }
             catch (Exception ex)
             {
