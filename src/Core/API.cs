@@ -39,12 +39,12 @@ namespace IXRONO.Core
         /// <returns>bool值，true为已经读取；否则为没有登录</returns>
         public static bool IsLogin()
         {
-            bool b = false;
+            bool loggedIn = false;
             if (!string.IsNullOrEmpty(access_token) && !string.IsNullOrEmpty(pro_id) && !string.IsNullOrEmpty(pro_pkg_id))
             {
-                b = true;
+                loggedIn = true;
             }
-            return b;
+            return loggedIn;
         }
         /// <summary>
         /// 退出
