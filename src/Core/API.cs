@@ -80,8 +80,7 @@ namespace IXRONO.Core
 
         public static string GetLoginUrl()
         {
-            string url = String.Format(Utility.API_Url.api_url_oauth, server_rz_ip, client_id);
-            return url;
+            return String.Format(Utility.API_Url.api_url_oauth, server_rz_ip, client_id);
         }
         /// <summary>
         /// 获取项目的一级管控文件，即包
