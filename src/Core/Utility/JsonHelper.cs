@@ -13,8 +13,7 @@ namespace IXRONO.Core.Utility
 		/// <returns></returns>
 		public static string SerializeObject(object o)
 		{
-			string json = JsonConvert.SerializeObject(o);
-			return json;
+			return JsonConvert.SerializeObject(o);
 		}
 
 		/// <summary>
@@ -28,8 +27,7 @@ namespace IXRONO.Core.Utility
 			JsonSerializer serializer = new JsonSerializer();
 			StringReader sr = new StringReader(json);
 			object o = serializer.Deserialize(new JsonTextReader(sr), typeof(T));
-			T t = o as T;
-			return t;
+			return o as T;
 		}
 
 
@@ -41,8 +39,7 @@ namespace IXRONO.Core.Utility
 			JsonSerializer serializer = new JsonSerializer();
 			StringReader sr = new StringReader(json);
 			object o = serializer.Deserialize(new JsonTextReader(sr), typeof(List<T>));
-			List<T> list = o as List<T>;
-			return list;
+			return o as List<T>;
 		}
 
 		/// <summary>
@@ -53,8 +50,7 @@ namespace IXRONO.Core.Utility
 		/// <returns></returns>
 		public static T DeserializeAnonymousType<T>(string json, T anonymousTypeObject)
 		{
-			T t = JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
-			return t;
+			return JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
 		}
 	}
 }
