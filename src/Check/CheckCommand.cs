@@ -82,9 +82,9 @@ namespace IXRONO.Check
                     ConcurrentDictionary<string, int> pointDir = new ConcurrentDictionary<string, int>();
                     Hashtable pointHt = new Hashtable();
                     int xuhao = 0;
-                    foreach (Autodesk.Revit.DB.Face edge in facelist)
+                    foreach (Autodesk.Revit.DB.Face currentFace in facelist)
                     {
-                        Mesh m = edge.Triangulate(0.5);
+                        Mesh m = currentFace.Triangulate(0.5);
                         if (null == m)
                         {
 
@@ -114,7 +114,7 @@ namespace IXRONO.Check
 
 
 
-                                    IntersectionResult projectedResult = edge.Project(normalPosition);
+                                    IntersectionResult projectedResult = currentFace.Project(normalPosition);
                                     if (projectedResult != null)
                                     {
                                         normalStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
