@@ -110,22 +110,22 @@ namespace IXRONO.Check
                                     int fsIndex = 0;
                                     string curPoint = string.Format(@"v {0} {1} {2}", position.X * 0.3048, position.Z * 0.3048, -position.Y * 0.3048);
                                     fsVertext.AppendLine(curPoint);
-                                    string normalStr = "";
+                                    string uvStr = "";
 
 
 
                                     IntersectionResult projectedResult = currentFace.Project(normalPosition);
                                     if (projectedResult != null)
                                     {
-                                        normalStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
+                                        uvStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
                                     }
                                     else
                                     {
-                                        normalStr = string.Format("vt {0} {1} \r\n", 0, 1);
+                                        uvStr = string.Format("vt {0} {1} \r\n", 0, 1);
                                     }
 
 
-                                    sUV.Append(normalStr);
+                                    sUV.Append(uvStr);
                                     XYZ v = new XYZ(position.X * 0.3048, -position.Y * 0.3048, position.Z * 0.3048);
                                     xyzs.Add(v);
                                     fsCounter = fsCounter + 1;
