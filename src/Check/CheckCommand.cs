@@ -73,7 +73,7 @@ namespace IXRONO.Check
                     int fsCounter = 0;
                     string mt1 = "g uv";
                     sw.WriteLine(mt1);
-                    StringBuilder fsVertext = new StringBuilder();
+                    StringBuilder fsVertex = new StringBuilder();
                     StringBuilder fsIndices = new StringBuilder();
                     StringBuilder fsNormal = new StringBuilder();
                     StringBuilder sUV = new StringBuilder();
@@ -109,7 +109,7 @@ namespace IXRONO.Check
                                         position = tf.OfPoint(position);
                                     int fsIndex = 0;
                                     string curPoint = string.Format(@"v {0} {1} {2}", position.X * 0.3048, position.Z * 0.3048, -position.Y * 0.3048);
-                                    fsVertext.AppendLine(curPoint);
+                                    fsVertex.AppendLine(curPoint);
                                     string uvStr = "";
 
 
@@ -138,7 +138,7 @@ namespace IXRONO.Check
                             }
                         }
                     }
-                    sw.WriteLine(fsVertext);
+                    sw.WriteLine(fsVertex);
                     sw.WriteLine(sUV);
                     sw.WriteLine(fsNormal);
                     sw.WriteLine(fsIndices);
