@@ -71,8 +71,7 @@ namespace IXRONO.Check
                     FileStream fs = new FileStream(@"" + objPath, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fs);
                     int fsCounter = 0;
-                    string mt1 = "g uv";
-                    sw.WriteLine(mt1);
+                    sw.WriteLine("g uv");
                     StringBuilder fsVertex = new StringBuilder();
                     StringBuilder fsIndices = new StringBuilder();
                     StringBuilder fsNormal = new StringBuilder();
