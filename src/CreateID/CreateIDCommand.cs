@@ -38,31 +38,31 @@ namespace IXRONO.CreateID
 
             trans.Start();
             //创建过滤器
-            ElementClassFilter layer5 = new ElementClassFilter(typeof(FamilyInstance));
-            ElementClassFilter layer6 = new ElementClassFilter(typeof(HostObject));
-            ElementClassFilter layer7 = new ElementClassFilter(typeof(TopographySurface));
-            ElementClassFilter layer8 = new ElementClassFilter(typeof(Railing));
-            ElementClassFilter layer11 = new ElementClassFilter(typeof(TopRail));
-            ElementClassFilter layer12 = new ElementClassFilter(typeof(AnalyticalModel));
-            ElementClassFilter layer13 = new ElementClassFilter(typeof(AnalyticalModelColumn));
-            ElementClassFilter layer15 = new ElementClassFilter(typeof(Stairs));
-            ElementClassFilter layer16 = new ElementClassFilter(typeof(StairsLanding));
-            ElementClassFilter layer17 = new ElementClassFilter(typeof(StairsRun));
+            ElementClassFilter familyInstanceFilter = new ElementClassFilter(typeof(FamilyInstance));
+            ElementClassFilter hostObjectFilter = new ElementClassFilter(typeof(HostObject));
+            ElementClassFilter topographyFilter = new ElementClassFilter(typeof(TopographySurface));
+            ElementClassFilter railingFilter = new ElementClassFilter(typeof(Railing));
+            ElementClassFilter topRailFilter = new ElementClassFilter(typeof(TopRail));
+            ElementClassFilter analyticalModelFilter = new ElementClassFilter(typeof(AnalyticalModel));
+            ElementClassFilter analyticalColumnFilter = new ElementClassFilter(typeof(AnalyticalModelColumn));
+            ElementClassFilter stairsFilter = new ElementClassFilter(typeof(Stairs));
+            ElementClassFilter stairsLandingFilter = new ElementClassFilter(typeof(StairsLanding));
+            ElementClassFilter stairsRunFilter = new ElementClassFilter(typeof(StairsRun));
 
-            ElementClassFilter layer18 = new ElementClassFilter(typeof(ModelText));
+            ElementClassFilter modelTextFilter = new ElementClassFilter(typeof(ModelText));
 
             IList<ElementFilter> fts = new List<ElementFilter>();
-            fts.Add(layer5);
-            fts.Add(layer6);
-            fts.Add(layer7);
-            fts.Add(layer8);
-            fts.Add(layer11);
-            fts.Add(layer12);
-            fts.Add(layer13);
-            fts.Add(layer15);
-            fts.Add(layer16);
-            fts.Add(layer17);
-            fts.Add(layer18);
+            fts.Add(familyInstanceFilter);
+            fts.Add(hostObjectFilter);
+            fts.Add(topographyFilter);
+            fts.Add(railingFilter);
+            fts.Add(topRailFilter);
+            fts.Add(analyticalModelFilter);
+            fts.Add(analyticalColumnFilter);
+            fts.Add(stairsFilter);
+            fts.Add(stairsLandingFilter);
+            fts.Add(stairsRunFilter);
+            fts.Add(modelTextFilter);
 
 
             LogicalOrFilter lOrFilter = new LogicalOrFilter(fts);
