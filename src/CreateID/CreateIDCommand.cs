@@ -104,7 +104,7 @@ namespace IXRONO.CreateID
                     {
                         if (e.Category.AllowsBoundParameters)
                         {
-                            CreatShareParam("唯一标识", ParameterType.Text, true, BuiltInParameterGroup.PG_DATA, e.Category);
+                            CreateSharedParam("唯一标识", ParameterType.Text, true, BuiltInParameterGroup.PG_DATA, e.Category);
                             IList<Autodesk.Revit.DB.Parameter> psr = e.GetParameters("唯一标识");
                             if (psr.Count > 0)
                             {
@@ -153,7 +153,7 @@ namespace IXRONO.CreateID
         /// <param name="parameterGroup">参数分组方式</param>
         /// <param name="category">绑定到的类别.</param>
         /// <returns></returns>
-        public bool CreatShareParam(string parameterName, ParameterType parameterType,
+        public bool CreateSharedParam(string parameterName, ParameterType parameterType,
             bool canModify, BuiltInParameterGroup parameterGroup, Category category)
         {
             try
