@@ -160,22 +160,22 @@ namespace IXRONO.CreateID
             {
                 Autodesk.Revit.ApplicationServices.Application app = _doc.Application;
                 //打开txt文件参数组
-                DefinitionFile defintionFile = app.OpenSharedParameterFile();
+                DefinitionFile definitionFile = app.OpenSharedParameterFile();
                 //设置组参数
                 DefinitionGroup definitionGroup;
                 try
                 {
                     //标题为groupName的定义组如果之前已经存在，返回值非空，we可应用之（在不关闭txt的情况下，在groups下是找不到刚新创建的定义组的）
-                    definitionGroup = defintionFile.Groups["常规"];
+                    definitionGroup = definitionFile.Groups["常规"];
 
                     if (definitionGroup == null)
                     {
-                        definitionGroup = defintionFile.Groups.Create("常规");
+                        definitionGroup = definitionFile.Groups.Create("常规");
                     }
                 }
                 catch (Exception)
                 {
-                    definitionGroup = defintionFile.Groups.Create("常规");
+                    definitionGroup = definitionFile.Groups.Create("常规");
                 }
 
                 if (definitionGroup != null)
