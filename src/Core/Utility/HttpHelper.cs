@@ -212,8 +212,8 @@ namespace IXRONO.Core.Utility
         public static string HttpUploadFile(string url, byte[] pic, Dictionary<string, string> nvc, string token)
         {
             string message = string.Empty;
-            string stringKeyHeader;
-            byte[] nfileHeader;
+            string fileHeader;
+            byte[] fileHeaderBytes;
             byte[] endBoundaryBytes;
             WebResponse response = null;
             string boundary = @"---------------------------" + DateTime.Now.Ticks.ToString("x");//分割符
@@ -242,9 +242,9 @@ namespace IXRONO.Core.Utility
             }
             rs.Write(boundarybytes, 0, boundarybytes.Length);
 
-            stringKeyHeader = "Content-Disposition: form-data; name=\"file\"; filename=\"1\"\r\nContent-Type:application/octet-stream\r\n\r\n";
-            nfileHeader = System.Text.Encoding.UTF8.GetBytes(stringKeyHeader);
-            rs.Write(nfileHeader, 0, nfileHeader.Length);
+            fileHeader = "Content-Disposition: form-data; name=\"file\"; filename=\"1\"\r\nContent-Type:application/octet-stream\r\n\r\n";
+            fileHeaderBytes = System.Text.Encoding.UTF8.GetBytes(fileHeader);
+            rs.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
             rs.Write(pic, 0, pic.Length);
 
             endBoundaryBytes = System.Text.Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
