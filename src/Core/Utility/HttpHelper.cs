@@ -206,10 +206,10 @@ namespace IXRONO.Core.Utility
         /// 上传文件
         /// </summary>
         /// <param name="url">API完整地址</param>
-        /// <param name="pic">文件流</param>
-        /// <param name="nvc">传入的参数</param>
+        /// <param name="fileBytes">文件流</param>
+        /// <param name="formFields">传入的参数</param>
         /// <returns></returns>
-        public static string HttpUploadFile(string url, byte[] pic, Dictionary<string, string> nvc, string token)
+        public static string HttpUploadFile(string url, byte[] fileBytes, Dictionary<string, string> formFields, string token)
         {
             string message = string.Empty;
             string fileHeader;
@@ -233,10 +233,10 @@ namespace IXRONO.Core.Utility
 
             Stream rs = wr.GetRequestStream();
 
-            foreach (string key in nvc.Keys)
+            foreach (string key in formFields.Keys)
             {
                 rs.Write(boundarybytes, 0, boundarybytes.Length);
-                string formitem = "Content-Disposition: form-data; name=\"" + key + "\"\r\n\r\n" + nvc[key];
+                string formitem = "Content-Disposition: form-data; name=\"" + key + "\"\r\n\r\n" + formFields[key];
                 byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
                 rs.Write(formitembytes, 0, formitembytes.Length);
             }
@@ -245,7 +245,7 @@ namespace IXRONO.Core.Utility
             fileHeader = "Content-Disposition: form-data; name=\"file\"; filename=\"1\"\r\nContent-Type:application/octet-stream\r\n\r\n";
             fileHeaderBytes = System.Text.Encoding.UTF8.GetBytes(fileHeader);
             rs.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
-            rs.Write(pic, 0, pic.Length);
+            rs.Write(fileBytes, 0, fileBytes.Length);
 
             endBoundaryBytes = System.Text.Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
             rs.Write(endBoundaryBytes, 0, endBoundaryBytes.Length);//包结束
