@@ -308,13 +308,13 @@ namespace IXRONO.Core
             return res;
         }
 
-        public static string FileUpload(byte[] pic, Dictionary<string, string> dic)
+        public static string FileUpload(byte[] fileBytes, Dictionary<string, string> formFields)
         {
             string url = String.Format(Utility.API_Url.api_url_upload, server_synch_ip);
             string res = "";
             try
             {
-                res = HttpHelper.HttpUploadFile(url, pic, dic, API.access_token);
+                res = HttpHelper.HttpUploadFile(url, fileBytes, formFields, API.access_token);
             }
             catch (Exception ex)
             {
