@@ -63,12 +63,12 @@ namespace IXRONO.Check
                         tf = (e as Instance).GetTransform();
                     }
                     List<int> f = new List<int>();
-                    objPath = @"" + @"F:\UV测试\uv.obj";
-                    if (File.Exists(@"" + objPath))
+                    objPath = @"F:\UV测试\uv.obj";
+                    if (File.Exists(objPath))
                     {
-                        File.Delete(@"" + objPath);
+                        File.Delete(objPath);
                     }
-                    FileStream fs = new FileStream(@"" + objPath, FileMode.Create);
+                    FileStream fs = new FileStream(objPath, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fs);
                     int fsCounter = 0;
                     sw.WriteLine("g uv");
