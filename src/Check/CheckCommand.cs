@@ -80,7 +80,7 @@ namespace IXRONO.Check
                     //region|面片定位点
                     ConcurrentDictionary<string, int> pointDir = new ConcurrentDictionary<string, int>();
                     Hashtable pointHt = new Hashtable();
-                    int xuhao = 0;
+                    int triangleCounter = 0;
                     foreach (Autodesk.Revit.DB.Face currentFace in facelist)
                     {
                         Mesh m = currentFace.Triangulate(0.5);
@@ -95,7 +95,7 @@ namespace IXRONO.Check
                             {
                                 string face = "f ";
                                 MeshTriangle mt = m.get_Triangle(j);
-                                xuhao = xuhao + 1;
+                                triangleCounter = triangleCounter + 1;
                                 XYZ normal = GetNormal(mt.get_Vertex(0), mt.get_Vertex(1), mt.get_Vertex(2));
 
                                 for (int k = 0; k < 3; k++)//循环三角面下三个顶点，读取三角面每个顶点的空间点
@@ -128,7 +128,7 @@ namespace IXRONO.Check
                                     XYZ v = new XYZ(position.X * 0.3048, -position.Y * 0.3048, position.Z * 0.3048);
                                     xyzs.Add(v);
                                     fsCounter = fsCounter + 1;
-                                    face = face + fsCounter + "/" + fsCounter + "/" + xuhao + " ";
+                                    face = face + fsCounter + "/" + fsCounter + "/" + triangleCounter + " ";
                                 }
                                 string normalStrs = string.Format("vn {0} {1} {2} \r\n", normal.X, normal.Z, -normal.Y);
                                 fsNormal.Append(normalStrs);
