@@ -63,17 +63,16 @@ namespace IXRONO.Check
                         tf = (e as Instance).GetTransform();
                     }
                     List<int> f = new List<int>();
-                    objPath = @"" + @"F:\UV测试\uv.obj";
-                    if (File.Exists(@"" + objPath))
+                    objPath = @"F:\UV测试\uv.obj";
+                    if (File.Exists(objPath))
                     {
-                        File.Delete(@"" + objPath);
+                        File.Delete(objPath);
                     }
-                    FileStream fs = new FileStream(@"" + objPath, FileMode.Create);
+                    FileStream fs = new FileStream(objPath, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fs);
                     int fsCounter = 0;
-                    string mt1 = "g uv";
-                    sw.WriteLine(mt1);
-                    StringBuilder fsVertext = new StringBuilder();
+                    sw.WriteLine("g uv");
+                    StringBuilder fsVertex = new StringBuilder();
                     StringBuilder fsIndices = new StringBuilder();
                     StringBuilder fsNormal = new StringBuilder();
                     StringBuilder sUV = new StringBuilder();
@@ -81,10 +80,10 @@ namespace IXRONO.Check
                     //region|面片定位点
                     ConcurrentDictionary<string, int> pointDir = new ConcurrentDictionary<string, int>();
                     Hashtable pointHt = new Hashtable();
-                    int xuhao = 0;
-                    foreach (Autodesk.Revit.DB.Face edge in facelist)
+                    int triangleCounter = 0;
+                    foreach (Autodesk.Revit.DB.Face currentFace in facelist)
                     {
-                        Mesh m = edge.Triangulate(0.5);
+                        Mesh m = currentFace.Triangulate(0.5);
                         if (null == m)
                         {
 
@@ -96,7 +95,7 @@ namespace IXRONO.Check
                             {
                                 string face = "f ";
                                 MeshTriangle mt = m.get_Triangle(j);
-                                xuhao = xuhao + 1;
+                                triangleCounter = triangleCounter + 1;
                                 XYZ normal = GetNormal(mt.get_Vertex(0), mt.get_Vertex(1), mt.get_Vertex(2));
 
                                 for (int k = 0; k < 3; k++)//循环三角面下三个顶点，读取三角面每个顶点的空间点
@@ -109,27 +108,27 @@ namespace IXRONO.Check
                                         position = tf.OfPoint(position);
                                     int fsIndex = 0;
                                     string curPoint = string.Format(@"v {0} {1} {2}", position.X * 0.3048, position.Z * 0.3048, -position.Y * 0.3048);
-                                    fsVertext.AppendLine(curPoint);
-                                    string normalStr = "";
+                                    fsVertex.AppendLine(curPoint);
+                                    string uvStr = "";
 
 
 
-                                    IntersectionResult projectedResult = edge.Project(normalPosition);
+                                    IntersectionResult projectedResult = currentFace.Project(normalPosition);
                                     if (projectedResult != null)
                                     {
-                                        normalStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
+                                        uvStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
                                     }
                                     else
                                     {
-                                        normalStr = string.Format("vt {0} {1} \r\n", 0, 1);
+                                        uvStr = string.Format("vt {0} {1} \r\n", 0, 1);
                                     }
 
 
-                                    sUV.Append(normalStr);
+                                    sUV.Append(uvStr);
                                     XYZ v = new XYZ(position.X * 0.3048, -position.Y * 0.3048, position.Z * 0.3048);
                                     xyzs.Add(v);
                                     fsCounter = fsCounter + 1;
-                                    face = face + fsCounter + "/" + fsCounter + "/" + xuhao + " ";
+                                    face = face + fsCounter + "/" + fsCounter + "/" + triangleCounter + " ";
                                 }
                                 string normalStrs = string.Format("vn {0} {1} {2} \r\n", normal.X, normal.Z, -normal.Y);
                                 fsNormal.Append(normalStrs);
@@ -138,7 +137,7 @@ namespace IXRONO.Check
                             }
                         }
                     }
-                    sw.WriteLine(fsVertext);
+                    sw.WriteLine(fsVertex);
                     sw.WriteLine(sUV);
                     sw.WriteLine(fsNormal);
                     sw.WriteLine(fsIndices);

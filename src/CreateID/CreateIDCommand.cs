@@ -38,31 +38,31 @@ namespace IXRONO.CreateID
 
             trans.Start();
             //创建过滤器
-            ElementClassFilter layer5 = new ElementClassFilter(typeof(FamilyInstance));
-            ElementClassFilter layer6 = new ElementClassFilter(typeof(HostObject));
-            ElementClassFilter layer7 = new ElementClassFilter(typeof(TopographySurface));
-            ElementClassFilter layer8 = new ElementClassFilter(typeof(Railing));
-            ElementClassFilter layer11 = new ElementClassFilter(typeof(TopRail));
-            ElementClassFilter layer12 = new ElementClassFilter(typeof(AnalyticalModel));
-            ElementClassFilter layer13 = new ElementClassFilter(typeof(AnalyticalModelColumn));
-            ElementClassFilter layer15 = new ElementClassFilter(typeof(Stairs));
-            ElementClassFilter layer16 = new ElementClassFilter(typeof(StairsLanding));
-            ElementClassFilter layer17 = new ElementClassFilter(typeof(StairsRun));
+            ElementClassFilter familyInstanceFilter = new ElementClassFilter(typeof(FamilyInstance));
+            ElementClassFilter hostObjectFilter = new ElementClassFilter(typeof(HostObject));
+            ElementClassFilter topographyFilter = new ElementClassFilter(typeof(TopographySurface));
+            ElementClassFilter railingFilter = new ElementClassFilter(typeof(Railing));
+            ElementClassFilter topRailFilter = new ElementClassFilter(typeof(TopRail));
+            ElementClassFilter analyticalModelFilter = new ElementClassFilter(typeof(AnalyticalModel));
+            ElementClassFilter analyticalColumnFilter = new ElementClassFilter(typeof(AnalyticalModelColumn));
+            ElementClassFilter stairsFilter = new ElementClassFilter(typeof(Stairs));
+            ElementClassFilter stairsLandingFilter = new ElementClassFilter(typeof(StairsLanding));
+            ElementClassFilter stairsRunFilter = new ElementClassFilter(typeof(StairsRun));
 
-            ElementClassFilter layer18 = new ElementClassFilter(typeof(ModelText));
+            ElementClassFilter modelTextFilter = new ElementClassFilter(typeof(ModelText));
 
             IList<ElementFilter> fts = new List<ElementFilter>();
-            fts.Add(layer5);
-            fts.Add(layer6);
-            fts.Add(layer7);
-            fts.Add(layer8);
-            fts.Add(layer11);
-            fts.Add(layer12);
-            fts.Add(layer13);
-            fts.Add(layer15);
-            fts.Add(layer16);
-            fts.Add(layer17);
-            fts.Add(layer18);
+            fts.Add(familyInstanceFilter);
+            fts.Add(hostObjectFilter);
+            fts.Add(topographyFilter);
+            fts.Add(railingFilter);
+            fts.Add(topRailFilter);
+            fts.Add(analyticalModelFilter);
+            fts.Add(analyticalColumnFilter);
+            fts.Add(stairsFilter);
+            fts.Add(stairsLandingFilter);
+            fts.Add(stairsRunFilter);
+            fts.Add(modelTextFilter);
 
 
             LogicalOrFilter lOrFilter = new LogicalOrFilter(fts);
@@ -104,7 +104,7 @@ namespace IXRONO.CreateID
                     {
                         if (e.Category.AllowsBoundParameters)
                         {
-                            CreatShareParam("唯一标识", ParameterType.Text, true, BuiltInParameterGroup.PG_DATA, e.Category);
+                            CreateSharedParam("唯一标识", ParameterType.Text, true, BuiltInParameterGroup.PG_DATA, e.Category);
                             IList<Autodesk.Revit.DB.Parameter> psr = e.GetParameters("唯一标识");
                             if (psr.Count > 0)
                             {
@@ -153,29 +153,29 @@ namespace IXRONO.CreateID
         /// <param name="parameterGroup">参数分组方式</param>
         /// <param name="category">绑定到的类别.</param>
         /// <returns></returns>
-        public bool CreatShareParam(string parameterName, ParameterType parameterType,
+        public bool CreateSharedParam(string parameterName, ParameterType parameterType,
             bool canModify, BuiltInParameterGroup parameterGroup, Category category)
         {
             try
             {
                 Autodesk.Revit.ApplicationServices.Application app = _doc.Application;
                 //打开txt文件参数组
-                DefinitionFile defintionFile = app.OpenSharedParameterFile();
+                DefinitionFile definitionFile = app.OpenSharedParameterFile();
                 //设置组参数
                 DefinitionGroup definitionGroup;
                 try
                 {
                     //标题为groupName的定义组如果之前已经存在，返回值非空，we可应用之（在不关闭txt的情况下，在groups下是找不到刚新创建的定义组的）
-                    definitionGroup = defintionFile.Groups["常规"];
+                    definitionGroup = definitionFile.Groups["常规"];
 
                     if (definitionGroup == null)
                     {
-                        definitionGroup = defintionFile.Groups.Create("常规");
+                        definitionGroup = definitionFile.Groups.Create("常规");
                     }
                 }
                 catch (Exception)
                 {
-                    definitionGroup = defintionFile.Groups.Create("常规");
+                    definitionGroup = definitionFile.Groups.Create("常规");
                 }
 
                 if (definitionGroup != null)
