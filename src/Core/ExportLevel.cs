@@ -9,12 +9,12 @@ using IXRONO.Synch;
 namespace IXRONO.Core
 {
     /// <summary>
-    /// 导出设置窗口：细分精度（levelArry 的下标），导出模型时还有路径和选项。
+    /// 导出设置窗口：细分精度（detailLevels 的下标），导出模型时还有路径和选项。
     /// 只有点“确定”才写回命令，否则命令的 isCloseLevelForm 为 true。
     /// </summary>
     public class ExportLevel : Form
     {
-        // 上限 8：MeshUpAction/MeshDownAction 在 level 上加减 count，仍须落在 levelArry 内
+        // 上限 8：MeshUpAction/MeshDownAction 在 level 上加减 count，仍须落在 detailLevels 内
         private static readonly string[] levelNames = { "粗糙", "较粗", "标准", "较细", "精细" };
         private static readonly uint[] levels = { 1, 3, 5, 7, 8 };
 

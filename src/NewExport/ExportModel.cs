@@ -37,7 +37,7 @@ namespace IXRONO.NewExport
         /// <summary>
         /// 细分精度列表
         /// </summary>
-        public float[] levelArry = new float[] { 0.05f , 0.1f, 0.15f, 0.2f, 0.28f, 0.35f, 0.4f, 0.45f, 0.53f, 0.6f, 0.65f, 0.7f, 0.78f, 0.85f, 0.9f,1f};
+        public float[] detailLevels = new float[] { 0.05f , 0.1f, 0.15f, 0.2f, 0.28f, 0.35f, 0.4f, 0.45f, 0.53f, 0.6f, 0.65f, 0.7f, 0.78f, 0.85f, 0.9f,1f};
 
         /// <summary>
         /// 导出窗口关闭动作
@@ -72,7 +72,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         private Mesh MeshUpAction(Face face)
         {
-            Mesh mesh = face.Triangulate(levelArry[(int)(level + count)]);
+            Mesh mesh = face.Triangulate(detailLevels[level + count]);
             if (mesh == null)
             {
                 count++;
@@ -97,7 +97,7 @@ namespace IXRONO.NewExport
         /// <returns></returns>
         private Mesh MeshDownAction(Face face)
         {
-            Mesh mesh = face.Triangulate(levelArry[(int)(level - count)]);
+            Mesh mesh = face.Triangulate(detailLevels[level - count]);
             if (mesh == null)
             {
                 count++;
@@ -574,10 +574,10 @@ namespace IXRONO.NewExport
                         {
                             continue;
                         }
-                        var mesh = item.Triangulate(levelArry[(int)level]);
+                        var mesh = item.Triangulate(detailLevels[level]);
                         if (elem.Name.Contains("钢栏杆"))
                         {
-                            mesh = item.Triangulate(levelArry[3]);
+                            mesh = item.Triangulate(detailLevels[3]);
                         }
                         count = 1;
                         if (mesh == null && level + count <= 10)
