@@ -27,7 +27,7 @@ namespace IXRONO.Export
         public string detailCode;
         public List<InfoClass> memberInfo;
     }
-    public class FamilyInstanceInfo1
+    public class FamilyInstanceRgbInfo
     {
         public int id;
         public int levelId;

@@ -117,7 +117,7 @@ namespace IXRONO.NewExport
         }
 
 
-        List<FamilyInstanceInfo1> fiInfoList = new List<FamilyInstanceInfo1>();
+        List<FamilyInstanceRgbInfo> fiInfoList = new List<FamilyInstanceRgbInfo>();
         private Document _doc;
         /// <summary>
         /// 存放材质列表
@@ -437,7 +437,7 @@ namespace IXRONO.NewExport
                         trf = (elem as Autodesk.Revit.DB.Instance).GetTransform();
                     }
                 }
-                FamilyInstanceInfo1 _familyInstance = new FamilyInstanceInfo1();
+                FamilyInstanceRgbInfo _familyInstance = new FamilyInstanceRgbInfo();
 
                 _familyInstance.levelId = elem.LevelId.IntegerValue;
                 _familyInstance.levelName = "<无>";
@@ -955,7 +955,7 @@ namespace IXRONO.NewExport
 
 
         #region 实例参数
-        public void AddElementInstances(Element el, ref FamilyInstanceInfo1 _familyInstance)
+        public void AddElementInstances(Element el, ref FamilyInstanceRgbInfo _familyInstance)
         {
             _familyInstance.memberInfo = AddMemberInfo(el.Parameters, ref _familyInstance.materialId, ref _familyInstance.familySymbolId, ref _familyInstance.familySymbolName, ref _familyInstance.familyName, ref _familyInstance.detailCode, ref _familyInstance.uniteCode, ref _familyInstance.color);
             if (_familyInstance.familyName == "")
