@@ -331,7 +331,7 @@ namespace IXRONO.Export
                     info.id = id;
                     info.materialId = 0;
                     info.familySymbolName = el.Name;
-                    info.familySymbolInfo = AddMemberInfo2(el.Parameters, ref info.materialId, ref uniteCode);
+                    info.familySymbolInfo = AddSymbolMemberInfo(el.Parameters, ref info.materialId, ref uniteCode);
 
                     m_DataInfo.familySymbols.Add(info);
                 }
@@ -366,7 +366,7 @@ namespace IXRONO.Export
                     MaterialInfo info = new MaterialInfo();
                     info.id = id;
                     info.materialName = el.Name;
-                    info.materialInfo = AddMemberInfo3(el.Parameters);
+                    info.materialInfo = AddMaterialMemberInfo(el.Parameters);
 
                     m_DataInfo.materials.Add(info);
                 }
@@ -719,7 +719,7 @@ namespace IXRONO.Export
         /// <summary>
         /// 构件信息
         /// </summary>
-        private List<InfoClass> AddMemberInfo2(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
+        private List<InfoClass> AddSymbolMemberInfo(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
         {
             #region 构件信息
             string val = string.Empty;
@@ -835,7 +835,7 @@ namespace IXRONO.Export
         /// <summary>
         /// 构件信息
         /// </summary>
-        private List<InfoClass> AddMemberInfo3(ParameterSet _paramSet)
+        private List<InfoClass> AddMaterialMemberInfo(ParameterSet _paramSet)
         {
             #region 构件信息
             string val = string.Empty;

@@ -1366,7 +1366,7 @@ namespace IXRONO.NewExport
                     MaterialInfo materialInfo = new MaterialInfo();
                     materialInfo.id = materialId;
                     materialInfo.materialName = el.Name;
-                    materialInfo.materialInfo = AddMemberInfo3(el.Parameters);
+                    materialInfo.materialInfo = AddMaterialMemberInfo(el.Parameters);
                 }
             }
         }
@@ -1376,7 +1376,7 @@ namespace IXRONO.NewExport
         /// </summary>
         /// <param name="_paramSet"></param>
         /// <returns></returns>
-        public List<InfoClass> AddMemberInfo3(ParameterSet _paramSet)
+        public List<InfoClass> AddMaterialMemberInfo(ParameterSet _paramSet)
         {
             string paramValue = string.Empty;
             string paraAttr = string.Empty;
@@ -1485,7 +1485,7 @@ namespace IXRONO.NewExport
                     familySymbolInfo.id = symbolId;
                     familySymbolInfo.materialId = 0;
                     familySymbolInfo.familySymbolName = el.Name;
-                    familySymbolInfo.familySymbolInfo = AddMemberInfo2(el.Parameters, ref familySymbolInfo.materialId, ref uniteCode);
+                    familySymbolInfo.familySymbolInfo = AddSymbolMemberInfo(el.Parameters, ref familySymbolInfo.materialId, ref uniteCode);
                     memberInfo.AddRange(familySymbolInfo.familySymbolInfo); //整合类型参数和实例参数
                     if (materialId == 0)
                     {
@@ -1496,7 +1496,7 @@ namespace IXRONO.NewExport
             return uniteCode;
         }
 
-        public List<InfoClass> AddMemberInfo2(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
+        public List<InfoClass> AddSymbolMemberInfo(ParameterSet _paramSet, ref int _materialId, ref string _uniteCode)
         {
 
             string paramValue = string.Empty;
