@@ -100,7 +100,7 @@ namespace IXRONO.Check
 
                                 for (int k = 0; k < 3; k++)//循环三角面下三个顶点，读取三角面每个顶点的空间点
                                 {
-                                    XYZ normalPosition = mt.get_Vertex(k);
+                                    XYZ localPosition = mt.get_Vertex(k);
 
 
                                     XYZ position = mt.get_Vertex(k);
@@ -113,7 +113,7 @@ namespace IXRONO.Check
 
 
 
-                                    IntersectionResult projectedResult = currentFace.Project(normalPosition);
+                                    IntersectionResult projectedResult = currentFace.Project(localPosition);
                                     if (projectedResult != null)
                                     {
                                         uvStr = string.Format("vt {0} {1} \r\n", projectedResult.UVPoint.U, projectedResult.UVPoint.V);
