@@ -130,8 +130,8 @@ namespace IXRONO.Check
                                     fsCounter = fsCounter + 1;
                                     face = face + fsCounter + "/" + fsCounter + "/" + triangleCounter + " ";
                                 }
-                                string normalStrs = string.Format("vn {0} {1} {2} \r\n", normal.X, normal.Z, -normal.Y);
-                                fsNormal.Append(normalStrs);
+                                string normalStr = string.Format("vn {0} {1} {2} \r\n", normal.X, normal.Z, -normal.Y);
+                                fsNormal.Append(normalStr);
                                 face = face.Substring(0, face.Length - 1);
                                 fsIndices.AppendLine(face);
                             }
