@@ -4,7 +4,7 @@
  * the triangulation index and GetMaterial fills myMaterialList. Each picked element's faces are
  * then triangulated, and AddMemberInfo groups its parameters and decides from its classification
  * code whether it is kept. For each kept element, GetDefault picks a colour and adds a glTF
- * material to gltfMate. The upload records and gltfMate are written as JSON beside the OBJ files
+ * material to gltfMaterials. The upload records and gltfMaterials are written as JSON beside the OBJ files
  * and the folder is zipped. The zip is hashed, registered with the server and sent in chunks
  * through the recursive Upload.
  */
@@ -67,7 +67,7 @@ namespace IXRONO.Synch
         /// Keyed by each upload's fileId and serialized as mtMaterial.json. Dictionary.Add would
         /// throw on a repeated key; each key here is a freshly generated GUID.
         /// </summary>
-        Dictionary<string, Arctron.Gltf.Material> gltfMate = new Dictionary<string, Arctron.Gltf.Material>();
+        Dictionary<string, Arctron.Gltf.Material> gltfMaterials = new Dictionary<string, Arctron.Gltf.Material>();
 
         private static ExternalCommandData m_commandData;
         public static ExternalCommandData CommandData
@@ -261,7 +261,7 @@ namespace IXRONO.Synch
 
                             upload.proId = GlobalObject.projectId;
                             // A 32-character hex id with the hyphens removed. It names the OBJ
-                            // file, labels the OBJ group and keys the gltfMate entry.
+                            // file, labels the OBJ group and keys the gltfMaterials entry.
                             upload.fileId = Guid.NewGuid().ToString().Replace("-", "");
                             upload.UniqueId = element.UniqueId;
                             //是否匹配IFD编码
@@ -514,7 +514,7 @@ namespace IXRONO.Synch
                                 .OrderByDescending(gro => gro.Count())
                                 .Select(gro => new GroupCount<int, int>(gro.Key,gro.Count())).ToList();
 
-                                // Also adds this element's entry to gltfMate as a side effect, so
+                                // Also adds this element's entry to gltfMaterials as a side effect, so
                                 // it runs exactly once per exported element.
                                 upload.color = GetDefault(upload.fileId, materialCounts[0].num);
 
@@ -578,7 +578,7 @@ namespace IXRONO.Synch
                     string uploadJson = javaScriptSerializer.Serialize(uploadList);
                     File.AppendAllText(mFilePath, uploadJson, Encoding.UTF8);
 
-                    string materialJson = javaScriptSerializer.Serialize(gltfMate);
+                    string materialJson = javaScriptSerializer.Serialize(gltfMaterials);
                     File.AppendAllText(mPath, materialJson, Encoding.UTF8);
 
                     ZipHelper zipHelper = new ZipHelper();
@@ -850,7 +850,7 @@ namespace IXRONO.Synch
             {
                 //材质
                 str = myMaterial.materialFileName;
-                gltfMate.Add(fileId, new Arctron.Gltf.Material()
+                gltfMaterials.Add(fileId, new Arctron.Gltf.Material()
                 {
                     AlphaMode = am,
                     Name = str,
@@ -868,7 +868,7 @@ namespace IXRONO.Synch
             }
             else
             {
-                gltfMate.Add(fileId, new Arctron.Gltf.Material()
+                gltfMaterials.Add(fileId, new Arctron.Gltf.Material()
                 {
                     AlphaMode = am,
                     Name = str,
