@@ -152,42 +152,42 @@ namespace IXRONO.Synch
                     ModelParameter parameter = new ModelParameter();
 
 
-                    foreach (Autodesk.Revit.DB.Parameter paramDic in elem.Parameters)
+                    foreach (Autodesk.Revit.DB.Parameter elemParam in elem.Parameters)
                     {
                        
-                        if (paramDic.Definition.Name == "面积")
+                        if (elemParam.Definition.Name == "面积")
                         {
                             ElementAttribute param = new ElementAttribute();
-                            param.AttributeName = paramDic.Definition.Name.Trim();
-                            param.AttributeValue = paramDic.AsValueString().Split(' ')[0];
+                            param.AttributeName = elemParam.Definition.Name.Trim();
+                            param.AttributeValue = elemParam.AsValueString().Split(' ')[0];
                             li.Add(param);
                         }
-                        else if (paramDic.Definition.Name == "体积")
+                        else if (elemParam.Definition.Name == "体积")
                         {
                             ElementAttribute param = new ElementAttribute();
-                            param.AttributeName = paramDic.Definition.Name.Trim();
-                            param.AttributeValue = paramDic.AsValueString().Split(' ')[0];
+                            param.AttributeName = elemParam.Definition.Name.Trim();
+                            param.AttributeValue = elemParam.AsValueString().Split(' ')[0];
                             li.Add(param);
                         }
                         else
                         {
-                            if (paramDic.Definition.Name == "长度")
+                            if (elemParam.Definition.Name == "长度")
                             {
                                 continue;
                             }
-                            if (paramDic.Definition.Name == "标高")
+                            if (elemParam.Definition.Name == "标高")
                             {
-                                if (paramDic.AsValueString() != null && paramDic.AsValueString().Trim() != "")
+                                if (elemParam.AsValueString() != null && elemParam.AsValueString().Trim() != "")
                                 {
                                     ElementAttribute param = new ElementAttribute();
-                                    param.AttributeName = paramDic.Definition.Name.Trim();
-                                    param.AttributeValue = paramDic.AsValueString().Trim();
+                                    param.AttributeName = elemParam.Definition.Name.Trim();
+                                    param.AttributeValue = elemParam.AsValueString().Trim();
                                     li.Add(param);
                                 }
                                 else
                                 {
                                     ElementAttribute param = new ElementAttribute();
-                                    param.AttributeName = paramDic.Definition.Name.Trim();
+                                    param.AttributeName = elemParam.Definition.Name.Trim();
                                     param.AttributeValue = "未知";
                                     li.Add(param);
                                 }
@@ -195,8 +195,8 @@ namespace IXRONO.Synch
                             else
                             {
                                 ElementAttribute param = new ElementAttribute();
-                                param.AttributeName = paramDic.Definition.Name.Trim();
-                                param.AttributeValue = paramDic.AsValueString();
+                                param.AttributeName = elemParam.Definition.Name.Trim();
+                                param.AttributeValue = elemParam.AsValueString();
                                 li.Add(param);
                             }
 
@@ -621,12 +621,12 @@ namespace IXRONO.Synch
                 ParasFactory factory = new ParasFactory(ele);
                 SortableBindingList<Para> list = factory.CreateParas();
 
-                foreach (Autodesk.Revit.DB.Parameter paramDic in ele.Parameters)
+                foreach (Autodesk.Revit.DB.Parameter elemParam in ele.Parameters)
                 {
                     //判断是否是族
-                    if (paramDic.Definition.Name.Trim() == "族")
+                    if (elemParam.Definition.Name.Trim() == "族")
                     {
-                        YsClassification = paramDic.AsValueString().Trim();
+                        YsClassification = elemParam.AsValueString().Trim();
                         break;
                     }
                 }
