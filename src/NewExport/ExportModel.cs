@@ -1293,10 +1293,10 @@ namespace IXRONO.NewExport
                                         {
                                             fileName = slashParts[slashParts.Length - 1];
                                         }
-                                        string[] pipeParts = fileName.Split('|');
-                                        if (pipeParts.Length > 0)
+                                        string[] barParts = fileName.Split('|');
+                                        if (barParts.Length > 0)
                                         {
-                                            fileName = pipeParts[pipeParts.Length - 1];
+                                            fileName = barParts[barParts.Length - 1];
                                         }
                                     }
 

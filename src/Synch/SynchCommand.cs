@@ -1199,25 +1199,25 @@ namespace IXRONO.Synch
                                     // "Brick.png", and "a/b.png|c/d.png" gives "d.png".
                                     if (assetString.Value.Contains("|"))
                                     {
-                                        string[] pieces = assetString.Value.Split('|');
-                                        if (pieces.Length > 0)
+                                        string[] pathParts = assetString.Value.Split('|');
+                                        if (pathParts.Length > 0)
                                         {
-                                            string[] segments = pieces[pieces.Length - 1].Split('/');
-                                            if (segments.Length > 0)
+                                            string[] nameParts = pathParts[pathParts.Length - 1].Split('/');
+                                            if (nameParts.Length > 0)
                                             {
-                                                fileName = segments[segments.Length - 1];
+                                                fileName = nameParts[nameParts.Length - 1];
                                             }
                                         }
                                     }
                                     else if (assetString.Value.Contains("\\"))
                                     {
-                                        string[] pieces = assetString.Value.Split('\\');
-                                        if (pieces.Length > 0)
+                                        string[] pathParts = assetString.Value.Split('\\');
+                                        if (pathParts.Length > 0)
                                         {
-                                            string[] segments = pieces[pieces.Length - 1].Split('/');
-                                            if (segments.Length > 0)
+                                            string[] nameParts = pathParts[pathParts.Length - 1].Split('/');
+                                            if (nameParts.Length > 0)
                                             {
-                                                fileName = segments[segments.Length - 1];
+                                                fileName = nameParts[nameParts.Length - 1];
                                             }
                                         }
                                     }
@@ -1228,16 +1228,16 @@ namespace IXRONO.Synch
 
                                     // A second pass strips any '/' or '|' still left from the
                                     // branch above.
-                                    string[] slashPieces = fileName.Split('/');
-                                    if (slashPieces.Length > 0)
+                                    string[] slashParts = fileName.Split('/');
+                                    if (slashParts.Length > 0)
                                     {
-                                        fileName = slashPieces[slashPieces.Length - 1];
+                                        fileName = slashParts[slashParts.Length - 1];
                                     }
 
-                                    string[] barPieces = fileName.Split('|');
-                                    if (barPieces.Length > 0)
+                                    string[] barParts = fileName.Split('|');
+                                    if (barParts.Length > 0)
                                     {
-                                        fileName = barPieces[barPieces.Length - 1];
+                                        fileName = barParts[barParts.Length - 1];
                                     }
                                 }
                             }
